@@ -1,0 +1,14 @@
+namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Domain
+{
+    /// <summary>
+    /// Where the payment provider delivered the avs and cvv2 codes from
+    /// </summary>
+    public enum AvsSource
+    {
+        None = 0,
+        Checkout,
+        CustomValues,
+        TransactionResult,
+        OrderNote
+    }
+}

@@ -1,0 +1,107 @@
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Nop.Core;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Seo;
+using Nop.Services.Catalog;
+using Nop.Services.Common;
+using Nop.Services.Customers;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Services.Payments;
+using Nop.Services.Seo;
+using Nop.Services.Shipping;
+using Nop.Web.Areas.Admin.Factories;
+using Nop.Web.Areas.Admin.Models.Localization;
+using Nop.Web.Framework.Factories;
+using Nop.Web.Framework.Models.Extensions;
+using Nop.Core.Domain.Shipping;
+using Nop.Web.Framework.Models.DataTables;
+using Nop.Data;
+using Nop.Core.Domain.Common;
+using System.Linq.Expressions;
+
+namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
+
+/// <summary>
+/// Represents the bulk order action model factory
+/// </summary>
+public partial class BulkActionModelFactory
+{
+    #region Utilities
+
+    /// <summary>
+    /// Apply filter by order number, addresses, admin notes and shipment comments
+    /// </summary>
+    /// <param name="query">Query</param>
+    /// <param name="orderNumber">Order number search text</param>
+    /// <param name="billingAddress">Billing address search text</param>
+    /// <param name="shippingAddress">Shipping address search text</param>
+    /// <param name="notes">Notes search text</param>
+    /// <returns>Filtered query</returns>
+    protected virtual IQueryable<Order> FilterBySearch(IQueryable<Order> query, string orderNumber, string billingAddress, string shippingAddress, string notes)
+    {
+        var orderNumbers = GetSearchWords(orderNumber, f)
+             .Select(number => number.TrimStart('#').Trim())
+             .Where(number => number.Length > 0)
+             .Distinct(StringComparer.InvariantCultureIgnoreCase)
+             .ToArray();
+
+        var words = GetSearchWords(notes, 6);
+        if (words.Any())
+        {
+            var adminNotes = GetAdminNotesQuery();
+            var shipments = ae.Table;
+
+            foreach (var word in words)
+            {
+                query = query.Where(order => adminNotes.Any(note =>
+                    note.OrderId == order.Id && note.Note.Contains(word))
+                    || shipments.Any(shipment =>
+                    shipment.OrderId == order.Id && shipment.AdminComment.Contains(word)));
+            }
+        }
+
+        if (orderNumbers.Length == 1)
+            query = query.Where(order => order.CustomOrderNumber.Contains(orderNumbers[0]));
+        else if (orderNumbers.Length > 1)
+            query = query.Where(order => orderNumbers.Contains(order.CustomOrderNumber));
+
+        var billingAddresses = GetAddressSearchQuery(billingAddress);
+        if (billingAddresses != null)
+            query = query.Where(order => billingAddresses.Any(address => address.Id == order.BillingAddressId));
+
+        var shippingAddresses = GetAddressSearchQuery(shippingAddress);
+        if (shippingAddresses != null)
+            query = query.Where(order => order.PickupInStore && shippingAddresses.Any(address => address.Id == order.PickupAddressId)
+            || shippingAddresses.Any(address => address.Id == order.ShippingAddressId));
+
+        return query;
+    }
+
+    /// <summary>
+    /// Prepare status items
+    /// </summary>
+    /// <typeparam name="TEnum">Enum type</typeparam>
+    /// <param name="allText">All text</param>
+    /// <returns>A task that represents the asynchronous operation</returns>
+    protected virtual async Task<IList<SelectListItem>> PrepareStatusItemsAsync<TEnum>(string allText)
+        where TEnum : struct, Enum
+    {
+        var items = new List<SelectListItem>
+        {
+            new(allText, "0")
+        };
+
+        foreach (var value in Enum.GetValues<TEnum>())
+        {
+            items.Add(new SelectListItem(
+                await GetEnumNameAsync(value),
+                Convert.ToInt32(value).ToString()));
+        }
+
+        return items;
+    }
+
+    #endregion
+}

@@ -1,0 +1,89 @@
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
+using Microsoft.AspNetCore.Http;
+using Nop.Core;
+using Nop.Core.Domain.Catalog;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Customers;
+using Nop.Core.Domain.Media;
+using Nop.Core.Domain.Messages;
+using Nop.Core.Domain.Orders;
+using Nop.Core.Domain.Payments;
+using Nop.Core.Domain.Seo;
+using Nop.Core.Domain.Shipping;
+using Nop.Core.Domain.Tax;
+using Nop.Services.Attributes;
+using Nop.Services.Common;
+using Nop.Services.Configuration;
+using Nop.Services.Localization;
+using Nop.Services.Orders;
+using Nop.Services.Security;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
+{
+    /// <summary>
+    /// Represents the bulk action model factory
+    /// </summary>
+    public partial class BulkActionModelFactory
+    {
+        #region Utils
+
+        /// <summary>
+        /// Returns the identifiers of the orders (those that require shipping) that have
+        /// at least one shippable order item whose whole quantity is already in shipments.
+        /// Orders and order items are processed in chunks of 1000 identifiers.
+        /// </summary>
+        public async Task<HashSet<int>> getInShipmentsByOrders(IList<Order> orders)
+        {
+
+            var x = new HashSet<int>();
+
+            var q2 = orders.Where(newVar => newVar.ShippingStatus != ShippingStatus.ShippingNotRequired);
+
+            foreach (var a in q2.Select(newVar => newVar.Id).Distinct().Chunk(1000))
+            {
+                var orderIds = a.ToArray();
+                // Expression tree (Queryable) instead of (Enumerable) so the query
+                // is translated to SQL server-side - no sequence materialization.
+                var oItems = from b in _orderItemRepository.Table
+                             join c in _productRepository.Table on b.ProductId equals c.Id
+                             where orderIds.Contains(b.OrderId) && c.IsShipEnabled
+                             select new { id = b.Id, b.OrderId, b.Quantity };
+                var itemList = await oItems.ToListAsync();
+                if (itemList.Count != 0)
+                {
+                    var inShipments = new Dictionary<int, int>();
+                    foreach (var b in itemList.Select(item => item.id).Chunk(1000))
+                    {
+                        var itemIds = b.ToArray();
+                        // Expression tree again: SQL GROUP BY / SUM rather than in-memory grouping.
+                        foreach (var item in await _shipmentItemRepository.Table.Where(shipmentItem => itemIds.Contains(shipmentItem.OrderItemId)).GroupBy(shipmentItem => shipmentItem.OrderItemId).Select(g => new { id = g.Key, total = g.Sum(shipmentItem => shipmentItem.Quantity) }).ToListAsync())
+                        {
+                            inShipments[item.id] = item.total;
+                        }
+                    }
+                    foreach (var item in itemList)
+                    {
+                        if (inShipments.TryGetValue(item.id, out var shipped) && shipped >= item.Quantity)
+                            x.Add(item.OrderId);
+                    }
+                }
+            }
+
+            return x;
+        }
+
+        /// <summary>
+        /// Returns the localized text of the plugin resource with the given key
+        /// </summary>
+        private async Task<string> GetPluginResourceAsync(string key)
+        {
+            return await _localizationService.GetResourceAsync("ResourceKeyPrefix." + key);
+        }
+        #endregion
+    }
+}
