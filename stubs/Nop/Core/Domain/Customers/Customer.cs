@@ -1,0 +1,17 @@
+// Stand-in for nopCommerce (written from the plug-in's calls): customer entity.
+namespace Nop.Core.Domain.Customers;
+
+/// <summary>
+/// A customer (also the admin user).
+/// </summary>
+public partial class Customer : BaseEntity
+{
+    public Guid CustomerGuid { get; set; }
+    public string Username { get; set; }
+    public string Email { get; set; }
+    public string FirstName { get; set; }
+    public string LastName { get; set; }
+    public bool Active { get; set; }
+    public bool Deleted { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
+}

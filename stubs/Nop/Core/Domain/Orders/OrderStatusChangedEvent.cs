@@ -1,0 +1,18 @@
+// Stand-in for nopCommerce (written from the plug-in's calls): order status changed event.
+namespace Nop.Core.Domain.Orders;
+
+/// <summary>
+/// Published after an order's status changed.
+/// </summary>
+public partial class OrderStatusChangedEvent
+{
+    public OrderStatusChangedEvent(Order order, OrderStatus previousOrderStatus)
+    {
+        Order = order;
+        PreviousOrderStatus = previousOrderStatus;
+    }
+
+    public Order Order { get; }
+
+    public OrderStatus PreviousOrderStatus { get; }
+}

@@ -1,0 +1,9 @@
+// Stand-in for nopCommerce (written from the plug-in's calls): vendor entity.
+namespace Nop.Core.Domain.Vendors;
+
+/// <summary>
+/// A vendor (the current vendor is always null in this host).
+/// </summary>
+public partial class Vendor : BaseEntity
+{
+}
