@@ -1,4 +1,4 @@
-using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain.Enums;
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing;
 
@@ -28,14 +28,69 @@ public static class BulkOrderProcessingDefaults
     public static int MaxOrdersPerPdf => 500;
 
     /// <summary>
-    /// Gets the header for skipped order information in the PDF output
+    /// Gets the response header name for skipped order information in the PDF output
     /// </summary>
-    public static string PdfSkippedHeader => "Skipped Orders";
+    public static string PdfSkippedHeader => "X-Skipped-Orders";
 
     /// <summary>
     /// Gets the maximum length of the OutOfStock text
     /// </summary>
     public static int MaxShortageTextLength => 500;
+
+    #region Plugin
+
+    /// <summary>
+    /// Gets the plugin system name (also the plugin folder name)
+    /// </summary>
+    public static string PluginSystemName => "Misc.BulkOrderProcessing";
+
+    /// <summary>
+    /// Gets the prefix of the plugin locale resource keys
+    /// </summary>
+    public static string LocaleKeyPrefix => "MelveVo.BulkOrderProcessing.";
+
+    /// <summary>
+    /// Gets the key group of the order generic attributes
+    /// </summary>
+    public static string OrderEntityName => "Order";
+
+    /// <summary>
+    /// Gets the system name of the permission to process orders
+    /// </summary>
+    public static string Permission => BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS;
+
+    /// <summary>
+    /// Gets the view path of the order card widget
+    /// </summary>
+    public static string OrderCardViewPath => $"~/Plugins/{PluginSystemName}/Views/Admin/OrderCard.cshtml";
+
+    /// <summary>
+    /// Gets the licence server address
+    /// </summary>
+    public static string LicenseServerUrl => "https://licence.bulkorderprocessing.invalid/";
+
+    /// <summary>
+    /// Gets the key of the setting keeping the trial period start; kept outside the plugin settings so uninstall leaves it
+    /// </summary>
+    public static string TrialStartSettingKey => "MelveVo.BulkOrderProcessing.TrialStartedOnUtc";
+
+    /// <summary>
+    /// Gets the length of the trial period in days
+    /// </summary>
+    public static int TrialPeriodDays => 30;
+
+    /// <summary>
+    /// Locale resource keys
+    /// </summary>
+    public static class Locales
+    {
+        public static string ShortagePreorder => "MelveVo.BulkOrderProcessing.Shortage.Preorder";
+        public static string ShortageLine => "MelveVo.BulkOrderProcessing.Shortage.Line";
+        public static string ShortageOutOfStock => "MelveVo.BulkOrderProcessing.Shortage.OutOfStock";
+        public static string ShortageBackorder => "MelveVo.BulkOrderProcessing.Shortage.Backorder";
+    }
+
+    #endregion
 
     #region Refunds
 
@@ -61,7 +116,7 @@ public static class BulkOrderProcessingDefaults
     /// <summary>
     /// Gets the system name of the carrier status order attribute
     /// </summary>
-    public static string CarrierStatusAttribute => "MelveVo.BulkOrderProcessing.CarrierStatus";
+    public const string CarrierStatusAttribute = "MelveVo.BulkOrderProcessing.CarrierStatus";
 
     /// <summary>
     /// Gets the system name of the cvv2Code order attribute
@@ -131,6 +186,11 @@ public static class BulkOrderProcessingDefaults
     public static string AdminNoteAttribute => "MelveVo.BulkOrderProcessing.AdminNote";
 
     /// <summary>
+    /// Gets the adminNote attribute value marking a note written without an author
+    /// </summary>
+    public static string AdminNoteNoAuthorMarker => "MelveVo.BulkOrderProcessing.NoAuthor";
+
+    /// <summary>
     /// Gets the maximum number of admin notes shown per order in the grid
     /// </summary>
     public static int MaxNotesInGrid => 3;
@@ -159,14 +219,14 @@ public static class BulkOrderProcessingDefaults
     #region Orders browser menus
 
     /// <summary>
-    /// Gets the path of the equivalent core page for the payment status menu
+    /// Gets the path of the plugin's payments page for the payment status menu
     /// </summary>
-    public static string PaymentsUrl => "Admin/Order/PaymentStatus";
+    public static string PaymentsUrl => "/Admin/BulkOrderActions/Payments";
 
     /// <summary>
-    /// Gets the path of the equivalent core page for the shipping status menu
+    /// Gets the path of the plugin's shipments page for the shipping status menu
     /// </summary>
-    public static string ShipmentsUrl => "Admin/Order/ShippingStatus";
+    public static string ShipmentsUrl => "/Admin/BulkOrderActions/Shipments";
 
     /// <summary>
     /// Gets the system name of the payment status admin menu
@@ -203,6 +263,61 @@ public static class BulkOrderProcessingDefaults
     /// Gets the maximum stored length of a payment source name.
     /// </summary>
     public static int MaxPaymentSourceLength => 50;
+
+    /// <summary>
+    /// Gets the resource name of the "any" filter item
+    /// </summary>
+    public static string AnyResourceName => "Admin.Common.All";
+
+    /// <summary>
+    /// Gets the payment source filter value prefix followed by the payment source kind
+    /// </summary>
+    public static string PaymentSourceFilterPrefix => "source:";
+
+    /// <summary>
+    /// Gets the payment source and AVS filter value matching the orders without a value
+    /// </summary>
+    public static string PaymentSourceNone => "none";
+
+    /// <summary>
+    /// Gets the AVS filter value matching the orders whose AVS code is on hold
+    /// </summary>
+    public static string FilterToken => "hold";
+
+    /// <summary>
+    /// Gets the AVS filter value prefix followed by the exact AVS code
+    /// </summary>
+    public static string AvsFilterPrefix => "code:";
+
+    /// <summary>
+    /// Gets the verdict filter value matching the orders with no concerns (any good verdict)
+    /// </summary>
+    public const string VerdictNoneValue = "good";
+
+    /// <summary>
+    /// Gets the resource name of the state of a shipment not yet shipped
+    /// </summary>
+    public static string NotYetShippedLocaleResource => "MelveVo.BulkOrderProcessing.Shipments.NotYetShipped";
+
+    /// <summary>
+    /// Gets the resource name of the state of a delivered shipment without a delivery date ({0} = carrier check time)
+    /// </summary>
+    public static string DeliveredUnknownDateLocaleResource => "MelveVo.BulkOrderProcessing.Shipments.DeliveredUnknownDate";
+
+    /// <summary>
+    /// Gets the resource name of the state of a delivered shipment ({0} = delivery date)
+    /// </summary>
+    public static string DeliveredOnDateLocaleResource => "MelveVo.BulkOrderProcessing.Shipments.DeliveredOnDate";
+
+    /// <summary>
+    /// Gets the resource name of the state of a shipped shipment without a ship date
+    /// </summary>
+    public static string ShippedUnknownDateLocaleResource => "MelveVo.BulkOrderProcessing.Shipments.ShippedUnknownDate";
+
+    /// <summary>
+    /// Gets the resource name of the state of a shipped shipment ({0} = ship date)
+    /// </summary>
+    public static string ShippedOnDateLocaleResource => "MelveVo.BulkOrderProcessing.Shipments.ShippedOnDate";
 
     #endregion
 

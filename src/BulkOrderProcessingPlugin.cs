@@ -64,7 +64,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
         }
 
         public override string GetConfigurationPageUrl() =>
-            $"{_webHelper.GetStoreLocation()}Admin/BulkOrderProcessing/Configure";
+            $"{_webHelper.GetStoreLocation()}Admin/BulkOrderProcessingSettings/Configure";
 
         public Task<IList<string>> GetWidgetZonesAsync() =>
             Task.FromResult<IList<string>>(new List<string> { AdminWidgetZones.OrderDetailsBlock });
@@ -127,7 +127,8 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
 
         public override async Task UninstallAsync()
         {
-            await InstallLocaleResources.UnInstallAsync();
+            await InstallLocaleResources.UnInstallAsync("BulkOrderProcessing");
+            await InstallLocaleResources.UnInstallAsync("Plugins.ZENDATRA.BOP.");
             await DeleteTaskAsync(_scheduleTaskService);
 
             try
@@ -149,7 +150,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
             await DeleteObsoleteSettingsAsync(_settingService);
 
             await _genericAttributeRepository.DeleteAsync(
-                x => x.KeyGroup == nameof(Infrastructure.Domain.AvsFraudLog)
+                x => x.KeyGroup == nameof(Nop.Core.Domain.Customers.Customer)
                   && x.Key.StartsWith(BulkOrderProcessingDefaults.AdminPageAttributePrefix));
 
             await base.UninstallAsync();

@@ -4,6 +4,40 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
 {
     public class BulkOrderProcessingSettings : ISettings
     {
+        #region Defaults
+
+        /// <summary>
+        /// AVS codes of a full or address match
+        /// </summary>
+        public static readonly IList<string> DefaultAvsMatchCodes = new List<string> { "Y", "X", "D", "M", "F" };
+
+        /// <summary>
+        /// Names of the order custom values in which payment methods write the payment source
+        /// </summary>
+        public const string DefaultPaymentSourceCustomValueNames = "Payment source";
+
+        /// <summary>
+        /// Names of the order custom values in which payment methods write the AVS result
+        /// </summary>
+        public const string DefaultAvsCustomValueNames = "AVS Result";
+
+        /// <summary>
+        /// Names of the order custom values in which payment methods write the CVV2 result
+        /// </summary>
+        public const string DefaultCvv2CustomValueNames = "CVV2 Result";
+
+        /// <summary>
+        /// Pattern of the AVS code in transaction results and order notes (group 1 is the code), e.g. "AVS Result: Y" or "AVS=Y"
+        /// </summary>
+        public const string DefaultAvsRegex = @"(?i)\bAVS(?:[ _-]?Result)?(?:[ _-]?Code)?\s*[:=]\s*([A-Z])\b";
+
+        /// <summary>
+        /// Pattern of the CVV2 code in transaction results and order notes (group 1 is the code), e.g. "CVV2 Result: M" or "CVV2=M"
+        /// </summary>
+        public const string DefaultCvv2Regex = @"(?i)\b(?:CVV2?|CVC2?)(?:[ _-]?Result)?(?:[ _-]?Code)?\s*[:=]\s*([A-Z])\b";
+
+        #endregion
+
         public bool Enabled { get; set; } = false;
 
         public string AvsMatchCodes { get; set; } = BulkOrderProcessingDefaults.DefaultAvsMatchCodes;

@@ -84,7 +84,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Components
                             var orderCardModel = await _bulkOrderModelFactory.PrepareOrderCardModelAsync(order);
 
                             // can modify settings
-                            orderCardModel.CanEdit = await _permissionService.AuthorizeAsync(OrderProcessingPermissions.ProcessOrders);
+                            orderCardModel.CanEdit = await _permissionService.AuthorizeAsync(Infrastructure.BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS);
                             
                             // extra verification
                             var status = await _testDataPlugin.GetLicenseStatusAsync();
@@ -94,7 +94,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Components
                                 await _workContext.GetCurrentCustomerAsync(),
                                 BulkOrderProcessingDefaults.HideOrderBlockAttribute);
 
-                            return View(Defaults.OrderCardViewPath, orderCardModel);
+                            return View(BulkOrderProcessingDefaults.OrderCardViewPath, orderCardModel);
                         }
                     }
                 }

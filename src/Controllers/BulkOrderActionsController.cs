@@ -76,7 +76,7 @@ public class BulkOrderActionsController : BaseAdminController
 
     private static string View(string viewName)
     {
-        return "~/Plugins/" + BulkOrderProcessingDefaults.SystemName + "/Admin/Views/" + viewName + ".cshtml";
+        return "~/Plugins/" + BulkOrderProcessingDefaults.PluginSystemName + "/Admin/Views/" + viewName + ".cshtml";
     }
 
     [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
@@ -85,7 +85,7 @@ public class BulkOrderActionsController : BaseAdminController
     {
         if (await IsVendorAsync())
             return AccessDeniedView();
-        var searchModel = await _modelFactory.PreparePaymentSearchModelAsync(new BulkPaymentSearchModel());
+        var searchModel = await _modelFactory.PrepareSearchModelAsync(new BulkPaymentSearchModel());
         searchModel.LicenseExpired = await IsLicenseExpiredAsync();
         searchModel.AddressValidationAvailable =
             await GetAddressValidationService().IsAvailableAsync();
@@ -282,7 +282,7 @@ public class BulkOrderActionsController : BaseAdminController
 
         try
         {
-            var model = await _modelFactory.PrepareNotesModelAsync(order);
+            var model = await _modelFactory.PrepareBulkNotesModelAsync(order);
             return PartialView(View("NotesPopup"), model);
         }
         catch (Exception exception)
@@ -386,7 +386,7 @@ public class BulkOrderActionsController : BaseAdminController
         var check = await service.GetCheckAsync(order);
         var model = await _modelFactory.PrepareAddressSuggestionsModelAsync(order, address, check,
             service.GetFingerprint(address));
-        return PartialView(View("ShipmentList"), model);
+        return PartialView(View("AddressSuggestions"), model);
     }
 
     [HttpPost]
@@ -485,7 +485,7 @@ public class BulkOrderActionsController : BaseAdminController
                     fileName = "packing-slips";
                     break;
                 default:
-                    pdf = await _bulkPdfService.PrintOrderInfoAsync(await _modelFactory.PrepareOrderInfoModelsAsync(ordered));
+                    pdf = await _bulkPdfService.PrintOrderInfoAsync(await _modelFactory.PrepareBulkOrderInfoListModelAsync(ordered));
                     fileName = "order-info";
                     break;
             }
@@ -554,7 +554,7 @@ public class BulkOrderActionsController : BaseAdminController
         if (await IsVendorAsync())
             return AccessDeniedView();
         var searchModel =
-            await _modelFactory.PrepareCustomerOrderSearchModelAsync(new BulkCustomerOrderSearchModel(), customerId);
+            await _modelFactory.PrepareBulkCustomerOrderSearchModelAsync(new BulkCustomerOrderSearchModel(), customerId);
         return View(View("CustomerOrderProcessing"), searchModel);
     }
 
@@ -568,7 +568,7 @@ public class BulkOrderActionsController : BaseAdminController
 
         try
         {
-            var model = await _modelFactory.PrepareCustomerOrderListModelAsync(searchModel);
+            var model = await _modelFactory.PrepareOrdersModelAsync(searchModel);
             return Json(model);
         }
         catch (Exception exception)

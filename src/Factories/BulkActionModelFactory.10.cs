@@ -22,7 +22,7 @@ public partial class BulkActionModelFactory
     /// <param name="orders">Orders being processed.</param>
     private async Task PreparePaymentRowContextAsync(PaymentRowContext context, IList<Order> orders)
     {
-        context.Addresses = await GetAddressesAsync(orders
+        context.Addresses = await LoadAddressesByIdAsync(orders
             .Select(order => order.BillingAddressId)
             .Concat(orders.Where(order => order.ShippingAddressId.HasValue).Select(order => order.ShippingAddressId.Value))
             .Concat(orders.Where(order => order.PickupInStore && order.PickupAddressId.HasValue).Select(order => order.PickupAddressId.Value)));

@@ -12,7 +12,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
 /// <summary>
 /// Represents the bulk action model factory implementation.
 /// </summary>
-public partial class BulkActionModelFactory : IBulkActionModelFactory
+public partial class BulkActionModelFactory
 {
     /// <summary>
     /// Prepare bulk customer order search model
@@ -55,7 +55,7 @@ public partial class BulkActionModelFactory : IBulkActionModelFactory
 
             // Try to get billing address from order
             var address = lastOrder > 0
-                ? (await GetAddressesAsync(new[] { lastOrder })).GetValueOrDefault(lastOrder)
+                ? (await LoadAddressesByIdAsync(new[] { lastOrder })).GetValueOrDefault(lastOrder)
                 : null;
 
             if (string.IsNullOrWhiteSpace(searchModel.CustomerName))

@@ -63,7 +63,7 @@ public partial class BulkActionModelFactory
             {
                 Id = note.Id,
                 Text = note.Note,
-                Author = note.Author == nameof(Order.CustomerOrderComment) ? null : note.Author,
+                Author = note.Author == BulkOrderProcessingDefaults.AdminNoteNoAuthorMarker ? null : note.Author,
                 CreatedOn = (await _dateTimeHelper.ConvertToUserTimeAsync(note.CreatedOnUtc, DateTimeKind.Utc))
             };
             model.OrderNotes.Add(noteModel);

@@ -54,16 +54,16 @@ public partial class BulkActionModelFactory
 
         var paymentRowsByOrderId = paymentRows.ToDictionary(row => row.Id);
 
-        var shipmentsByOrderId = await GetShipmentsAsync(orders);
+        var shipmentsByOrderId = await PrepareShipmentInfoModelsAsync(orders);
         var customers = await _customerService.GetCustomersByIdsAsync(orders.Select(order => order.CustomerId).Distinct().ToArray());
         var customersById = customers.ToDictionary(customer => customer.Id);
 
-        var subtotalText = await GetResourceAsync("avProducts");
-        var subTotalDiscountText = await GetResourceAsync("avDiscount");
-        var shippingText = await GetResourceAsync("avShipping");
-        var paymentMethodAdditionalFeeText = await GetResourceAsync("avPaymentMethodAdditionalFee");
-        var taxText = await GetResourceAsync("avTax");
-        var orderDiscountText = await GetResourceAsync("avOrderDiscount");
+        var subtotalText = await GetPluginResourceAsync("avProducts");
+        var subTotalDiscountText = await GetPluginResourceAsync("avDiscount");
+        var shippingText = await GetPluginResourceAsync("avShipping");
+        var paymentMethodAdditionalFeeText = await GetPluginResourceAsync("avPaymentMethodAdditionalFee");
+        var taxText = await GetPluginResourceAsync("avTax");
+        var orderDiscountText = await GetPluginResourceAsync("avOrderDiscount");
         var orderTotalText = await _localizationService.GetResourceAsync("avOrderTotal");
         var refundedAmountText = await _localizationService.GetResourceAsync("avRefund");
 

@@ -31,7 +31,7 @@ public partial class BulkActionModelFactory
 
       var query = _orderRepository.Table.Where(o => !o.Deleted);
       query = FilterByStatuses(query, searchModel.OrderStatusId, searchModel.PaymentStatusId, searchModel.ShippingStatusId);
-      query = await FilterByDateAndStoreAsync(query, searchModel.StartDate, searchModel.EndDate, searchModel.StoreId);
+      query = await FilterOrdersAsync(query, searchModel.StoreId, searchModel.StartDate, searchModel.EndDate);
       query = FilterBySearch(query, searchModel.SearchOrderNumber, searchModel.SearchBillingAddress, searchModel.SearchShippingAddress, searchModel.SearchNotes);
 
       var paymentMethodSystemName = searchModel.PaymentMethodSystemName?.Trim();
@@ -39,31 +39,31 @@ public partial class BulkActionModelFactory
          query = query.Where(o => o.PaymentMethodSystemName == paymentMethodSystemName);
 
       Expression<Func<Order, bool>> sourcePredicate = null;
-      if (paymentSource.Equals("PaymentSource.PayPalAdvancedCreditCard", StringComparison.InvariantCultureIgnoreCase))
+      if (paymentSource.Equals(BulkOrderProcessingDefaults.PaymentSourceNone, StringComparison.InvariantCultureIgnoreCase))
       {
          sourcePredicate = GetPaymentSourcePredicate(null, GetPaymentSourceNames(settings));
       }
-      else if (paymentSource.StartsWith("PaymentSource.Prefix", StringComparison.InvariantCultureIgnoreCase) && paymentSource.Length > "PaymentSource.Prefix".Length)
+      else if (paymentSource.StartsWith(BulkOrderProcessingDefaults.PaymentSourceFilterPrefix, StringComparison.InvariantCultureIgnoreCase) && paymentSource.Length > BulkOrderProcessingDefaults.PaymentSourceFilterPrefix.Length)
       {
-         sourcePredicate = GetPaymentSourcePredicate(paymentSource.Substring("PaymentSource.Prefix".Length).Trim(), GetPaymentSourceNames(settings));
+         sourcePredicate = GetPaymentSourcePredicate(paymentSource.Substring(BulkOrderProcessingDefaults.PaymentSourceFilterPrefix.Length).Trim(), GetPaymentSourceNames(settings));
       }
 
       if (sourcePredicate != null)
          query = query.Where(sourcePredicate);
 
       var avsCodes = GetAvsCodeAttributes();
-      if (avsFilter.Equals("PaymentSource.PayPalAdvancedCreditCard", StringComparison.InvariantCultureIgnoreCase))
+      if (avsFilter.Equals(BulkOrderProcessingDefaults.PaymentSourceNone, StringComparison.InvariantCultureIgnoreCase))
       {
          query = query.Where(o => !avsCodes.Any(a => a.EntityId == o.Id && a.Value != null && a.Value != string.Empty));
       }
-      else if (avsFilter.Equals("AvsFilter.OnHold", StringComparison.InvariantCultureIgnoreCase))
+      else if (avsFilter.Equals(BulkOrderProcessingDefaults.FilterToken, StringComparison.InvariantCultureIgnoreCase))
       {
          var holdCodes = GetHoldCodes(settings).ToArray();
          query = query.Where(o => avsCodes.Any(a => a.EntityId == o.Id && holdCodes.Contains(a.Value)));
       }
-      else if (avsFilter.StartsWith("AvsFilter.Exact", StringComparison.InvariantCultureIgnoreCase) && avsFilter.Length > 5)
+      else if (avsFilter.StartsWith(BulkOrderProcessingDefaults.AvsFilterPrefix, StringComparison.InvariantCultureIgnoreCase) && avsFilter.Length > BulkOrderProcessingDefaults.AvsFilterPrefix.Length)
       {
-         var code = avsFilter.Substring(5).Trim().ToUpperInvariant();
+         var code = avsFilter.Substring(BulkOrderProcessingDefaults.AvsFilterPrefix.Length).Trim().ToUpperInvariant();
          query = query.Where(o => avsCodes.Any(a => a.EntityId == o.Id && a.Value == code));
       }
 
@@ -83,7 +83,7 @@ public partial class BulkActionModelFactory
       foreach (var order in candidates)
          reviews[order.Id] = await ReviewPaymentAsync(order, rowContext, settings);
 
-      var matched = candidates.Where(o => reviews.TryGetValue(o.Id, out var review) && MatchesVerdictFilter(review, verdictFilter)).ToList();
+      var matched = candidates.Where(o => reviews.TryGetValue(o.Id, out var review) && MatchesVerdictFilter(review.Verdict, verdictFilter)).ToList();
       var pageIndex = Math.Max(0, searchModel.Page - 1);
       var pageSize = Math.Max(1, searchModel.PageSize);
       var pagedOrders = new PagedList<Order>(matched.Skip(pageIndex * pageSize).Take(pageSize).ToList(), pageIndex, pageSize, matched.Count);

@@ -74,7 +74,7 @@ public partial class BulkActionModelFactory
         }
 
         searchModel.AvailablePaymentSources.Add(new SelectListItem(
-            await GetLocaleStringAsync(BulkOrderProcessingResources.PaymentSourceNone), BulkOrderProcessingDefaults.PaymentSourceNone));
+            await _localizationService.GetResourceAsync(BulkOrderProcessingResources.PaymentSourceNone), BulkOrderProcessingDefaults.PaymentSourceNone));
 
         await EnsureRecentCodesAsync(settings);
         searchModel.AvailableAvsFilters.Add(new SelectListItem(any, string.Empty));
@@ -82,12 +82,12 @@ public partial class BulkActionModelFactory
         if (holdCodes.Any())
         {
             searchModel.AvailableAvsFilters.Add(new SelectListItem(
-                string.Format(await GetLocaleStringAsync(BulkOrderProcessingResources.AvsFilterHold),
+                string.Format(await _localizationService.GetResourceAsync(BulkOrderProcessingResources.AvsFilterHold),
                     string.Join(", ", holdCodes)),
                 BulkOrderProcessingDefaults.FilterToken));
         }
         searchModel.AvailableAvsFilters.Add(new SelectListItem(
-            await GetLocaleStringAsync(BulkOrderProcessingResources.AvsFilterNone), BulkOrderProcessingDefaults.PaymentSourceNone));
+            await _localizationService.GetResourceAsync(BulkOrderProcessingResources.AvsFilterNone), BulkOrderProcessingDefaults.PaymentSourceNone));
         var codeQuery = from order in _orderRepository.Table
                         join attribute in GetAvsCodeAttributes() on order.Id equals attribute.EntityId
                         where !order.Deleted && attribute.Value != null && attribute.Value != string.Empty
@@ -96,13 +96,13 @@ public partial class BulkActionModelFactory
             .Select(code => code.Trim().ToUpperInvariant()).Distinct();
         foreach (var code in normalized.OrderBy(code => code))
         {
-            var label = await _avsCodeService.DescribeAsync(code, false);
+            var label = await _avsResultService.DescribeAsync(code, false);
             var text = string.IsNullOrEmpty(label) || label == code ? code : $"{code} {label}";
             searchModel.AvailableAvsFilters.Add(new SelectListItem(text, BulkOrderProcessingDefaults.AvsFilterPrefix + code));
         }
         searchModel.AvailableVerdicts.Add(new SelectListItem(any, string.Empty));
         searchModel.AvailableVerdicts.Add(new SelectListItem(
-            await GetLocaleStringAsync(BulkOrderProcessingResources.VerdictNone), BulkOrderProcessingDefaults.VerdictNoneValue));
+            await _localizationService.GetResourceAsync(BulkOrderProcessingResources.VerdictNone), BulkOrderProcessingDefaults.VerdictNoneValue));
         foreach (var verdict in new[]
         {
             PaymentVerdict.GoodAvsAndAddresses,
@@ -113,7 +113,7 @@ public partial class BulkActionModelFactory
         })
         {
             searchModel.AvailableVerdicts.Add(new SelectListItem(
-                await _paymentVerdictService.GetVerdictNameAsync(verdict), ((int)verdict).ToString()));
+                await _reviewRuleService.GetVerdictNameAsync(verdict), ((int)verdict).ToString()));
         }
 
         return searchModel;

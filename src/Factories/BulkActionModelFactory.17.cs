@@ -19,7 +19,7 @@ public partial class BulkActionModelFactory
             .Where(order => !order.Deleted && !order.PickupInStore);
 
         query = FilterByStatuses(query, searchModel.OrderStatusId, searchModel.PaymentStatusId, searchModel.ShippingStatusId);
-        query = await FilterByDateAndStoreAsync(query, searchModel.StartDate, searchModel.EndDate, searchModel.StoreId);
+        query = await FilterOrdersAsync(query, searchModel.StoreId, searchModel.StartDate, searchModel.EndDate);
         query = FilterBySearch(query, searchModel.SearchOrderNumber, searchModel.SearchBillingAddress, searchModel.SearchShippingAddress, searchModel.SearchNotes);
 
         var orders = await query
@@ -28,15 +28,15 @@ public partial class BulkActionModelFactory
             .ToPagedListAsync(searchModel.Page - 1, searchModel.PageSize);
 
         var paymentContext = new PaymentRowContext();
-        await LoadAddressesAsync(orders, paymentContext);
+        await PreparePaymentRowContextAsync(paymentContext, orders);
 
         var stores = await _storeService.GetAllStoresAsync();
         var storeNames = stores.ToDictionary(store => store.Id, store => store.Name);
-        var orderCounts = await GetOrderCountsAsync(orders.Select(order => order.CustomerId));
-        var shipmentsByOrderId = await GetShipmentsAsync(orders);
+        var orderCounts = await GetOrderCountByCustomerIdsAsync(orders.Select(order => order.CustomerId));
+        var shipmentsByOrderId = await PrepareShipmentInfoModelsAsync(orders);
         var ordersWithItemsToAdd = await GetOrdersWithItemsToAddAsync(orders);
-        var noShippingAddressText = await GetResourceAsync("MelveVo.Plugin.Misc.BulkOrderProcessing.BulkOrders.Notes.MoreNotes");
-        var notesByOrderId = await GetNotesAsync(orders);
+        var noShippingAddressText = await _localizationService.GetResourceAsync("Plugins.MelveVo.BulkOrderProcessingOnline.Payment.Shipping.NoAddress");
+        var notesByOrderId = await PrepareCompactNotesAsync(orders);
 
         var addressCheckContext = await PrepareAddressCheckContextAsync(orders);
         var rows = new List<BulkShipmentModel>();
@@ -72,11 +72,11 @@ public partial class BulkActionModelFactory
                 OrderTotal = await _priceFormatter.FormatPriceAsync(order.OrderTotal, true, false),
                 Shipments = shipmentsByOrderId.GetValueOrDefault(order.Id) ?? [],
                 Notes = notes.Notes ?? [],
-                MoreNotes = notes.OtherCount,
+                MoreNotes = notes.HiddenNotesCount,
                 CanAddShipment = ordersWithItemsToAdd.Contains(order.Id),
-                AddressCheckId = addressCheck.CheckId,
-                AddressCheckText = addressCheck.CheckText,
-                AddressCheckMessage = addressCheck.CheckMessage,
+                AddressCheckId = addressCheck.Id,
+                AddressCheckText = addressCheck.Text,
+                AddressCheckMessage = addressCheck.Message,
                 AddressHasSuggestions = addressCheck.HasSuggestions
             });
         }

@@ -41,7 +41,7 @@ public partial class BulkActionModelFactory
     /// <returns>Filtered query</returns>
     protected virtual IQueryable<Order> FilterBySearch(IQueryable<Order> query, string orderNumber, string billingAddress, string shippingAddress, string notes)
     {
-        var orderNumbers = GetSearchWords(orderNumber, f)
+        var orderNumbers = GetSearchWords(orderNumber, MaxSearchWordsCount)
              .Select(number => number.TrimStart('#').Trim())
              .Where(number => number.Length > 0)
              .Distinct(StringComparer.InvariantCultureIgnoreCase)
@@ -51,7 +51,7 @@ public partial class BulkActionModelFactory
         if (words.Any())
         {
             var adminNotes = GetAdminNotesQuery();
-            var shipments = ae.Table;
+            var shipments = _shipmentRepository.Table;
 
             foreach (var word in words)
             {
@@ -77,6 +77,40 @@ public partial class BulkActionModelFactory
             || shippingAddresses.Any(address => address.Id == order.ShippingAddressId));
 
         return query;
+    }
+
+    /// <summary>
+    /// Get the admin notes (order notes marked as written from the bulk pages)
+    /// </summary>
+    /// <returns>Admin notes query</returns>
+    protected virtual IQueryable<OrderNote> GetAdminNotesQuery()
+    {
+        var adminNoteMarks = GetAdminNoteMarks();
+
+        return _orderNoteRepository.Table.Where(note => adminNoteMarks.Any(mark => mark.EntityId == note.Id));
+    }
+
+    /// <summary>
+    /// Get the addresses containing every word of the search text
+    /// </summary>
+    /// <param name="text">Address search text</param>
+    /// <returns>Addresses query; null when there is nothing to search</returns>
+    protected virtual IQueryable<Address> GetAddressSearchQuery(string text)
+    {
+        var words = GetSearchWords(text, 6);
+        if (!words.Any())
+            return null;
+
+        var addresses = _addressRepository.Table;
+        foreach (var word in words)
+        {
+            addresses = addresses.Where(address => address.FirstName.Contains(word) || address.LastName.Contains(word)
+                || address.Company.Contains(word) || address.Address1.Contains(word) || address.Address2.Contains(word)
+                || address.City.Contains(word) || address.ZipPostalCode.Contains(word)
+                || address.Email.Contains(word) || address.PhoneNumber.Contains(word));
+        }
+
+        return addresses;
     }
 
     /// <summary>

@@ -51,16 +51,16 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
             if (context.Available && orders.Any())
             {
                 context.Checks = await service.GetChecksAsync(orders.Select(order => order.Id).ToList());
-                context.ValidText = await LocalizeAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.Valid");
-                context.NotValidText = await LocalizeAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.NotValid");
-                context.NotCheckedText = await LocalizeAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.NotChecked");
-                context.ChangedText = await LocalizeAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.Changed");
+                context.ValidText = await _localizationService.GetResourceAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.Valid");
+                context.NotValidText = await _localizationService.GetResourceAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.NotValid");
+                context.NotCheckedText = await _localizationService.GetResourceAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.NotChecked");
+                context.ChangedText = await _localizationService.GetResourceAsync("Plugins.Misc.BulkOrderProcessing.AddressCheck.Changed");
             }
 
             return context;
         }
 
-        protected virtual (int stateCode, string text, string details, bool hasSuggestions) GetAddressCheckState(
+        protected virtual (int Id, string Text, string Message, bool HasSuggestions) GetAddressCheckState(
             Order order, Address shippingAddress, AddressCheckContext context)
         {
             if (context == null || !context.Available || shippingAddress is null || !context.Checks.TryGetValue(order.Id, out var check))
@@ -119,7 +119,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
             if (DateTime.TryParse(ReadJson(carrierStatus, "CheckedUtc"), CultureInfo.InvariantCulture,
                 DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var checkedUtc))
             {
-                var checkedLocal = await m.ConvertToUserTimeAsync(
+                var checkedLocal = await _dateTimeHelper.ConvertToUserTimeAsync(
                     DateTime.SpecifyKind(checkedUtc, DateTimeKind.Utc),
                     DateTimeKind.Utc);
                 var formattedChecked = string.Format(checkedText,
@@ -136,9 +136,9 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 
         protected virtual async Task<(bool multipleStores, IList<SelectListItem> items)> PrepareStoresAsync()
         {
-            var stores = await al.GetAllStoresAsync();
+            var stores = await _storeService.GetAllStoresAsync();
             var items = new List<SelectListItem>();
-            items.Add(new SelectListItem(await q.GetResourceAsync("Admin.SalesReport.Bestsellers.SearchStore"), "0"));
+            items.Add(new SelectListItem(await _localizationService.GetResourceAsync("Admin.SalesReport.Bestsellers.SearchStore"), "0"));
             items.AddRange(stores.Select(store => new SelectListItem(store.Name, store.Id.ToString())));
             return (stores.Count > 1, items);
         }
@@ -150,7 +150,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 
             try
             {
-                var decrypted = n.DecryptText(value);
+                var decrypted = _encryptionService.DecryptText(value);
                 return string.IsNullOrWhiteSpace(decrypted) ? null : decrypted.Trim();
             }
             catch
@@ -175,8 +175,14 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 
         protected virtual IQueryable<GenericAttribute> GetAvsCodeAttributes()
         {
-            return z.Table
+            return _genericAttributeRepository.Table
                 .Where(item => item.KeyGroup == nameof(Order) && item.StoreId == 0 && item.Key == BulkOrderProcessingDefaults.AvsCodeAttribute);
+        }
+
+        protected virtual IQueryable<GenericAttribute> GetAdminNoteMarks()
+        {
+            return _genericAttributeRepository.Table
+                .Where(item => item.KeyGroup == nameof(OrderNote) && item.StoreId == 0 && item.Key == BulkOrderProcessingDefaults.AdminNoteAttribute);
         }
 
         protected static IList<string> GetAddressLines(Address address, IDictionary<int, string> countryNames,
@@ -209,30 +215,49 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         protected virtual async Task<PaymentRowContext> LoadRowContextAsync(IList<Order> orders, BulkOrderProcessingSettings settings)
         {
             var context = new PaymentRowContext();
-            context.OrderData = await j.GetByOrdersAsync(orders);
+            context.OrderData = await _orderDataService.GetByOrdersAsync(orders);
 
             try
             {
-                await i.EnsureCodesAsync(orders, context.OrderData);
+                await _avsResultService.EnsureCodesAsync(orders, context.OrderData);
             }
             catch (Exception ex)
             {
                 if (settings.showDebugInfo)
-                    await h.LogMessageAsync($"AVS lookup error: {ex}");
+                    await _zendatraLogger.LogMessageAsync($"AVS lookup error: {ex}");
             }
 
             try
             {
-                p.FillLocations(orders, context.OrderData);
+                _ipLocationService.FillLocations(orders, context.OrderData);
             }
             catch (Exception ex)
             {
                 if (settings.showDebugInfo)
-                    await h.LogMessageAsync($"IP lookup error: {ex}");
+                    await _zendatraLogger.LogMessageAsync($"IP lookup error: {ex}");
             }
 
-            await LoadAddressesAsync(orders, context);
+            await PreparePaymentRowContextAsync(context, orders);
             return context;
+        }
+
+        protected virtual async Task EnsureRecentCodesAsync(BulkOrderProcessingSettings settings)
+        {
+            //the AVS codes are looked up only for the orders younger than the recheck age
+            var recentUtc = DateTime.UtcNow.AddDays(-BulkOrderProcessingDefaults.AvsRecheckDays);
+            var orders = await _orderRepository.Table
+                .Where(order => !order.Deleted && order.CreatedOnUtc >= recentUtc)
+                .ToListAsync();
+
+            try
+            {
+                await _avsResultService.EnsureCodesAsync(orders, await _orderDataService.GetByOrdersAsync(orders));
+            }
+            catch (Exception ex)
+            {
+                if (settings.showDebugInfo)
+                    await _zendatraLogger.LogMessageAsync($"AVS lookup error: {ex}");
+            }
         }
 
         protected static Address GetShippingAddress(Order order, PaymentRowContext context)
@@ -257,6 +282,18 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                 : null;
         }
 
+        protected static PaymentReviewAddress GetReviewAddress(Address address, PaymentRowContext context)
+        {
+            return address is null
+                ? null
+                : new PaymentReviewAddress
+                {
+                    CountryCode = GetCountryCode(address, context),
+                    StateCode = GetStateCode(address, context),
+                    City = address.City
+                };
+        }
+
         protected virtual async Task<PaymentReview> ReviewPaymentAsync(Order order, PaymentRowContext context,
             BulkOrderProcessingSettings settings)
         {
@@ -264,7 +301,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
             context.Addresses.TryGetValue(order.BillingAddressId, out var billingAddress);
             var shippingAddress = GetShippingAddress(order, context);
 
-            return await ah.ReviewPaymentAsync(new PaymentReviewData
+            return await _reviewRuleService.ReviewPaymentAsync(new PaymentReviewData
             {
                 AvsCode = orderData?.AvsCode,
                 CaptureFailed = !string.IsNullOrEmpty(orderData?.LastCaptureError) && order.PaymentStatus == PaymentStatus.Authorized,
@@ -278,7 +315,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 
         protected static bool MatchesVerdictFilter(PaymentVerdict verdict, string verdictFilter)
         {
-            if (verdictFilter.Equals("bad", StringComparison.InvariantCultureIgnoreCase))
+            if (verdictFilter.Equals(ReviewGoodValue, StringComparison.InvariantCultureIgnoreCase))
                 return verdict is PaymentVerdict.GoodAvs or PaymentVerdict.GoodAddresses or PaymentVerdict.GoodAvsAndAddresses;
 
             return int.TryParse(verdictFilter, out var filterValue) && (int)verdict == filterValue;

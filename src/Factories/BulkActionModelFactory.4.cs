@@ -36,31 +36,7 @@ public partial class BulkActionModelFactory
     /// <returns>Address suggestions model.</returns>
     public virtual async Task<BulkAddressSuggestionsModel> PrepareAddressSuggestionsModelAsync(Order order, Address address, AddressCheck check, string fingerprint)
     {
-        check ??= new AddressCheck();
-        var model = new BulkAddressSuggestionsModel { OrderId = order?.Id ?? 0, AddressId = address?.Id ?? 0 };
-        var suggestions = _addressSuggestionService.ParseSuggestions(check, fingerprint, false);
-        if (suggestions.Count == 0)
-        {
-            var fresh = await _addressSuggestionService.BuildSuggestionsAsync(address, order, BulkAddressMatchStatus.AddressChanged);
-            suggestions = _addressSuggestionService.ParseSuggestions(_addressSuggestionService.ApplySuggestions(check, fresh), fingerprint, true);
-        }
-
-        foreach (var item in suggestions)
-        {
-            model.Suggestions.Add(new BulkAddressSuggestionModel
-            {
-                Key = item.Key,
-                Label = item.Label,
-                Source = item.Source,
-                Line1 = item.Line1,
-                Line2 = item.Line2,
-                City = item.City,
-                StateProvinceId = item.StateProvinceId,
-                CountryId = item.CountryId,
-                ZipPostalCode = item.ZipPostalCode,
-                Status = item.Status
-            });
-        }
+        var model = await PrepareShippingAddressSuggestionsAsync(order, address, check, fingerprint);
 
         return model;
     }
@@ -72,19 +48,7 @@ public partial class BulkActionModelFactory
     /// <returns>List model.</returns>
     public virtual async Task<BulkPaymentListModel> PreparePaymentListModelAsync(BulkPaymentSearchModel searchModel)
     {
-        var orders = await _orderModelFactory.GetOrdersAsync(
-            await PrepareOrderSearchModelAsync(searchModel),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedOrderStatusIds),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedPaymentStatusIds),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedShippingStatusIds),
-            storeId: searchModel.StoreId);
-
-        var rows = await PreparePaymentRowsAsync(orders, await PreparePaymentRowContextAsync(orders));
-        return new BulkPaymentListModel
-        {
-            Data = rows,
-            Total = orders.TotalCount
-        };
+        return await PrepareBulkPaymentListModelAsync(searchModel);
     }
 
     /// <summary>
@@ -108,8 +72,8 @@ public partial class BulkActionModelFactory
         var noShippingText = await _localizationService.GetResourceAsync("Plugins.MelveVo.BulkOrderProcessingOnline.Payment.Shipping.NoAddress");
         var stores = await _storeService.GetAllStoresAsync();
         var storeNames = stores.ToDictionary(store => store.Id, store => store.Name);
-        var orderCounts = await GetOrderCountsAsync(orders.Select(order => order.CustomerId));
-        var notes = await GetNotesAsync(orders);
+        var orderCounts = await GetOrderCountByCustomerIdsAsync(orders.Select(order => order.CustomerId));
+        var notes = await PrepareCompactNotesAsync(orders);
         var addressChecks = await PrepareAddressCheckContextAsync(orders);
 
         foreach (var order in orders)
@@ -154,10 +118,10 @@ public partial class BulkActionModelFactory
                 CardName = Decrypt(order.CardName),
                 MaskedCardNumber = Decrypt(order.MaskedCreditCardNumber),
                 AvsCode = avsCode,
-                AvsText = await _avsService.DescribeAsync(avsCode, false),
+                AvsText = await _avsResultService.DescribeAsync(avsCode, false),
                 AvsHold = !string.IsNullOrEmpty(avsCode) && holdCodes.Contains(avsCode.ToUpperInvariant()),
                 Cvv2Code = orderData?.Cvv2Code?.Trim(),
-                Cvv2Text = await _avsService.DescribeAsync(orderData?.Cvv2Code, true),
+                Cvv2Text = await _avsResultService.DescribeAsync(orderData?.Cvv2Code, true),
                 TransactionId = order.AuthorizationTransactionId,
                 CanCapture = canCapture,
                 CaptureDisabledReason = captureReason,
@@ -188,8 +152,8 @@ public partial class BulkActionModelFactory
 
             if (notes.TryGetValue(order.Id, out var orderNotes))
             {
-                row.Notes = orderNotes.notes;
-                row.MoreNotes = orderNotes.more;
+                row.Notes = orderNotes.Notes;
+                row.MoreNotes = orderNotes.HiddenNotesCount;
             }
 
             var addressCheck = GetAddressCheckState(order, GetShippingAddress(order, context), addressChecks);
@@ -216,12 +180,12 @@ public partial class BulkActionModelFactory
         var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
         var allText = await _localizationService.GetResourceAsync("Admin.Common.All");
         searchModel.SetGridPageSize(BulkOrderProcessingDefaults.BulkGridPageSize, BulkOrderProcessingDefaults.BulkGridPageSizes);
-        searchModel.MultipleStores = (await PrepareStoresAsync()).MultipleStores;
+        searchModel.MultipleStores = (await PrepareStoresAsync()).multipleStores;
         searchModel.OrdersPerRequest = Math.Clamp(settings.OrdersPerRequest, 1, BulkOrderProcessingDefaults.MaxOrdersPerRequest);
         searchModel.AvailableOrderStatuses = await PrepareStatusItemsAsync<OrderStatus>(allText);
         searchModel.AvailablePaymentStatuses = await PrepareStatusItemsAsync<PaymentStatus>(allText);
         searchModel.AvailableShippingStatuses = await PrepareStatusItemsAsync<ShippingStatus>(allText);
-        searchModel.AvailableVerdicts = Enum.GetValues<PaymentReviewVerdict>()
+        searchModel.AvailableVerdicts = Enum.GetValues<PaymentVerdict>()
             .Select(verdict => new SelectListItem
             {
                 Value = ((int)verdict).ToString(),
@@ -242,19 +206,7 @@ public partial class BulkActionModelFactory
     /// <returns>List model.</returns>
     public virtual async Task<BulkShipmentListModel> PrepareShipmentListModelAsync(BulkShipmentSearchModel searchModel)
     {
-        var orders = await _orderModelFactory.GetOrdersAsync(
-            await PrepareOrderSearchModelAsync(searchModel),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedOrderStatusIds),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedPaymentStatusIds),
-            _jsonHelper.DeserializeFromJson<List<int>>(searchModel.SelectedShippingStatusIds),
-            storeId: searchModel.StoreId);
-
-        var rows = await PrepareOrderInfoModelsAsync(orders);
-        return new BulkShipmentListModel
-        {
-            Data = rows,
-            Total = orders.TotalCount
-        };
+        return await PrepareBulkShipmentListModelAsync(searchModel);
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.BulkOrderProcessing.Helpers;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using Nop.Core;
 using Nop.Core.Domain.Common;
@@ -49,7 +48,7 @@ public partial class BulkActionModelFactory
                 {
                     Id = note.Id,
                     Text = note.Note,
-                    Author = note.Author == HiddenNotesHelper.BULK_COMMENT_MARKER ? null : note.Author,
+                    Author = note.Author == BulkOrderProcessingDefaults.AdminNoteNoAuthorMarker ? null : note.Author,
                     CreatedOn = await _dateTimeHelper.ConvertToUserTimeAsync(note.CreatedOnUtc, DateTimeKind.Utc)
                 });
             }

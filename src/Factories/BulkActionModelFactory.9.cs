@@ -39,7 +39,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
             var deliveredOnDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.DeliveredOnDateLocaleResource);
             var shippedUnknowDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.ShippedUnknownDateLocaleResource);
             var shippedOnDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.ShippedOnDateLocaleResource);
-            var shipmentStatuses = await GetCarrierStatusesAsync(shipments.Select(shipment => shipment.Id).ToList());
+            var shipmentStatuses = await LoadCarrierStatusJsonByShipmentIdAsync(shipments.Select(shipment => shipment.Id).ToList());
             var trackers = new Dictionary<string, IShipmentTracker>(StringComparer.InvariantCultureIgnoreCase);
             foreach (var shipment in shipments.OrderBy(shipment => shipment.CreatedOnUtc).ThenBy(shipment => shipment.Id))
             {
@@ -69,7 +69,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                         var trackerCacheKey = $"{order.PickupInStore} | {order.ShippingRateComputationMethodSystemName}";
                         if (!trackers.TryGetValue(trackerCacheKey, out var tracker))
                         {
-                            tracker = await _shipmentTrackerPluginManager.GetShipmentTrackerAsync(shipment);
+                            tracker = await _shipmentService.GetShipmentTrackerAsync(shipment);
                             trackers[trackerCacheKey] = tracker;
                         }
                         if (tracker is not null)

@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using FluentValidation;
 using FluentValidation.Validators;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
-using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain.Data;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
 using Nop.Core;
@@ -87,7 +86,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         private const int AddressLength = 1000;
         private const string NonePaymentSource = "none";
         private const string PaymentSourcePrefix = "source:";
-        private const string ReviewGoodValue = "good";
+        private const string ReviewGoodValue = BulkOrderProcessingDefaults.VerdictNoneValue;
         private const int MaxPaymentSourceLength = 6;
         private const int MaxSearchWordsCount = 500;
 
@@ -283,6 +282,16 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         }
 
         /// <summary>
+        /// Format a price in the primary store currency
+        /// </summary>
+        /// <param name="price">Price</param>
+        /// <returns>A task that represents the asynchronous operation. The task result contains the formatted price.</returns>
+        protected virtual async Task<string> FormatPriceAsync(decimal price)
+        {
+            return await _priceFormatter.FormatPriceAsync(price, true, false);
+        }
+
+        /// <summary>
         /// Gets the list of automatic AVS hold codes configured for plugin settings.
         /// </summary>
         /// <param name="settings">Plugin settings.</param>
@@ -358,6 +367,20 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                 value = value.Substring(0, separator).Trim();
 
             return value.Length <= BulkOrderProcessingDefaults.MaxPaymentSourceLength ? value : null;
+        }
+
+        /// <summary>
+        /// Gets the payment-source kind of an order from its custom values.
+        /// </summary>
+        /// <param name="customValuesXml">Order custom values XML.</param>
+        /// <param name="names">Ordered list of custom-value names to try (first match wins).</param>
+        /// <param name="kind">The kind token, or null when none is present.</param>
+        /// <returns>True when the order has a payment-source kind.</returns>
+        protected static bool TryGetPaymentSourceKind(string customValuesXml, IList<string> names, out string kind)
+        {
+            kind = GetPaymentSourceKind(GetPaymentSource(customValuesXml, names));
+
+            return kind != null;
         }
 
         /// <summary>
@@ -443,7 +466,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                 return [];
 
             return text
-                .Split(g, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
+                .Split(_listSeparators, StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
                 .Distinct(StringComparer.InvariantCultureIgnoreCase)
                 .Take(maxCount)
                 .ToList();

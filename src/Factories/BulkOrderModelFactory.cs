@@ -105,7 +105,7 @@ public class BulkOrderModelFactory
         }
 
         var data = orderData[order.Id];
-        var fulfillment = await _fulfillmentCheckService.CheckAsync(orders, withLogging: false);
+        var fulfillment = await _fulfillmentCheckService.CheckAsync(orders, detailed: false);
 
         fulfillment.TryGetValue(order.Id, out FulfillmentResult? fulfillmentResult);
 
@@ -141,7 +141,7 @@ public class BulkOrderModelFactory
         var reviewResult = await _reviewRuleService.EvaluateAsync(order, data, fulfillmentResult, billingAddress, shippingAddress, billingCountry?.TwoLetterIsoCode, shippingCountry?.TwoLetterIsoCode, billingStateProvince?.Abbreviation, settings);
 
         var approveState = await _reviewRuleService.GetApproveStateAsync(order, data);
-        var canApprove = approveState.canApprove;
+        var canApprove = approveState.CanAssign;
         var cardModel = new BulkOrderCardModel
         {
             OrderId = order.Id,
@@ -153,7 +153,7 @@ public class BulkOrderModelFactory
             AvsCode = data.AvsCode,
             AvsText = await _avsResultService.DescribeAsync(data.AvsCode),
             AvsHold = reviewResult.AvsHold,
-            AvsSource = data.AvsSource != AvsSource.Payment
+            AvsSource = data.AvsSource != AvsSource.None
                 ? await _localizationService.GetLocalizedEnumAsync(data.AvsSource)
                 : null,
             Cvv2Code = data.Cvv2Code,

@@ -81,7 +81,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure
                 pluginMenuItem.ChildNodes.Add(new AdminMenuItem
                 {
                     Title = await _localizationService.GetResourceAsync("Admin.Misc.BulkOrderProcessing.Configuration"),
-                    Url = "/Admin/BulkOrderProcessing/Configure",
+                    Url = "/Admin/BulkOrderProcessingSettings/Configure",
                     Visible = true,
                     SystemName = "Admin.Misc.BulkOrderProcessing.Configuration",
                     IconClass = "far fa-circle"

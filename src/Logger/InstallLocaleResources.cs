@@ -44,7 +44,7 @@ public class InstallLocaleResources
         {
             var fileName = System.IO.Path.GetFileName(filePath);
 
-            if (!fileName.StartsWith("IS_resources_", StringComparison.InvariantCultureIgnoreCase)
+            if (!fileName.StartsWith("resources_", StringComparison.InvariantCultureIgnoreCase)
                 || fileName.Length < 19)
                 continue;
 

@@ -55,6 +55,7 @@ public class ZENDATRALogger
                 if (fileInfo.Exists && fileInfo.Length > MaxLogSize)
                     fileInfo.Delete(); // clear — fresh start on next write
 
+                Directory.CreateDirectory(fileInfo.DirectoryName!);
                 using var fs = new FileStream(fileInfo.FullName, FileMode.Append, FileAccess.Write, FileShare.Read);
                 using var sw = new StreamWriter(fs);
                 await sw.WriteLineAsync(message);

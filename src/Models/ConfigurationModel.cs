@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using MelveVo.Plugin.Misc.BulkOrderProcessing.PdfExport;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Mvc.ModelBinding;
 

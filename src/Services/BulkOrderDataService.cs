@@ -299,7 +299,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
                 EntityId = orderNote.Id,
                 KeyGroup = nameof(OrderNote),
                 Key = BulkOrderProcessingDefaults.AdminNoteAttribute,
-                Value = string.IsNullOrWhiteSpace(author) ? CommonDefaults.AdminAvatarText : CommonHelper.EnsureMaximumLength(author.Trim(), 400),
+                Value = string.IsNullOrWhiteSpace(author) ? BulkOrderProcessingDefaults.AdminNoteNoAuthorMarker : CommonHelper.EnsureMaximumLength(author.Trim(), 400),
                 StoreId = 0,
                 CreatedOrUpdatedDateUTC = DateTime.UtcNow
             });

@@ -461,7 +461,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
 
                 if ((approveRequested || captureRequested) && !options.IncludeIncomplete)
                 {
-                    var fulfillmentResult = await _fulfillmentCheckService.CheckAsync(new List<Order> { order }, reserveStock: false);
+                    var fulfillmentResult = await _fulfillmentCheckService.CheckAsync(new List<Order> { order }, detailed: false);
                     fulfillmentResult.TryGetValue(order.Id, out var fulfillment);
                     if (fulfillment != null && !fulfillment.CanShip)
                     {
@@ -608,7 +608,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     /// </summary>
     /// <param name="orderId">Order identifier</param>
     /// <returns>Success flag and an error message</returns>
-    public virtual async Task<(bool success, string message)> UnapproveAsync(int orderId)
+    public virtual async Task<(bool Success, string Error)> UnapproveAsync(int orderId)
     {
         var order = await _orderService.GetOrderByIdAsync(orderId);
         if (order == null || order.Deleted)
@@ -744,7 +744,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     /// </summary>
     /// <param name="request">Request</param>
     /// <returns>Success flag, message and shipment identifier</returns>
-    public virtual async Task<(bool success, string message, int shipmentId)> AddShipmentAsync(BulkShipmentRequest request)
+    public virtual async Task<(bool Success, string Error, int ShipmentId)> AddShipmentAsync(BulkShipmentRequest request)
     {
         ArgumentNullException.ThrowIfNull(request);
 
@@ -913,7 +913,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     /// </summary>
     /// <param name="request">Request</param>
     /// <returns>Success flag and an error message</returns>
-    public virtual async Task<(bool success, string message)> SaveNotesAsync(BulkNotesRequest request)
+    public virtual async Task<(bool Success, string Error)> SaveNotesAsync(BulkNotesRequest request)
     {
         ArgumentNullException.ThrowIfNull(request);
 

@@ -235,6 +235,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             {
                 Title = await LocalizeAsync("BulkOrderProcessing.Pdf.OrderInformation"),
                 Printed = await LocalizeAsync("BulkOrderProcessing.Pdf.Printed"),
+                EmptyValue = await LocalizeAsync("BulkOrderProcessing.Pdf.EmptyValue"),
                 OrderNumber = await LocalizeAsync("Order.OrderNumber"),
                 CreatedOn = await LocalizeAsync("Order.OrderDate"),
                 Store = await LocalizeAsync("Order.Store"),
@@ -252,6 +253,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
                 Cvv2 = await LocalizeAsync("Admin.Sales.Order.Payment.Cvv2"),
                 Transaction = await LocalizeAsync("Admin.Sales.Order.Payment.AuthorizationTransID"),
                 LastCaptureError = await LocalizeAsync("Admin.Sales.Order.Payment.LastError"),
+                CaptureNotSupported = await LocalizeAsync("BulkOrderProcessing.Pdf.CaptureNotSupported") + " ",
                 VoidNotSupported = await LocalizeAsync("Admin.Sales.Order.Payment.VoidResult.NotSupported"),
                 Review = await LocalizeAsync("Admin.Sales.Order.Payment.FraudNote"),
                 Ip = await LocalizeAsync("Admin.Sales.Order.Customer.BrowserSystemInfo"),
@@ -345,7 +347,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
         /// </summary>
         /// <param name="orders">Orders</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public virtual async Task<(byte[] Document, IList<string> SkippedOrders)> PrintInvoicesAsync(IList<Order> orders)
+        public virtual async Task<(byte[] BytesArray, IList<string> ErrorMessages)> PrintInvoicesAsync(IList<Order> orders)
         {
             ArgumentNullException.ThrowIfNull(orders);
 
@@ -382,7 +384,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
         /// </summary>
         /// <param name="orders">Orders</param>
         /// <returns>A task that represents the asynchronous operation</returns>
-        public virtual async Task<(byte[] Document, IList<string> SkippedOrders)> PrintPackingSlipsAsync(IList<Order> orders)
+        public virtual async Task<(byte[] BytesArray, IList<string> ErrorMessages)> PrintPackingSlipsAsync(IList<Order> orders)
         {
             ArgumentNullException.ThrowIfNull(orders);
             var language = await GetInvoiceLanguageAsync();

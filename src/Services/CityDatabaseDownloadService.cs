@@ -1,4 +1,5 @@
 using System;
+using System.Formats.Tar;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -80,7 +81,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
             var folder = _fileProvider.GetDirectoryName(destination);
             _fileProvider.CreateDirectory(folder);
 
-            tempZip = _fileProvider.Combine(folder, "city.download.zip");
+            tempZip = _fileProvider.Combine(folder, "city.download.tar.gz");
             tempMmdb = _fileProvider.Combine(folder, "city.download.mmdb");
 
             var httpClient = _httpClientFactory.CreateClient(NopHttpDefaults.DefaultHttpClient);
@@ -98,19 +99,22 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
                 await stream.CopyToAsync(fileStream);
             }
 
-            using (var archive = ZipFile.OpenRead(tempZip))
+            await using (var archive = new TarReader(new GZipStream(File.OpenRead(tempZip), CompressionMode.Decompress)))
             {
-                var entry = archive.Entries.FirstOrDefault(item =>
+                TarEntry entry;
+                while ((entry = await archive.GetNextEntryAsync()) != null)
                 {
-                    var name = item.FullName.Replace('\\', '/');
+                    var name = entry.Name.Replace('\\', '/');
                     name = name[(name.LastIndexOf('/') + 1)..];
-                    return name.Equals(BulkOrderProcessingDefaults.CityDatabaseFileName, StringComparison.OrdinalIgnoreCase);
-                });
+                    if (entry.EntryType is TarEntryType.RegularFile or TarEntryType.V7RegularFile
+                        && name.Equals(BulkOrderProcessingDefaults.CityDatabaseFileName, StringComparison.OrdinalIgnoreCase))
+                        break;
+                }
 
                 if (entry == null)
                     throw new Exception($"Database file '{BulkOrderProcessingDefaults.CityDatabaseFileName}' was not found in downloaded archive.");
 
-                entry.ExtractToFile(tempMmdb, true);
+                await entry.ExtractToFileAsync(tempMmdb, true);
             }
 
             using (var reader = new DatabaseReader(tempMmdb, FileAccessMode.Memory))

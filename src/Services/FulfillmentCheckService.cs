@@ -160,7 +160,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
         line.Short = quantity;
         line.Reason = fullDemand
             ? StockShortReason.Backorder
-            : quantity == line.ToShip ? StockShortReason.OutOfStock : StockShortReason.InsufficientStock;
+            : quantity == line.ToShip ? StockShortReason.OutOfStock : StockShortReason.InsufficientQuantity;
     }
 
     /// <summary>

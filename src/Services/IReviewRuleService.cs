@@ -40,14 +40,14 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
         /// an existing approval or a completed fully-paid review, and for paid orders the full-approval
         /// gate: no backorder, and the payment review verdict bottoms out at Bad
         /// </summary>
-        /// <returns>The approval state (disabled flag) and the tooltip reason</returns>
-        Task<(bool Disabled, string Reason)> GetApproveStateAsync(Order order, BulkOrderData orderData);
+        /// <returns>True when the order may be approved, and the tooltip reason when it may not</returns>
+        Task<(bool CanAssign, string Message)> GetApproveStateAsync(Order order, BulkOrderData orderData);
         
         /// <summary>
         /// Check whether an order may be captured
         /// </summary>
-        /// <returns>The capture state and the reason</returns>
-        Task<(bool Disabled, string Reason)> GetCaptureStateAsync(Order order, bool supportCapture);
+        /// <returns>True when the order may be captured, and the reason when it may not</returns>
+        Task<(bool CanCapture, string Message)> GetCaptureStateAsync(Order order, bool supportCapture);
 
         /// <summary>
         /// Run the payment review for an order, the single source of truth for the payment verdicts

@@ -290,7 +290,7 @@ public class IpLocationService : IIpLocationService
     /// Never throws.
     /// </summary>
     /// <returns>Flag and date.</returns>
-    public virtual (bool Exists, DateTime? LastModifiedUtc) GetCityDatabaseFile()
+    public virtual (bool dbIsValid, DateTime? updateTime) GetCityDatabaseFile()
     {
         try
         {
@@ -304,5 +304,5 @@ public class IpLocationService : IIpLocationService
         }
     }
 
-    internal static void ResetCheckForTests() => Interlocked.Exchange(ref _lastCheckTicks, 0);
+    internal static void ResetReader() => Interlocked.Exchange(ref _lastCheckTicks, 0);
 }

@@ -43,7 +43,7 @@ public class ReviewRuleService : IReviewRuleService
     /// <returns>Localized resource</returns>
     private async Task<string> GetResourceAsync(string key, params object[] args)
     {
-        var format = await _localizationService.GetResourceAsync(Defaults.LocaleKeyPrefix + key);
+        var format = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.LocaleKeyPrefix + key);
 
         return args.Any() ? string.Format(format, args) : format;
     }
@@ -306,9 +306,9 @@ public class ReviewRuleService : IReviewRuleService
         {
             review.Verdict = (avsMatch, addressesValid) switch
             {
-                (true, true) => PaymentVerdict.Good,
-                (_, true) => PaymentVerdict.Percent75,
-                _ => PaymentVerdict.Percent50
+                (true, true) => PaymentVerdict.GoodAvsAndAddresses,
+                (_, true) => PaymentVerdict.GoodAddresses,
+                _ => PaymentVerdict.GoodAvs
             };
 
             review.Text = await GetVerdictNameAsync(review.Verdict);
