@@ -46,12 +46,4 @@ public partial class MigrationManager
     {
         Run(assembly, runner => runner.MigrateUp());
     }
-
-    /// <summary>
-    /// Reverts the assembly's applied migrations (plug-in uninstall).
-    /// </summary>
-    public void ApplyDownMigrations(Assembly assembly)
-    {
-        Run(assembly, runner => runner.MigrateDown(0));
-    }
 }
