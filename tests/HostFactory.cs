@@ -18,16 +18,9 @@ public class HostFactory : WebApplicationFactory<Program>
 
     public static string GeoLiteDatabase => Path.Combine(RepositoryRoot, "data", "GeoLite2-City.mmdb");
 
-    private static string RepositoryRoot
-    {
-        get
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "BulkOrderProcessing.sln")))
-                dir = dir.Parent;
-            return dir?.FullName ?? AppContext.BaseDirectory;
-        }
-    }
+    private static string RepositoryRoot => Path.GetFullPath(Path.Combine(SourceFolder(), ".."));
+
+    private static string SourceFolder([System.Runtime.CompilerServices.CallerFilePath] string path = null) => Path.GetDirectoryName(path);
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
