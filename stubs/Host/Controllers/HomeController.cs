@@ -90,6 +90,9 @@ public class HomeController : BaseAdminController
     {
         var rootMenuItem = new AdminMenuItem { SystemName = "Home", Title = "Administration", Url = "Admin", Visible = true };
         rootMenuItem.ChildNodes.Add(new AdminMenuItem { SystemName = "Dashboard", Title = "Dashboard", Url = "Admin", Visible = true });
+        var salesMenuItem = new AdminMenuItem { SystemName = "Sales", Title = "Sales", Visible = true };
+        salesMenuItem.ChildNodes.Add(new AdminMenuItem { SystemName = "Orders", Title = "Orders", Url = "Admin", Visible = true });
+        rootMenuItem.ChildNodes.Add(salesMenuItem);
         await _eventPublisher.PublishAsync(new AdminMenuCreatedEvent(rootMenuItem));
 
         var systemWarnings = new SystemWarningCreatedEvent();
