@@ -187,7 +187,7 @@ public partial class PdfService : IPdfService
         }
 
         Write(stream, _pdfSettings.LetterPageSizeEnabled, GetFont(language), language?.Rtl == true ? PdfWriter.RUN_DIRECTION_RTL : PdfWriter.RUN_DIRECTION_LTR,
-            [$"{await T("Order.OrderNumber")} {order.CustomOrderNumber}", $"{await T("Order.OrderDate")} {order.CreatedOnUtc:yyyy-MM-dd HH:mm} UTC"],
+            [string.Format(await T("Order.OrderNumber"), order.CustomOrderNumber), $"{await T("Order.OrderDate")} {order.CreatedOnUtc:yyyy-MM-dd HH:mm} UTC"],
             addresses,
             [await T("PDFInvoice.ProductName"), await T("PDFInvoice.SKU"), await T("PDFInvoice.ProductPrice"), await T("PDFInvoice.ProductQuantity"), await T("PDFInvoice.ProductTotal")],
             rows,
@@ -220,7 +220,7 @@ public partial class PdfService : IPdfService
         lines.Add($"{await T("Order.ShippingMethod")}: {order.ShippingMethod}");
 
         Write(stream, _pdfSettings.LetterPageSizeEnabled, GetFont(language), language?.Rtl == true ? PdfWriter.RUN_DIRECTION_RTL : PdfWriter.RUN_DIRECTION_LTR,
-            [$"{await T("Order.OrderNumber")} {order.CustomOrderNumber}", $"{await T("PDFInvoice.Shipments.Shipment")} #{shipment.Id}"],
+            [string.Format(await T("Order.OrderNumber"), order.CustomOrderNumber), $"{await T("PDFInvoice.Shipments.Shipment")} #{shipment.Id}"],
             [(await T("Order.ShippingAddress"), lines)],
             [await T("PDFInvoice.ProductName"), await T("PDFInvoice.SKU"), await T("PDFInvoice.ProductQuantity")],
             rows,
