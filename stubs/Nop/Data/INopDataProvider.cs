@@ -10,11 +10,6 @@ namespace Nop.Data;
 public partial interface INopDataProvider
 {
     /// <summary>
-    /// Creates the tables of the entity types that do not exist yet.
-    /// </summary>
-    void CreateTables(IEnumerable<Type> entityTypes);
-
-    /// <summary>
     /// Gets the entity table as a query.
     /// </summary>
     IQueryable<TEntity> GetTable<TEntity>() where TEntity : BaseEntity;

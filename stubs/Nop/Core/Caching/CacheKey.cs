@@ -8,8 +8,5 @@ public partial class CacheKey
 {
     public CacheKey(string key)
     {
-        Key = key;
     }
-
-    public string Key { get; }
 }

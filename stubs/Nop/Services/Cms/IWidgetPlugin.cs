@@ -8,8 +8,6 @@ namespace Nop.Services.Cms;
 /// </summary>
 public partial interface IWidgetPlugin : IPlugin
 {
-    bool HideInWidgetList { get; }
-
     Task<IList<string>> GetWidgetZonesAsync();
 
     Type GetWidgetViewComponent(string widgetZone);

@@ -8,8 +8,6 @@ public partial interface IPaymentService
 {
     Task<ProcessPaymentResult> ProcessPaymentAsync(ProcessPaymentRequest processPaymentRequest);
 
-    Task<ProcessPaymentResult> ProcessRecurringPaymentAsync(ProcessPaymentRequest processPaymentRequest);
-
     Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest);
 
     Task<VoidPaymentResult> VoidAsync(VoidPaymentRequest voidPaymentRequest);

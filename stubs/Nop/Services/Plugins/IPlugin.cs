@@ -7,12 +7,4 @@ namespace Nop.Services.Plugins;
 public partial interface IPlugin
 {
     PluginDescriptor PluginDescriptor { get; set; }
-
-    string GetConfigurationPageUrl();
-
-    Task InstallAsync();
-
-    Task UninstallAsync();
-
-    Task UpdateAsync(string currentVersion, string targetVersion);
 }

@@ -8,11 +8,5 @@ public partial class OrderStatusChangedEvent
 {
     public OrderStatusChangedEvent(Order order, OrderStatus previousOrderStatus)
     {
-        Order = order;
-        PreviousOrderStatus = previousOrderStatus;
     }
-
-    public Order Order { get; }
-
-    public OrderStatus PreviousOrderStatus { get; }
 }

@@ -8,10 +8,7 @@ public partial class ShipmentCreatedEvent
 {
     public ShipmentCreatedEvent(Shipment shipment)
     {
-        Shipment = shipment;
     }
-
-    public Shipment Shipment { get; }
 }
 
 /// <summary>
@@ -21,8 +18,5 @@ public partial class ShipmentTrackingNumberSetEvent
 {
     public ShipmentTrackingNumberSetEvent(Shipment shipment)
     {
-        Shipment = shipment;
     }
-
-    public Shipment Shipment { get; }
 }
