@@ -289,7 +289,7 @@ public class CheckoutController : Controller
             BillingAddressId = billingAddress.Id,
             ShippingAddressId = shippingAddress?.Id,
             PickupInStore = model.PickupInStore,
-            OrderStatus = paymentResult.NewPaymentStatus == PaymentStatus.Paid ? OrderStatus.Processing : OrderStatus.Pending,
+            OrderStatus = paymentResult.NewPaymentStatus is PaymentStatus.Paid or PaymentStatus.Authorized ? OrderStatus.Processing : OrderStatus.Pending,
             ShippingStatus = shippingRequired ? ShippingStatus.NotYetShipped : ShippingStatus.ShippingNotRequired,
             PaymentStatus = paymentResult.NewPaymentStatus,
             PaidDateUtc = paymentResult.NewPaymentStatus == PaymentStatus.Paid ? DateTime.UtcNow : null,
