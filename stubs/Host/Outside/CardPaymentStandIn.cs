@@ -1,13 +1,15 @@
-// Stand-in for a card payment gateway: a payment method that authorizes at checkout (returning the AVS/CVV2 codes given with the request), captures and voids.
+// Stand-in for a card payment gateway: a payment method that authorizes at checkout (returning the AVS/CVV2 codes given with the request), captures (declining the declined test card) and voids.
 using Nop.Core.Domain.Payments;
 using Nop.Services.Payments;
 using Nop.Services.Plugins;
+using Nop.Services.Security;
 
 namespace HostApp.Outside;
 
 /// <summary>
 /// A card payment method. <see cref="ProcessPaymentAsync"/> authorizes and answers the AVS and CVV2 result codes found in the
-/// request's custom values (<see cref="AvsResultKey"/>, <see cref="Cvv2ResultKey"/>); capture and void always succeed.
+/// request's custom values (<see cref="AvsResultKey"/>, <see cref="Cvv2ResultKey"/>); capture is declined for the declined test card
+/// (<see cref="DeclinedCardLastDigits"/>), otherwise capture and void succeed.
 /// </summary>
 public class CardPaymentStandIn : BasePlugin, IPaymentMethod
 {
@@ -28,12 +30,24 @@ public class CardPaymentStandIn : BasePlugin, IPaymentMethod
     /// </summary>
     public const string Cvv2ResultKey = "CVV2 result";
 
+    /// <summary>
+    /// Gets the last digits of the conventional declined test card (4000 0000 0000 0002): authorized, but its capture is declined
+    /// </summary>
+    public const string DeclinedCardLastDigits = "0002";
+
+    #endregion
+
+    #region Fields
+
+    private readonly IEncryptionService _encryptionService;
+
     #endregion
 
     #region Ctor
 
-    public CardPaymentStandIn()
+    public CardPaymentStandIn(IEncryptionService encryptionService)
     {
+        _encryptionService = encryptionService;
         PluginDescriptor = CreateDescriptor();
     }
 
@@ -89,6 +103,14 @@ public class CardPaymentStandIn : BasePlugin, IPaymentMethod
 
     public Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest)
     {
+        var maskedCardNumber = _encryptionService.DecryptText(capturePaymentRequest?.Order?.MaskedCreditCardNumber);
+        if (maskedCardNumber?.EndsWith(DeclinedCardLastDigits, StringComparison.Ordinal) == true)
+        {
+            var declined = new CapturePaymentResult();
+            declined.Errors.Add("The card was declined.");
+            return Task.FromResult(declined);
+        }
+
         var result = new CapturePaymentResult
         {
             NewPaymentStatus = PaymentStatus.Paid,
