@@ -9,7 +9,7 @@ namespace Nop.Core;
 
 /// <summary>
 /// The current user is the customer with the configured admin e-mail (Host:AdminEmail), else the first administrator;
-/// there is no vendor; the working language is the first published language.
+/// the vendor is the current customer's vendor (VendorId); the working language is the first published language.
 /// </summary>
 public partial class WorkContext : IWorkContext
 {
@@ -20,6 +20,7 @@ public partial class WorkContext : IWorkContext
     private readonly IRepository<CustomerCustomerRoleMapping> _customerRoleMappingRepository;
     private readonly IRepository<CustomerRole> _customerRoleRepository;
     private readonly IRepository<Language> _languageRepository;
+    private readonly IRepository<Vendor> _vendorRepository;
     private Customer _cachedCustomer;
     private Language _cachedLanguage;
 
@@ -31,13 +32,15 @@ public partial class WorkContext : IWorkContext
         IRepository<Customer> customerRepository,
         IRepository<CustomerCustomerRoleMapping> customerRoleMappingRepository,
         IRepository<CustomerRole> customerRoleRepository,
-        IRepository<Language> languageRepository)
+        IRepository<Language> languageRepository,
+        IRepository<Vendor> vendorRepository)
     {
         _configuration = configuration;
         _customerRepository = customerRepository;
         _customerRoleMappingRepository = customerRoleMappingRepository;
         _customerRoleRepository = customerRoleRepository;
         _languageRepository = languageRepository;
+        _vendorRepository = vendorRepository;
     }
 
     #endregion
@@ -65,9 +68,11 @@ public partial class WorkContext : IWorkContext
         return _cachedCustomer;
     }
 
-    public Task<Vendor> GetCurrentVendorAsync()
+    public async Task<Vendor> GetCurrentVendorAsync()
     {
-        return Task.FromResult<Vendor>(null);
+        var customer = await GetCurrentCustomerAsync();
+
+        return customer?.VendorId > 0 ? await _vendorRepository.GetByIdAsync(customer.VendorId) : null;
     }
 
     public async Task<Language> GetWorkingLanguageAsync()

@@ -11,6 +11,7 @@ public partial class Customer : BaseEntity
     public string Email { get; set; }
     public string FirstName { get; set; }
     public string LastName { get; set; }
+    public int VendorId { get; set; }
     public bool Active { get; set; }
     public bool Deleted { get; set; }
     public DateTime CreatedOnUtc { get; set; }

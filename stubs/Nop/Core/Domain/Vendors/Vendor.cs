@@ -2,7 +2,7 @@
 namespace Nop.Core.Domain.Vendors;
 
 /// <summary>
-/// A vendor (the current vendor is always null in this host).
+/// A vendor (the current vendor is the one of the current customer's VendorId).
 /// </summary>
 public partial class Vendor : BaseEntity
 {
