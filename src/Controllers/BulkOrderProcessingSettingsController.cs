@@ -9,7 +9,6 @@ using Nop.Services.Messages;
 using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework;
-using Nop.Web.Framework.Controllers;
 using Nop.Web.Framework.Mvc.Filters;
 using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;

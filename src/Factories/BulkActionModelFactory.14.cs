@@ -16,15 +16,11 @@ using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
-using Nop.Services.Media;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Plugins;
 using Nop.Services.Security;
-using Nop.Services.Seo;
 using Nop.Services.Shipping;
-using Nop.Services.Shipping.Date;
-using Nop.Services.Tax;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
 

@@ -12,7 +12,6 @@ using Nop.Services.Orders;
 using Nop.Services.Plugins;
 using Nop.Services.Security;
 using Nop.Services.Shipping;
-using Nop.Web.Framework.Factories;
 using Nop.Web.Framework.Models.Extensions;
 using System.Linq.Expressions;
 

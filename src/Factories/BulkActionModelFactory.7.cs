@@ -12,7 +12,6 @@ using Nop.Services.Localization;
 using Nop.Services.Orders;
 using Nop.Services.Security;
 using Nop.Services.Stores;
-using Nop.Web.Framework.Factories;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 {
