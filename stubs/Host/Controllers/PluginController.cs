@@ -1,4 +1,4 @@
-// Stand-in for the nopCommerce admin plug-in list: uninstalls (and installs again) the bulk order processing plug-in.
+// Stand-in for the nopCommerce admin plug-in list: uninstalls the bulk order processing plug-in.
 using HostApp.Infrastructure;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Messages;
@@ -7,7 +7,7 @@ using Nop.Web.Areas.Admin.Controllers;
 namespace HostApp.Controllers;
 
 /// <summary>
-/// POST /Admin/Plugin/Uninstall, POST /Admin/Plugin/Install
+/// POST /Admin/Plugin/Uninstall
 /// </summary>
 public class PluginController : BaseAdminController
 {
@@ -39,20 +39,6 @@ public class PluginController : BaseAdminController
         {
             await HostPlugins.UninstallAsync(HttpContext.RequestServices);
             _notificationService.SuccessNotification("The plug-in has been uninstalled.");
-        }
-
-        return Redirect(Url.Content("~/Admin"));
-    }
-
-    [HttpPost]
-    public async Task<IActionResult> Install()
-    {
-        if (_hostPlugins.BulkOrderProcessing.Installed)
-            _notificationService.ErrorNotification("The plug-in is already installed.");
-        else
-        {
-            await HostPlugins.InstallAsync(HttpContext.RequestServices);
-            _notificationService.SuccessNotification("The plug-in has been installed.");
         }
 
         return Redirect(Url.Content("~/Admin"));

@@ -119,7 +119,7 @@ public class HostPlugins
     /// <summary>
     /// Installs the plug-in: its migrations, its permissions, then InstallAsync; keeps the installed version
     /// </summary>
-    public static async Task InstallAsync(IServiceProvider services)
+    private static async Task InstallAsync(IServiceProvider services)
     {
         var descriptor = services.GetRequiredService<HostPlugins>().BulkOrderProcessing;
 
