@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing
 {
@@ -9,16 +8,13 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
     public static class MatchCodeSettingConverter
     {
         /// <summary>
-        /// Gets the setting value of a code list: trimmed upper case codes, without blanks and repeats, joined by commas
+        /// Gets the setting value of a code list: the codes joined by commas
         /// </summary>
         /// <param name="codes">AVS codes</param>
         /// <returns>Setting value</returns>
         public static string GetString(IEnumerable<string> codes)
         {
-            return string.Join(",", (codes ?? Enumerable.Empty<string>())
-                .Where(code => !string.IsNullOrWhiteSpace(code))
-                .Select(code => code.Trim().ToUpperInvariant())
-                .Distinct());
+            return string.Join(",", codes);
         }
     }
 }

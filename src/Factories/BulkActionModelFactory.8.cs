@@ -76,43 +76,20 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         /// <summary>
         /// Returns the identifiers of the orders (those that require shipping) that have
         /// at least one shippable order item whose quantity is not yet wholly in shipments.
-        /// Orders and order items are processed in chunks of 1000 identifiers.
         /// </summary>
         public async Task<HashSet<int>> GetOrdersWithItemsToAddAsync(IList<Order> orders)
         {
             var result = new HashSet<int>();
 
-            foreach (var chunk in orders
-                         .Where(order => order.ShippingStatus != ShippingStatus.ShippingNotRequired)
-                         .Select(order => order.Id)
-                         .Distinct()
-                         .Chunk(1000))
+            foreach (var order in orders.Where(order => order.ShippingStatus != ShippingStatus.ShippingNotRequired))
             {
-                var orderIds = chunk.ToArray();
-                var items = await (from orderItem in _orderItemRepository.Table
-                                   join product in _productRepository.Table on orderItem.ProductId equals product.Id
-                                   where orderIds.Contains(orderItem.OrderId) && product.IsShipEnabled
-                                   select new { orderItem.Id, orderItem.OrderId, orderItem.Quantity })
-                    .ToListAsync();
-
-                var inShipments = new Dictionary<int, int>();
-                foreach (var itemChunk in items.Select(item => item.Id).Chunk(1000))
+                foreach (var orderItem in await _orderService.GetOrderItemsAsync(order.Id, isShipEnabled: true))
                 {
-                    var itemIds = itemChunk.ToArray();
-                    var totals = await _shipmentItemRepository.Table
-                        .Where(shipmentItem => itemIds.Contains(shipmentItem.OrderItemId))
-                        .GroupBy(shipmentItem => shipmentItem.OrderItemId)
-                        .Select(group => new { OrderItemId = group.Key, Quantity = group.Sum(shipmentItem => shipmentItem.Quantity) })
-                        .ToListAsync();
-
-                    foreach (var total in totals)
-                        inShipments[total.OrderItemId] = total.Quantity;
-                }
-
-                foreach (var item in items)
-                {
-                    if (inShipments.GetValueOrDefault(item.Id) < item.Quantity)
-                        result.Add(item.OrderId);
+                    if (await _orderService.GetTotalNumberOfItemsCanBeAddedToShipmentAsync(orderItem) > 0)
+                    {
+                        result.Add(order.Id);
+                        break;
+                    }
                 }
             }
 

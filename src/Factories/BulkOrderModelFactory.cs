@@ -157,7 +157,7 @@ public class BulkOrderModelFactory
                 ? await _localizationService.GetLocalizedEnumAsync(data.AvsSource)
                 : null,
             Cvv2Code = data.Cvv2Code,
-            Cvv2Text = await _avsResultService.DescribeAsync(data.Cvv2Code, cvv: true),
+            Cvv2Text = await _avsResultService.DescribeAsync(data.Cvv2Code, isCvv: true),
             Reasons = reviewResult.Reasons.Select(reason => new BulkOrderReasonModel
             {
                 Text = reason.Text,

@@ -125,7 +125,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
             }
 
             File.Move(tempMmdb, destination, true);
-            IpLocationService.ResetReader();
+            IpLocationService.ResetCheckForTests();
             _lastError = null;
             Interlocked.Exchange(ref _lastErrorTicks, 0);
             return true;

@@ -30,10 +30,10 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
         Task EnsureCodesAsync(IList<Order> orders, IDictionary<int, BulkOrderData> orderData);
 
         /// <summary>
-        /// Human readable description of an AVS (or, with cvv, a CVV2) code for the order note
+        /// Human readable description of an AVS (or, with isCvv, a CVV2) code for the order note
         /// </summary>
         /// <returns>A task that represents the asynchronous operation</returns>
-        Task<string> DescribeAsync(string code, bool cvv = false);
+        Task<string> DescribeAsync(string code, bool isCvv = false);
 
         /// <summary>
         /// Check whether a (possibly multi character) AVS code hits the configured hold list

@@ -304,5 +304,5 @@ public class IpLocationService : IIpLocationService
         }
     }
 
-    internal static void ResetReader() => Interlocked.Exchange(ref _lastCheckTicks, 0);
+    internal static void ResetCheckForTests() => Interlocked.Exchange(ref _lastCheckTicks, 0);
 }
