@@ -1,5 +1,6 @@
 // Stand-in for the nopCommerce storefront's order placement: POST /checkout places an order from posted JSON (payment, insert, OrderPlacedEvent).
 using Microsoft.AspNetCore.Mvc;
+using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
@@ -7,10 +8,8 @@ using Nop.Core.Domain.Directory;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
-using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
 using Nop.Core.Events;
-using Nop.Core.Domain.Localization;
 using Nop.Data;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
@@ -34,12 +33,12 @@ public class CheckoutController : Controller
     private readonly IRepository<Customer> _customerRepository;
     private readonly IRepository<CustomerCustomerRoleMapping> _customerRoleMappingRepository;
     private readonly IRepository<CustomerRole> _customerRoleRepository;
-    private readonly IRepository<Language> _languageRepository;
     private readonly IRepository<Order> _orderRepository;
     private readonly IRepository<OrderItem> _orderItemRepository;
     private readonly IRepository<Product> _productRepository;
     private readonly IRepository<StateProvince> _stateProvinceRepository;
-    private readonly IRepository<Store> _storeRepository;
+    private readonly IStoreContext _storeContext;
+    private readonly IWorkContext _workContext;
 
     #endregion
 
@@ -54,12 +53,12 @@ public class CheckoutController : Controller
         IRepository<Customer> customerRepository,
         IRepository<CustomerCustomerRoleMapping> customerRoleMappingRepository,
         IRepository<CustomerRole> customerRoleRepository,
-        IRepository<Language> languageRepository,
         IRepository<Order> orderRepository,
         IRepository<OrderItem> orderItemRepository,
         IRepository<Product> productRepository,
         IRepository<StateProvince> stateProvinceRepository,
-        IRepository<Store> storeRepository)
+        IStoreContext storeContext,
+        IWorkContext workContext)
     {
         _encryptionService = encryptionService;
         _eventPublisher = eventPublisher;
@@ -70,12 +69,12 @@ public class CheckoutController : Controller
         _customerRepository = customerRepository;
         _customerRoleMappingRepository = customerRoleMappingRepository;
         _customerRoleRepository = customerRoleRepository;
-        _languageRepository = languageRepository;
         _orderRepository = orderRepository;
         _orderItemRepository = orderItemRepository;
         _productRepository = productRepository;
         _stateProvinceRepository = stateProvinceRepository;
-        _storeRepository = storeRepository;
+        _storeContext = storeContext;
+        _workContext = workContext;
     }
 
     #endregion
@@ -83,7 +82,7 @@ public class CheckoutController : Controller
     #region Utilities
 
     /// <summary>
-    /// Builds the address (country by ISO code, state by abbreviation within it); adds to errors what cannot be found
+    /// Builds the address (country by ISO code, state by abbreviation or name within it); adds to errors what cannot be found
     /// </summary>
     private async Task<Address> PrepareAddressAsync(CheckoutAddress model, string kind, IList<string> errors)
     {
@@ -141,12 +140,9 @@ public class CheckoutController : Controller
 
         var customer = new Customer
         {
-            CustomerGuid = Guid.NewGuid(),
             Email = email,
-            Username = email,
             FirstName = model.BillingAddress?.FirstName,
             LastName = model.BillingAddress?.LastName,
-            Active = true,
             CreatedOnUtc = DateTime.UtcNow
         };
         await _customerRepository.InsertAsync(customer);
@@ -160,28 +156,12 @@ public class CheckoutController : Controller
     }
 
     /// <summary>
-    /// Finds the item's product by id or SKU; a SKU not yet in the catalog is added as a product
+    /// Finds the item's product by SKU; a SKU not yet in the catalog is added as a product
     /// </summary>
-    private async Task<Product> GetOrCreateProductAsync(CheckoutItem item, IList<string> errors)
+    private async Task<Product> GetOrCreateProductAsync(CheckoutItem item)
     {
-        if (item.ProductId is > 0)
-        {
-            var product = await _productRepository.GetByIdAsync(item.ProductId.Value, includeDeleted: false);
-            if (product == null)
-                errors.Add($"Product {item.ProductId} not found.");
-            return product;
-        }
-
-        var sku = item.Sku?.Trim();
-        if (string.IsNullOrEmpty(sku) && string.IsNullOrWhiteSpace(item.Name))
-        {
-            errors.Add("An item needs a productId, a sku or a name.");
-            return null;
-        }
-
-        var found = !string.IsNullOrEmpty(sku)
-            ? await _productRepository.Table.Where(p => !p.Deleted && p.Sku == sku).FirstOrDefaultAsync()
-            : await _productRepository.Table.Where(p => !p.Deleted && p.Name == item.Name.Trim()).FirstOrDefaultAsync();
+        var sku = item.Sku.Trim();
+        var found = await _productRepository.Table.Where(p => !p.Deleted && p.Sku == sku).FirstOrDefaultAsync();
         if (found != null)
             return found;
 
@@ -215,23 +195,18 @@ public class CheckoutController : Controller
             errors.Add("A billing address is required.");
         if (model.Items == null || model.Items.Count == 0)
             errors.Add("At least one item is required.");
-        if (model.Items?.Any(item => item.Quantity <= 0 || item.Price < decimal.Zero) == true)
-            errors.Add("Item quantities must be positive and prices not negative.");
+        if (model.Items?.Any(item => string.IsNullOrWhiteSpace(item.Sku) || item.Quantity <= 0 || item.Price < decimal.Zero) == true)
+            errors.Add("Every item needs a sku, a positive quantity and a price that is not negative.");
         if (errors.Any())
             return BadRequest(new { errors });
 
-        var store = model.StoreId is > 0
-            ? await _storeRepository.GetByIdAsync(model.StoreId.Value)
-            : await _storeRepository.Table.OrderBy(s => s.DisplayOrder).ThenBy(s => s.Id).FirstOrDefaultAsync();
-        if (store == null)
-            return BadRequest(new { errors = new[] { "Store not found." } });
-
+        var store = await _storeContext.GetCurrentStoreAsync();
         var products = new List<(CheckoutItem Item, Product Product)>();
         foreach (var item in model.Items)
-            products.Add((item, await GetOrCreateProductAsync(item, errors)));
+            products.Add((item, await GetOrCreateProductAsync(item)));
 
         var billingAddress = await PrepareAddressAsync(model.BillingAddress, "Billing", errors);
-        var shippingRequired = !model.PickupInStore && products.Any(p => p.Product?.IsShipEnabled == true);
+        var shippingRequired = !model.PickupInStore && products.Any(p => p.Product.IsShipEnabled);
         var shippingAddress = shippingRequired
             ? await PrepareAddressAsync(model.ShippingAddress ?? model.BillingAddress, "Shipping", errors)
             : null;
@@ -271,7 +246,7 @@ public class CheckoutController : Controller
         if (shippingAddress != null)
             await _addressRepository.InsertAsync(shippingAddress);
 
-        var language = await _languageRepository.Table.Where(l => l.Published).OrderBy(l => l.DisplayOrder).FirstOrDefaultAsync();
+        var language = await _workContext.GetWorkingLanguageAsync();
         var customValuesXml = new CustomValues();
         customValuesXml.AddRange(customValues.Select(pair => new CustomValue
         {
@@ -314,7 +289,6 @@ public class CheckoutController : Controller
             ShippingMethod = shippingRequired ? model.ShippingMethod ?? "Ground" : null,
             ShippingRateComputationMethodSystemName = shippingRequired ? "Shipping.FixedByWeightByTotal" : null,
             CustomValuesXml = customValuesXml.SerializeToXml(),
-            CustomerOrderComment = model.CustomerOrderComment,
             CreatedOnUtc = DateTime.UtcNow
         };
         await _orderRepository.InsertAsync(order);
@@ -323,7 +297,6 @@ public class CheckoutController : Controller
 
         await _orderItemRepository.InsertAsync(products.Select(p => new OrderItem
         {
-            OrderItemGuid = Guid.NewGuid(),
             OrderId = order.Id,
             ProductId = p.Product.Id,
             Quantity = p.Item.Quantity,
@@ -359,14 +332,12 @@ public class CheckoutController : Controller
     {
         public string CustomerEmail { get; set; }
         public string CustomerIp { get; set; }
-        public int? StoreId { get; set; }
         public CheckoutAddress BillingAddress { get; set; }
         public CheckoutAddress ShippingAddress { get; set; }
         public bool PickupInStore { get; set; }
         public string ShippingMethod { get; set; }
         public decimal OrderShipping { get; set; }
         public decimal OrderTax { get; set; }
-        public string CustomerOrderComment { get; set; }
         public List<CheckoutItem> Items { get; set; }
         public string PaymentMethodSystemName { get; set; }
         public string CardType { get; set; }
@@ -394,7 +365,6 @@ public class CheckoutController : Controller
 
     public class CheckoutItem
     {
-        public int? ProductId { get; set; }
         public string Sku { get; set; }
         public string Name { get; set; }
         public bool? IsShipEnabled { get; set; }

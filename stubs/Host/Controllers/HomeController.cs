@@ -5,7 +5,6 @@ using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
 using Nop.Core.Domain.Orders;
-using Nop.Core.Domain.Stores;
 using Nop.Core.Events;
 using Nop.Data;
 using Nop.Services.Messages;
@@ -27,7 +26,7 @@ public class HomeController : BaseAdminController
     private readonly IEventPublisher _eventPublisher;
     private readonly IPermissionService _permissionService;
     private readonly IRepository<Order> _orderRepository;
-    private readonly IRepository<Store> _storeRepository;
+    private readonly IStoreContext _storeContext;
     private readonly IWorkContext _workContext;
     private readonly HostPlugins _hostPlugins;
 
@@ -38,14 +37,14 @@ public class HomeController : BaseAdminController
     public HomeController(IEventPublisher eventPublisher,
         IPermissionService permissionService,
         IRepository<Order> orderRepository,
-        IRepository<Store> storeRepository,
+        IStoreContext storeContext,
         IWorkContext workContext,
         HostPlugins hostPlugins)
     {
         _eventPublisher = eventPublisher;
         _permissionService = permissionService;
         _orderRepository = orderRepository;
-        _storeRepository = storeRepository;
+        _storeContext = storeContext;
         _workContext = workContext;
         _hostPlugins = hostPlugins;
     }
@@ -101,7 +100,7 @@ public class HomeController : BaseAdminController
         var descriptor = _hostPlugins.BulkOrderProcessing;
         var model = new HostAdminHomeModel
         {
-            StoreName = _storeRepository.Table.OrderBy(store => store.DisplayOrder).Select(store => store.Name).FirstOrDefault(),
+            StoreName = (await _storeContext.GetCurrentStoreAsync())?.Name,
             CustomerEmail = (await _workContext.GetCurrentCustomerAsync())?.Email,
             Menu = await PrepareMenuNodeAsync(rootMenuItem),
             SystemWarnings = systemWarnings.SystemWarnings.ToList(),
@@ -113,16 +112,7 @@ public class HomeController : BaseAdminController
                 ? HttpContext.RequestServices.GetRequiredService<BulkOrderProcessingPlugin>().GetConfigurationPageUrl()
                 : null,
             LatestOrders = (await _orderRepository.Table.Where(order => !order.Deleted).OrderByDescending(order => order.Id).Take(20).ToListAsync())
-                .Select(order => new HostOrderRow
-                {
-                    Id = order.Id,
-                    CustomOrderNumber = order.CustomOrderNumber,
-                    OrderStatus = order.OrderStatus.ToString(),
-                    PaymentStatus = order.PaymentStatus.ToString(),
-                    ShippingStatus = order.ShippingStatus.ToString(),
-                    OrderTotal = order.OrderTotal,
-                    CreatedOnUtc = order.CreatedOnUtc
-                }).ToList()
+                .Select(HostOrderRow.From).ToList()
         };
 
         return View("~/Views/HostAdmin/Index.cshtml", model);

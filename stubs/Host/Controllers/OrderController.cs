@@ -3,11 +3,10 @@ using HostApp.Models;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Cms;
-using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Directory;
 using Nop.Data;
 using Nop.Services.Cms;
+using Nop.Services.Common;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Web.Areas.Admin.Controllers;
@@ -23,35 +22,29 @@ public class OrderController : BaseAdminController
 {
     #region Fields
 
+    private readonly IAddressService _addressService;
     private readonly IEnumerable<IWidgetPlugin> _widgetPlugins;
     private readonly IOrderService _orderService;
-    private readonly IRepository<Address> _addressRepository;
-    private readonly IRepository<Country> _countryRepository;
     private readonly IRepository<Customer> _customerRepository;
     private readonly IRepository<Product> _productRepository;
-    private readonly IRepository<StateProvince> _stateProvinceRepository;
     private readonly WidgetSettings _widgetSettings;
 
     #endregion
 
     #region Ctor
 
-    public OrderController(IEnumerable<IWidgetPlugin> widgetPlugins,
+    public OrderController(IAddressService addressService,
+        IEnumerable<IWidgetPlugin> widgetPlugins,
         IOrderService orderService,
-        IRepository<Address> addressRepository,
-        IRepository<Country> countryRepository,
         IRepository<Customer> customerRepository,
         IRepository<Product> productRepository,
-        IRepository<StateProvince> stateProvinceRepository,
         WidgetSettings widgetSettings)
     {
+        _addressService = addressService;
         _widgetPlugins = widgetPlugins;
         _orderService = orderService;
-        _addressRepository = addressRepository;
-        _countryRepository = countryRepository;
         _customerRepository = customerRepository;
         _productRepository = productRepository;
-        _stateProvinceRepository = stateProvinceRepository;
         _widgetSettings = widgetSettings;
     }
 
@@ -61,18 +54,14 @@ public class OrderController : BaseAdminController
 
     private async Task<string> FormatAddressAsync(int? addressId)
     {
-        var address = await _addressRepository.GetByIdAsync(addressId);
+        var address = await _addressService.GetAddressByIdAsync(addressId ?? 0);
         if (address == null)
             return null;
 
-        var country = await _countryRepository.GetByIdAsync(address.CountryId);
-        var state = await _stateProvinceRepository.GetByIdAsync(address.StateProvinceId);
-
         return string.Join(", ", new[]
         {
-            $"{address.FirstName} {address.LastName}".Trim(), address.Company, address.Address1, address.Address2, address.City,
-            string.Join(" ", new[] { state?.Abbreviation, address.ZipPostalCode }.Where(part => !string.IsNullOrWhiteSpace(part))),
-            country?.Name, address.Email, address.PhoneNumber
+            $"{address.FirstName} {address.LastName}".Trim(), address.Company, (await _addressService.FormatAddressAsync(address)).Address,
+            address.Email, address.PhoneNumber
         }.Where(part => !string.IsNullOrWhiteSpace(part)));
     }
 
@@ -109,16 +98,7 @@ public class OrderController : BaseAdminController
         var items = await _orderService.GetOrderItemsAsync(order.Id);
         var model = new HostOrderEditModel
         {
-            Order = new HostOrderRow
-            {
-                Id = order.Id,
-                CustomOrderNumber = order.CustomOrderNumber,
-                OrderStatus = order.OrderStatus.ToString(),
-                PaymentStatus = order.PaymentStatus.ToString(),
-                ShippingStatus = order.ShippingStatus.ToString(),
-                OrderTotal = order.OrderTotal,
-                CreatedOnUtc = order.CreatedOnUtc
-            },
+            Order = HostOrderRow.From(order),
             CustomerEmail = customer?.Email,
             PaymentMethodSystemName = order.PaymentMethodSystemName,
             CustomerIp = order.CustomerIp,

@@ -1,6 +1,5 @@
 // Stand-in for the nopCommerce host program: start-up work (engine, database, seed, permissions, plug-in installation) and the request pipeline.
 using HostApp.Outside;
-using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using Nop.Core.Infrastructure;
 using Nop.Data.Mapping;
 using Nop.Services.Configuration;
@@ -91,10 +90,7 @@ public static class HostApplicationExtensions
     /// </summary>
     public static void UseHostPipeline(this WebApplication app)
     {
-        foreach (var startup in typeof(BulkOrderProcessingPlugin).Assembly.GetTypes()
-                     .Where(type => type.IsClass && !type.IsAbstract && typeof(INopStartup).IsAssignableFrom(type))
-                     .Select(type => (INopStartup)Activator.CreateInstance(type))
-                     .OrderBy(startup => startup.Order))
+        foreach (var startup in HostServiceCollectionExtensions.GetPluginStartups())
             startup.Configure(app);
 
         app.UseRouting();

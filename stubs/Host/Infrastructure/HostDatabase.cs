@@ -51,13 +51,11 @@ public static class HostDatabase
     #region Methods
 
     /// <summary>
-    /// Gets the store's URL: Host:StoreUrl, else the first URL the host listens on
+    /// Gets the store's URL: the first URL the host listens on
     /// </summary>
     public static string GetStoreUrl(IConfiguration configuration)
     {
-        var url = configuration["Host:StoreUrl"];
-        if (string.IsNullOrWhiteSpace(url))
-            url = configuration["urls"]?.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).FirstOrDefault();
+        var url = configuration["urls"]?.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).FirstOrDefault();
         if (string.IsNullOrWhiteSpace(url))
             url = "http://127.0.0.1:5080/";
 
@@ -105,14 +103,11 @@ public static class HostDatabase
 
         var admin = new Customer
         {
-            CustomerGuid = Guid.NewGuid(),
             Email = configuration["Host:AdminEmail"] ?? "admin@yourstore.com",
             FirstName = "John",
             LastName = "Smith",
-            Active = true,
             CreatedOnUtc = DateTime.UtcNow
         };
-        admin.Username = admin.Email;
         await services.GetRequiredService<IRepository<Customer>>().InsertAsync(admin);
         await services.GetRequiredService<IRepository<CustomerCustomerRoleMapping>>().InsertAsync(roles
             .Where(role => role.SystemName != NopCustomerDefaults.GuestsRoleName)

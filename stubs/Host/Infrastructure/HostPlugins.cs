@@ -29,29 +29,14 @@ public class HostPlugins
     /// </summary>
     public PluginDescriptor BulkOrderProcessing { get; }
 
-    /// <summary>
-    /// Gets the folder the plug-in is deployed to
-    /// </summary>
-    public static string PluginFolder =>
-        Path.Combine(AppContext.BaseDirectory, "Plugins", BulkOrderProcessingDefaults.PluginSystemName);
-
     #endregion
 
     #region Utilities
 
     private static string GetVersionSettingKey(PluginDescriptor descriptor) => $"Host.InstalledPlugins.{descriptor.SystemName}.Version";
 
-    private static bool IsNewer(string version, string than) =>
-        Version.TryParse(version, out var left) && Version.TryParse(than, out var right)
-            ? left > right
-            : string.CompareOrdinal(version, than) > 0;
-
-    private static async Task ApplyMigrationsAsync(IServiceProvider services)
-    {
-        var migrationManager = new MigrationManager(services.GetRequiredService<IConfiguration>());
-        migrationManager.ApplyUpMigrations(typeof(BulkOrderProcessingPlugin).Assembly);
-        await Task.CompletedTask;
-    }
+    private static void ApplyMigrations(IServiceProvider services) =>
+        new MigrationManager(services.GetRequiredService<IConfiguration>()).ApplyUpMigrations(typeof(BulkOrderProcessingPlugin).Assembly);
 
     #endregion
 
@@ -60,26 +45,9 @@ public class HostPlugins
     /// <summary>
     /// Reads the plug-in's descriptor from Plugins/Misc.BulkOrderProcessing/plugin.json in the output folder
     /// </summary>
-    public static PluginDescriptor ReadBulkOrderProcessingDescriptor()
-    {
-        var file = Path.Combine(PluginFolder, "plugin.json");
-        if (!File.Exists(file))
-            throw new FileNotFoundException("The plug-in's plugin.json was not deployed to the host output.", file);
-
-        using var json = JsonDocument.Parse(File.ReadAllText(file));
-        string Read(string name) => json.RootElement.EnumerateObject()
-            .FirstOrDefault(property => property.Name.Equals(name, StringComparison.OrdinalIgnoreCase)).Value is { ValueKind: JsonValueKind.String } value
-            ? value.GetString()
-            : null;
-
-        return new PluginDescriptor
-        {
-            SystemName = Read("SystemName") ?? BulkOrderProcessingDefaults.PluginSystemName,
-            FriendlyName = Read("FriendlyName"),
-            Group = Read("Group"),
-            Version = Read("Version")
-        };
-    }
+    public static PluginDescriptor ReadBulkOrderProcessingDescriptor() =>
+        JsonSerializer.Deserialize<PluginDescriptor>(File.ReadAllText(
+            Path.Combine(AppContext.BaseDirectory, "Plugins", BulkOrderProcessingDefaults.PluginSystemName, "plugin.json")));
 
     /// <summary>
     /// Installs the plug-in on first start (migrations, then InstallAsync); on a start whose plugin.json version is newer than the
@@ -98,10 +66,10 @@ public class HostPlugins
         }
 
         descriptor.Installed = true;
-        if (!IsNewer(descriptor.Version, installedVersion))
+        if (Version.Parse(descriptor.Version) <= Version.Parse(installedVersion))
             return;
 
-        await ApplyMigrationsAsync(services);
+        ApplyMigrations(services);
         await services.GetRequiredService<BulkOrderProcessingPlugin>().UpdateAsync(installedVersion, descriptor.Version);
         await settingService.SetSettingAsync(GetVersionSettingKey(descriptor), descriptor.Version);
     }
@@ -117,14 +85,13 @@ public class HostPlugins
     }
 
     /// <summary>
-    /// Installs the plug-in: its migrations, its permissions, then InstallAsync; keeps the installed version
+    /// Installs the plug-in (its permissions are provisioned at start): its migrations, then InstallAsync; keeps the installed version
     /// </summary>
     private static async Task InstallAsync(IServiceProvider services)
     {
         var descriptor = services.GetRequiredService<HostPlugins>().BulkOrderProcessing;
 
-        await ApplyMigrationsAsync(services);
-        await ProvisionPermissionsAsync(services);
+        ApplyMigrations(services);
         await services.GetRequiredService<BulkOrderProcessingPlugin>().InstallAsync();
         await services.GetRequiredService<ISettingService>().SetSettingAsync(GetVersionSettingKey(descriptor), descriptor.Version);
         descriptor.Installed = true;

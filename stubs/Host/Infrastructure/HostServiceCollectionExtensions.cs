@@ -28,18 +28,6 @@ public static class HostServiceCollectionExtensions
 {
     #region Utilities
 
-    private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
-    {
-        try
-        {
-            return assembly.GetTypes();
-        }
-        catch (ReflectionTypeLoadException exception)
-        {
-            return exception.Types.Where(type => type != null);
-        }
-    }
-
     private static bool IsConcrete(Type type) => type.IsClass && !type.IsAbstract && !type.IsGenericTypeDefinition;
 
     /// <summary>
@@ -47,21 +35,10 @@ public static class HostServiceCollectionExtensions
     /// </summary>
     private static IEnumerable<(Type Service, Type Implementation)> GetServicePairs(Assembly assembly)
     {
-        foreach (var service in GetLoadableTypes(assembly).Where(type => type.IsInterface && type.IsPublic && type.Name.StartsWith('I')))
+        foreach (var service in assembly.GetTypes().Where(type => type.IsInterface && type.IsPublic && !type.IsGenericTypeDefinition && type.Name.StartsWith('I')))
         {
-            var name = service.Name[1..];
-            var implementation = assembly.GetType($"{service.Namespace}.{name}");
-            if (implementation == null || !implementation.IsClass || implementation.IsAbstract)
-                continue;
-
-            if (service.IsGenericTypeDefinition)
-            {
-                if (implementation.IsGenericTypeDefinition
-                    && implementation.GetGenericArguments().Length == service.GetGenericArguments().Length
-                    && implementation.GetInterfaces().Any(type => type.IsGenericType && type.GetGenericTypeDefinition() == service))
-                    yield return (service, implementation);
-            }
-            else if (!implementation.IsGenericTypeDefinition && service.IsAssignableFrom(implementation))
+            var implementation = assembly.GetType($"{service.Namespace}.{service.Name[1..]}");
+            if (implementation is { IsAbstract: false } && service.IsAssignableFrom(implementation))
                 yield return (service, implementation);
         }
     }
@@ -69,6 +46,15 @@ public static class HostServiceCollectionExtensions
     #endregion
 
     #region Methods
+
+    /// <summary>
+    /// The plug-in's startups, by Order
+    /// </summary>
+    public static IEnumerable<INopStartup> GetPluginStartups() =>
+        typeof(BulkOrderProcessingPlugin).Assembly.GetTypes()
+            .Where(type => IsConcrete(type) && typeof(INopStartup).IsAssignableFrom(type))
+            .Select(type => (INopStartup)Activator.CreateInstance(type))
+            .OrderBy(startup => startup.Order);
 
     /// <summary>
     /// Adds the host's services, the plug-in's startups (by Order), its consumers and permission configs, and MVC with its controllers and views
@@ -87,7 +73,7 @@ public static class HostServiceCollectionExtensions
         services.AddScoped(typeof(IRepository<>), typeof(EntityRepository<>));
 
         //settings
-        foreach (var settingsType in new[] { nopAssembly, pluginAssembly, hostAssembly }.SelectMany(GetLoadableTypes)
+        foreach (var settingsType in new[] { nopAssembly, pluginAssembly }.SelectMany(assembly => assembly.GetTypes())
                      .Where(type => IsConcrete(type) && typeof(ISettings).IsAssignableFrom(type)))
             services.AddScoped(settingsType, provider =>
                 provider.GetRequiredService<ISettingService>().LoadSettingAsync(settingsType).GetAwaiter().GetResult());
@@ -114,7 +100,7 @@ public static class HostServiceCollectionExtensions
         services.AddScoped<IPaymentMethod, CardPaymentStandIn>();
 
         //consumers and permission configs of the plug-in and of the host
-        foreach (var type in new[] { pluginAssembly, hostAssembly }.SelectMany(GetLoadableTypes).Where(IsConcrete))
+        foreach (var type in new[] { pluginAssembly, hostAssembly }.SelectMany(assembly => assembly.GetTypes()).Where(IsConcrete))
         {
             foreach (var consumer in type.GetInterfaces().Where(item => item.IsGenericType && item.GetGenericTypeDefinition() == typeof(IConsumer<>)))
                 services.AddScoped(consumer, type);
@@ -137,10 +123,7 @@ public static class HostServiceCollectionExtensions
             .AddJsonOptions(options => options.JsonSerializerOptions.PropertyNamingPolicy = null);
 
         //the plug-in's startups, by Order (so its registrations replace the host's)
-        foreach (var startup in GetLoadableTypes(pluginAssembly)
-                     .Where(type => IsConcrete(type) && typeof(INopStartup).IsAssignableFrom(type))
-                     .Select(type => (INopStartup)Activator.CreateInstance(type))
-                     .OrderBy(startup => startup.Order))
+        foreach (var startup in GetPluginStartups())
             startup.ConfigureServices(services, configuration);
 
         return services;

@@ -1,4 +1,5 @@
 // Stand-in for the nopCommerce admin pages' models (host pages: admin home, order edit).
+using Nop.Core.Domain.Orders;
 using Nop.Services.Messages;
 using Nop.Web.Areas.Admin.Models.Common;
 using Nop.Web.Areas.Admin.Models.Orders;
@@ -45,6 +46,17 @@ public class HostOrderRow
     public string ShippingStatus { get; set; }
     public decimal OrderTotal { get; set; }
     public DateTime CreatedOnUtc { get; set; }
+
+    public static HostOrderRow From(Order order) => new()
+    {
+        Id = order.Id,
+        CustomOrderNumber = order.CustomOrderNumber,
+        OrderStatus = order.OrderStatus.ToString(),
+        PaymentStatus = order.PaymentStatus.ToString(),
+        ShippingStatus = order.ShippingStatus.ToString(),
+        OrderTotal = order.OrderTotal,
+        CreatedOnUtc = order.CreatedOnUtc
+    };
 }
 
 /// <summary>

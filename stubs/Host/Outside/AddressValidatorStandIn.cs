@@ -21,8 +21,6 @@ public partial class AddressValidatorStandIn : AbstractValidator<AddressModel>
 {
     #region Fields
 
-    private static readonly JsonSerializerOptions _jsonOptions = new() { DefaultIgnoreCondition = JsonIgnoreCondition.Never };
-
     private static readonly Dictionary<string, (Regex Shape, Func<string, string> Normalize)> _postalCodes = new()
     {
         ["US"] = (UsZipRegex(), zip =>
@@ -134,6 +132,13 @@ public partial class AddressValidatorStandIn : AbstractValidator<AddressModel>
         if (problems.Any())
             return NotValid($"The address is not valid: {string.Join("; ", problems)}.");
 
+        if (!postalCodeChecked)
+            return new AddressCheckResult
+            {
+                Result = "NotChecked",
+                Message = $"Addresses in {country.Name} are not checked: postal-code rules are known for US, CA and GB only."
+            };
+
         var suggestion = new AddressCheckSuggestion
         {
             Address1 = Clean(address.Address1),
@@ -151,13 +156,6 @@ public partial class AddressValidatorStandIn : AbstractValidator<AddressModel>
                 string.Join(" ", new[] { suggestion.StateAbbreviation, suggestion.ZipPostalCode }.Where(part => !string.IsNullOrEmpty(part))),
                 suggestion.CountryCode
             }.Where(part => !string.IsNullOrEmpty(part)));
-
-        if (!postalCodeChecked)
-            return new AddressCheckResult
-            {
-                Result = "NotChecked",
-                Message = $"Addresses in {country.Name} are not checked: postal-code rules are known for US, CA and GB only."
-            };
 
         var unchanged = suggestion.Address1 == (address.Address1 ?? string.Empty).Trim()
             && suggestion.Address2 == (address.Address2 ?? string.Empty).Trim()
@@ -181,7 +179,7 @@ public partial class AddressValidatorStandIn : AbstractValidator<AddressModel>
         if (httpContext?.Items.TryGetValue(AddressValidationPlugin.RequestItemKey, out var request) == true && request as string == "true")
         {
             var check = await CheckAsync(context.InstanceToValidate);
-            httpContext.Items[AddressValidationPlugin.ResponseItemKey] = JsonSerializer.Serialize(check, _jsonOptions);
+            httpContext.Items[AddressValidationPlugin.ResponseItemKey] = JsonSerializer.Serialize(check);
         }
 
         return result;

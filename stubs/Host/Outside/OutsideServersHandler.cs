@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.WebUtilities;
+using Nop.Services.Directory;
 
 namespace HostApp.Outside;
 
@@ -34,43 +35,18 @@ public class OutsideServersHandler : HttpMessageHandler
 
     #region Utilities
 
-    /// <summary>
-    /// Gets the full path of the City database file the host settings name (relative paths are taken from the output folder)
-    /// </summary>
-    public static string GetCityDatabasePath(IConfiguration configuration)
-    {
-        var path = configuration["Host:GeoLiteCityDatabase"];
-        if (string.IsNullOrWhiteSpace(path))
-            return null;
-
-        return Path.IsPathRooted(path) ? path : Path.Combine(AppContext.BaseDirectory, path);
-    }
-
     private static HttpResponseMessage Answer(HttpRequestMessage request, HttpStatusCode status, HttpContent content = null) =>
         new(status) { RequestMessage = request, Content = content ?? new StringContent(string.Empty) };
 
     private HttpResponseMessage AnswerMaxMind(HttpRequestMessage request)
     {
-        var query = QueryHelpers.ParseQuery(request.RequestUri.Query);
-        var edition = query.TryGetValue("edition_id", out var editionValue) ? editionValue.ToString() : null;
-        var suffix = query.TryGetValue("suffix", out var suffixValue) ? suffixValue.ToString() : "tar.gz";
-        var file = GetCityDatabasePath(_configuration);
+        var edition = QueryHelpers.ParseQuery(request.RequestUri.Query).TryGetValue("edition_id", out var value) ? value.ToString() : null;
+        var file = GeoLookupService.GetDatabasePath(_configuration);
 
-        if (request.Method != HttpMethod.Get
-            || !request.RequestUri.AbsolutePath.Equals("/app/geoip_download", StringComparison.OrdinalIgnoreCase)
-            || !string.Equals(edition, CityEdition, StringComparison.Ordinal)
-            || !string.Equals(suffix, "tar.gz", StringComparison.Ordinal)
-            || file == null || !File.Exists(file))
+        if (edition != CityEdition || file == null || !File.Exists(file))
             return Answer(request, HttpStatusCode.NotFound, new StringContent("Database edition not found", Encoding.UTF8, "text/plain"));
 
-        var content = new CityArchiveContent(file);
-        content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/gzip");
-        content.Headers.ContentDisposition = new System.Net.Http.Headers.ContentDispositionHeaderValue("attachment")
-        {
-            FileName = $"{CityEdition}_{File.GetLastWriteTimeUtc(file):yyyyMMdd}.tar.gz"
-        };
-
-        return Answer(request, HttpStatusCode.OK, content);
+        return Answer(request, HttpStatusCode.OK, new CityArchiveContent(file));
     }
 
     private static HttpResponseMessage AnswerLicenceServer(HttpRequestMessage request) =>

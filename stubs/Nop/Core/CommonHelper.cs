@@ -14,30 +14,16 @@ public static partial class CommonHelper
     /// </summary>
     public static T To<T>(object value)
     {
-        return To(value, typeof(T)) is T result ? result : default;
-    }
-
-    private static object To(object value, Type destinationType)
-    {
+        if (value is T same)
+            return same;
         if (value == null)
-            return null;
+            return default;
 
-        var sourceType = value.GetType();
-        if (destinationType.IsAssignableFrom(sourceType))
-            return value;
+        var destinationConverter = TypeDescriptor.GetConverter(typeof(T));
 
-        var destinationConverter = TypeDescriptor.GetConverter(destinationType);
-        if (destinationConverter.CanConvertFrom(sourceType))
-            return destinationConverter.ConvertFrom(null, CultureInfo.InvariantCulture, value);
-
-        var sourceConverter = TypeDescriptor.GetConverter(sourceType);
-        if (sourceConverter.CanConvertTo(destinationType))
-            return sourceConverter.ConvertTo(null, CultureInfo.InvariantCulture, value, destinationType);
-
-        if (destinationType.IsEnum && value is int)
-            return Enum.ToObject(destinationType, value);
-
-        return Convert.ChangeType(value, Nullable.GetUnderlyingType(destinationType) ?? destinationType, CultureInfo.InvariantCulture);
+        return (T)(destinationConverter.CanConvertFrom(value.GetType())
+            ? destinationConverter.ConvertFrom(null, CultureInfo.InvariantCulture, value)
+            : TypeDescriptor.GetConverter(value).ConvertTo(null, CultureInfo.InvariantCulture, value, typeof(T)));
     }
 
     /// <summary>

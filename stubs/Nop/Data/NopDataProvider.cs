@@ -41,13 +41,13 @@ public partial class NopDataProvider : INopDataProvider, IDisposable
 
     #region Ctor
 
-    public NopDataProvider(IConfiguration configuration, IEnumerable<INameCompatibility> nameCompatibilities = null)
+    public NopDataProvider(IConfiguration configuration, IEnumerable<INameCompatibility> nameCompatibilities)
     {
         _connectionString = GetConnectionString(configuration);
 
         lock (_mappingLock)
         {
-            foreach (var nameCompatibility in nameCompatibilities ?? [])
+            foreach (var nameCompatibility in nameCompatibilities)
             {
                 foreach (var (type, name) in nameCompatibility.TableNames.Where(pair => _tableNames.GetValueOrDefault(pair.Key) != pair.Value))
                 {

@@ -20,7 +20,10 @@ public partial class MigrationManager
         _configuration = configuration;
     }
 
-    private void Run(Assembly assembly, Action<IMigrationRunner> run)
+    /// <summary>
+    /// Applies the assembly's migrations that are not applied yet.
+    /// </summary>
+    public void ApplyUpMigrations(Assembly assembly)
     {
         var services = new ServiceCollection()
             .AddSingleton(_configuration)
@@ -36,14 +39,6 @@ public partial class MigrationManager
 
         using var serviceProvider = services.BuildServiceProvider();
         using var scope = serviceProvider.CreateScope();
-        run(scope.ServiceProvider.GetRequiredService<IMigrationRunner>());
-    }
-
-    /// <summary>
-    /// Applies the assembly's migrations that are not applied yet.
-    /// </summary>
-    public void ApplyUpMigrations(Assembly assembly)
-    {
-        Run(assembly, runner => runner.MigrateUp());
+        scope.ServiceProvider.GetRequiredService<IMigrationRunner>().MigrateUp();
     }
 }

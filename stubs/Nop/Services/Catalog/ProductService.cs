@@ -32,9 +32,9 @@ public partial class ProductService : IProductService
 
     #region Methods
 
-    public virtual async Task<Product> GetProductByIdAsync(int productId)
+    public virtual Task<Product> GetProductByIdAsync(int productId)
     {
-        return productId == 0 ? null : await _productRepository.GetByIdAsync(productId);
+        return _productRepository.GetByIdAsync(productId);
     }
 
     public virtual async Task<IList<Product>> GetProductsByIdsAsync(int[] productIds)

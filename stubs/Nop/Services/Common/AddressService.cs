@@ -34,9 +34,9 @@ public partial class AddressService : IAddressService
 
     #region Methods
 
-    public virtual async Task<Address> GetAddressByIdAsync(int addressId)
+    public virtual Task<Address> GetAddressByIdAsync(int addressId)
     {
-        return addressId == 0 ? null : await _addressRepository.GetByIdAsync(addressId);
+        return _addressRepository.GetByIdAsync(addressId);
     }
 
     public virtual async Task UpdateAddressAsync(Address address)

@@ -129,18 +129,16 @@ public partial class PdfService : IPdfService
         };
     }
 
-    private async Task<string> ProductNameAsync(int productId, int languageId)
-    {
-        var product = await _productService.GetProductByIdAsync(productId);
-
-        return product == null ? string.Empty : await _localizationService.GetLocalizedAsync(product, x => x.Name, languageId);
-    }
-
-    private async Task<string> SkuAsync(OrderItem orderItem)
+    /// <summary>
+    /// The localized name and the SKU of the item's product
+    /// </summary>
+    private async Task<(string Name, string Sku)> GetProductAsync(OrderItem orderItem, int languageId)
     {
         var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
+        if (product == null)
+            return (string.Empty, string.Empty);
 
-        return product == null ? string.Empty : await _productService.FormatSkuAsync(product, orderItem.AttributesXml);
+        return (await _localizationService.GetLocalizedAsync(product, x => x.Name, languageId), await _productService.FormatSkuAsync(product, orderItem.AttributesXml));
     }
 
     private Font GetFont(Language language)
@@ -169,9 +167,10 @@ public partial class PdfService : IPdfService
         var rows = new List<string[]>();
         foreach (var item in await _orderService.GetOrderItemsAsync(order.Id))
         {
+            var (name, sku) = await GetProductAsync(item, languageId);
             rows.Add([
-                await ProductNameAsync(item.ProductId, languageId) + (string.IsNullOrEmpty(item.AttributeDescription) ? string.Empty : "\n" + item.AttributeDescription.Replace("<br />", "\n")),
-                await SkuAsync(item),
+                name + (string.IsNullOrEmpty(item.AttributeDescription) ? string.Empty : "\n" + item.AttributeDescription.Replace("<br />", "\n")),
+                sku,
                 await _priceFormatter.FormatPriceAsync(inclTax ? item.UnitPriceInclTax : item.UnitPriceExclTax, true, false),
                 item.Quantity.ToString(),
                 await _priceFormatter.FormatPriceAsync(inclTax ? item.PriceInclTax : item.PriceExclTax, true, false)
@@ -214,7 +213,10 @@ public partial class PdfService : IPdfService
 
         var rows = new List<string[]>();
         foreach (var item in items)
-            rows.Add([await ProductNameAsync(item.orderItem.ProductId, languageId), await SkuAsync(item.orderItem), item.Quantity.ToString()]);
+        {
+            var (name, sku) = await GetProductAsync(item.orderItem, languageId);
+            rows.Add([name, sku, item.Quantity.ToString()]);
+        }
 
         var lines = await GetAddressLinesAsync(order.PickupInStore ? order.PickupAddressId : order.ShippingAddressId, languageId);
         lines.Add($"{await T("Order.ShippingMethod")}: {order.ShippingMethod}");

@@ -1,7 +1,6 @@
 // Stand-in for nopCommerce (written from the plug-in's calls): customer service over the customer tables.
 using Nop.Core.Domain.Customers;
 using Nop.Data;
-using Nop.Services.Common;
 
 namespace Nop.Services.Customers;
 
@@ -12,7 +11,6 @@ public partial class CustomerService : ICustomerService
 {
     #region Fields
 
-    private readonly IGenericAttributeService _genericAttributeService;
     private readonly IRepository<Customer> _customerRepository;
     private readonly IRepository<CustomerCustomerRoleMapping> _customerCustomerRoleMappingRepository;
     private readonly IRepository<CustomerRole> _customerRoleRepository;
@@ -21,12 +19,10 @@ public partial class CustomerService : ICustomerService
 
     #region Ctor
 
-    public CustomerService(IGenericAttributeService genericAttributeService,
-        IRepository<Customer> customerRepository,
+    public CustomerService(IRepository<Customer> customerRepository,
         IRepository<CustomerCustomerRoleMapping> customerCustomerRoleMappingRepository,
         IRepository<CustomerRole> customerRoleRepository)
     {
-        _genericAttributeService = genericAttributeService;
         _customerRepository = customerRepository;
         _customerCustomerRoleMappingRepository = customerCustomerRoleMappingRepository;
         _customerRoleRepository = customerRoleRepository;
@@ -36,9 +32,9 @@ public partial class CustomerService : ICustomerService
 
     #region Methods
 
-    public virtual async Task<Customer> GetCustomerByIdAsync(int customerId)
+    public virtual Task<Customer> GetCustomerByIdAsync(int customerId)
     {
-        return customerId == 0 ? null : await _customerRepository.GetByIdAsync(customerId);
+        return _customerRepository.GetByIdAsync(customerId);
     }
 
     public virtual async Task<IList<Customer>> GetCustomersByIdsAsync(int[] customerIds)
@@ -62,15 +58,13 @@ public partial class CustomerService : ICustomerService
         return await roles.FirstOrDefaultAsync() != 0;
     }
 
-    public virtual async Task<string> GetCustomerFullNameAsync(Customer customer)
+    public virtual Task<string> GetCustomerFullNameAsync(Customer customer)
     {
         ArgumentNullException.ThrowIfNull(customer);
 
-        var firstName = customer.FirstName ?? await _genericAttributeService.GetAttributeAsync<string>(customer, "FirstName");
-        var lastName = customer.LastName ?? await _genericAttributeService.GetAttributeAsync<string>(customer, "LastName");
-        var fullName = $"{firstName} {lastName}".Trim();
+        var fullName = $"{customer.FirstName} {customer.LastName}".Trim();
 
-        return string.IsNullOrEmpty(fullName) ? customer.Email : fullName;
+        return Task.FromResult(string.IsNullOrEmpty(fullName) ? customer.Email : fullName);
     }
 
     #endregion

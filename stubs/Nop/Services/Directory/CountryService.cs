@@ -26,9 +26,9 @@ public partial class CountryService : ICountryService
 
     #region Methods
 
-    public virtual async Task<Country> GetCountryByIdAsync(int countryId)
+    public virtual Task<Country> GetCountryByIdAsync(int countryId)
     {
-        return countryId == 0 ? null : await _countryRepository.GetByIdAsync(countryId);
+        return _countryRepository.GetByIdAsync(countryId);
     }
 
     public virtual async Task<IList<Country>> GetCountriesByIdsAsync(int[] countryIds)

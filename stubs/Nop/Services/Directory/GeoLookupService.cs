@@ -6,7 +6,7 @@ namespace Nop.Services.Directory;
 
 /// <summary>
 /// Reads the mmdb file named by the host setting "Host:GeoLiteCityDatabase" (relative paths from the
-/// application folder); no file or an unknown address gives no country.
+/// current directory); no file or an unknown address gives no country.
 /// </summary>
 public partial class GeoLookupService : IGeoLookupService
 {
@@ -27,14 +27,16 @@ public partial class GeoLookupService : IGeoLookupService
 
     #region Methods
 
+    /// <summary>
+    /// Gets the full path of the file the host setting names (null when none is named); the host's MaxMind stand-in serves it too
+    /// </summary>
+    public static string GetDatabasePath(IConfiguration configuration) =>
+        string.IsNullOrWhiteSpace(configuration["Host:GeoLiteCityDatabase"]) ? null : Path.GetFullPath(configuration["Host:GeoLiteCityDatabase"]);
+
     public virtual string LookupCountryIsoCode(string ipAddress)
     {
-        var file = _configuration["Host:GeoLiteCityDatabase"];
-        if (string.IsNullOrEmpty(file) || string.IsNullOrEmpty(ipAddress))
-            return null;
-
-        file = Path.Combine(AppContext.BaseDirectory, file);
-        if (!File.Exists(file))
+        var file = GetDatabasePath(_configuration);
+        if (file == null || string.IsNullOrEmpty(ipAddress) || !File.Exists(file))
             return null;
 
         try

@@ -26,9 +26,9 @@ public partial class StateProvinceService : IStateProvinceService
 
     #region Methods
 
-    public virtual async Task<StateProvince> GetStateProvinceByIdAsync(int stateProvinceId)
+    public virtual Task<StateProvince> GetStateProvinceByIdAsync(int stateProvinceId)
     {
-        return stateProvinceId == 0 ? null : await _stateProvinceRepository.GetByIdAsync(stateProvinceId);
+        return _stateProvinceRepository.GetByIdAsync(stateProvinceId);
     }
 
     #endregion

@@ -31,9 +31,9 @@ public partial class LanguageService : ILanguageService
         return await _languageRepository.Table.Where(language => showHidden || language.Published).OrderBy(language => language.Id).ToListAsync();
     }
 
-    public virtual async Task<Language> GetLanguageByIdAsync(int languageId)
+    public virtual Task<Language> GetLanguageByIdAsync(int languageId)
     {
-        return languageId == 0 ? null : await _languageRepository.GetByIdAsync(languageId);
+        return _languageRepository.GetByIdAsync(languageId);
     }
 
     #endregion

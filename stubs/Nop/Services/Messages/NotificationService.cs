@@ -16,7 +16,7 @@ public partial class NotificationService : INotificationService
 {
     #region Fields
 
-    public const string TEMP_DATA_KEY = "NopNotifications";
+    private const string TEMP_DATA_KEY = "NopNotifications";
 
     private static readonly JsonSerializerOptions _jsonOptions = new(JsonSerializerDefaults.Web);
 

@@ -40,9 +40,9 @@ public partial class OrderService : IOrderService
 
     #region Methods
 
-    public virtual async Task<Order> GetOrderByIdAsync(int orderId)
+    public virtual Task<Order> GetOrderByIdAsync(int orderId)
     {
-        return orderId == 0 ? null : await _orderRepository.GetByIdAsync(orderId);
+        return _orderRepository.GetByIdAsync(orderId);
     }
 
     public virtual async Task<IList<Order>> GetOrdersByIdsAsync(int[] orderIds)

@@ -1,39 +1,20 @@
 // Stand-in for nopCommerce (written from the plug-in's calls): encryption service (AES).
 using System.Security.Cryptography;
 using System.Text;
-using Microsoft.Extensions.Configuration;
 
 namespace Nop.Services.Security;
 
 /// <summary>
-/// AES-CBC with a key derived from the host setting "Host:EncryptionKey" (or a built-in default);
-/// the text is base64 of a random IV followed by the cipher bytes.
+/// AES-CBC with the host's fixed key; the text is base64 of a random IV followed by the cipher bytes.
 /// </summary>
 public partial class EncryptionService : IEncryptionService
 {
-    #region Fields
-
-    private const string DEFAULT_KEY = "stand-in host encryption key";
-
-    private readonly IConfiguration _configuration;
-
-    #endregion
-
-    #region Ctor
-
-    public EncryptionService(IConfiguration configuration)
-    {
-        _configuration = configuration;
-    }
-
-    #endregion
-
     #region Utilities
 
-    private Aes CreateAes()
+    private static Aes CreateAes()
     {
         var aes = Aes.Create();
-        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(_configuration["Host:EncryptionKey"] is { Length: > 0 } key ? key : DEFAULT_KEY));
+        aes.Key = SHA256.HashData("stand-in host encryption key"u8);
 
         return aes;
     }

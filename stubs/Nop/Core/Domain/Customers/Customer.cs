@@ -6,13 +6,10 @@ namespace Nop.Core.Domain.Customers;
 /// </summary>
 public partial class Customer : BaseEntity
 {
-    public Guid CustomerGuid { get; set; }
-    public string Username { get; set; }
     public string Email { get; set; }
     public string FirstName { get; set; }
     public string LastName { get; set; }
     public int VendorId { get; set; }
-    public bool Active { get; set; }
     public bool Deleted { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 }

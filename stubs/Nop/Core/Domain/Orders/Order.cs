@@ -49,7 +49,6 @@ public partial class Order : BaseEntity
     public string ShippingMethod { get; set; }
     public string ShippingRateComputationMethodSystemName { get; set; }
     public string CustomValuesXml { get; set; }
-    public string CustomerOrderComment { get; set; }
     public bool Deleted { get; set; }
     public DateTime CreatedOnUtc { get; set; }
 

@@ -6,7 +6,6 @@ namespace Nop.Core.Domain.Orders;
 /// </summary>
 public partial class OrderItem : BaseEntity
 {
-    public Guid OrderItemGuid { get; set; }
     public int OrderId { get; set; }
     public int ProductId { get; set; }
     public int Quantity { get; set; }

@@ -49,8 +49,6 @@ public abstract partial class PdfDocument<TItem>
 
     private PdfReport CreateDocument()
     {
-        Font ??= PdfDocumentHelper.GetFont(NopCommonDefaults.PdfLtrFontName, 10);
-
         var report = new PdfReport();
         report.DocumentPreferences(preferences =>
         {
@@ -73,10 +71,10 @@ public abstract partial class PdfDocument<TItem>
         var member = (body as MemberExpression)?.Member;
         var key = member?.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? member?.Name ?? string.Empty;
 
-        return GetResourceAsync == null ? key : GetResourceAsync(key, Language?.Id ?? 0).GetAwaiter().GetResult();
+        return GetResourceAsync(key, Language?.Id ?? 0).GetAwaiter().GetResult();
     }
 
-    protected PdfPCell BuildPdfPCell<TModel>(Expression<Func<TModel, object>> selector, string text, int horizontalAlignment = Element.ALIGN_LEFT)
+    protected PdfPCell BuildPdfPCell<TModel>(Expression<Func<TModel, object>> selector, string text, int horizontalAlignment)
     {
         return new PdfPCell(new Phrase($"{GetLabel(selector)} {text}", new Font(Font.BaseFont, Font.Size + 4, Font.BOLD)))
         {

@@ -19,7 +19,7 @@ public class AdminMenuItem
     public bool Visible { get; set; }
 
     /// <summary>
-    /// Gets or sets the permissions of which the current user needs at least one to see the node (empty: no check).
+    /// Gets or sets the permissions the current user needs, every one of them, to see the node (empty: no check).
     /// </summary>
     public IList<string> PermissionNames { get; set; } = new List<string>();
 

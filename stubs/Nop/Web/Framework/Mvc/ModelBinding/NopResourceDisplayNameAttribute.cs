@@ -7,7 +7,7 @@ namespace Nop.Web.Framework.Mvc.ModelBinding;
 
 /// <summary>
 /// Display name of a model property given as a locale resource key; resolved at render time
-/// through ILocalizationService (the key itself when no service can be had, e.g. outside a request).
+/// through ILocalizationService (the key itself when no service can be had, e.g. before the host has started).
 /// </summary>
 public sealed class NopResourceDisplayNameAttribute : DisplayNameAttribute
 {
@@ -27,7 +27,7 @@ public sealed class NopResourceDisplayNameAttribute : DisplayNameAttribute
             }
             catch (InvalidOperationException)
             {
-                // no request scope (scoped service asked from the root): show the key
+                // the service cannot be had: show the key
                 return DisplayNameValue;
             }
         }
