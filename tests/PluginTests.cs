@@ -510,6 +510,8 @@ public class PluginInstallationTests
         Assert.NotEmpty(await host.RowsAsync<LocaleStringResource>(q => q.Where(r => r.ResourceName.Contains("BulkOrderProcessing"))));
         var trialStart = await host.SettingAsync(Plugin.TrialStartKey);
         Assert.NotNull(trialStart);
+        Assert.NotEqual(0L, Scalar(host.DatabasePath, "SELECT COUNT(*) FROM VersionInfo"));
+        Scalar(host.DatabasePath, "CREATE TABLE Plugin_BulkOrderProcessing_Lock (Id INTEGER PRIMARY KEY)");
 
         var (status, body) = await host.PostAsync("/Admin/Plugin/Uninstall");
 
@@ -521,6 +523,19 @@ public class PluginInstallationTests
         Assert.Empty(await host.RowsAsync<PermissionRecord>(q => q.Where(p => p.SystemName == Plugin.ProcessOrders)));
         Assert.Equal(trialStart, await host.SettingAsync(Plugin.TrialStartKey));
         Assert.DoesNotContain("bop-card", await host.GetStringAsync($"/Admin/Order/Edit/{id}"));
+        Assert.Equal(0L, Scalar(host.DatabasePath, "SELECT COUNT(*) FROM sqlite_master WHERE name = $name", ("$name", "Plugin_BulkOrderProcessing_Lock")));
+        Assert.Equal(0L, Scalar(host.DatabasePath, "SELECT COUNT(*) FROM VersionInfo"));
+    }
+
+    private static object Scalar(string path, string sql, params (string Name, object Value)[] parameters)
+    {
+        using var connection = new SqliteConnection($"Data Source={path}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = sql;
+        foreach (var (name, value) in parameters)
+            command.Parameters.AddWithValue(name, value);
+        return command.ExecuteScalar();
     }
 
     [Fact]

@@ -38,6 +38,9 @@ public class HostPlugins
     private static void ApplyMigrations(IServiceProvider services) =>
         new MigrationManager(services.GetRequiredService<IConfiguration>()).ApplyUpMigrations(typeof(BulkOrderProcessingPlugin).Assembly);
 
+    private static void RevertMigrations(IServiceProvider services) =>
+        new MigrationManager(services.GetRequiredService<IConfiguration>()).ApplyDownMigrations(typeof(BulkOrderProcessingPlugin).Assembly);
+
     #endregion
 
     #region Methods
@@ -98,7 +101,7 @@ public class HostPlugins
     }
 
     /// <summary>
-    /// Uninstalls the plug-in (UninstallAsync), then forgets the installation
+    /// Uninstalls the plug-in (UninstallAsync), reverts its migrations, then forgets the installation
     /// </summary>
     public static async Task UninstallAsync(IServiceProvider services)
     {
@@ -106,6 +109,7 @@ public class HostPlugins
         var settingService = services.GetRequiredService<ISettingService>();
 
         await services.GetRequiredService<BulkOrderProcessingPlugin>().UninstallAsync();
+        RevertMigrations(services);
 
         var setting = await settingService.GetSettingAsync(GetVersionSettingKey(descriptor));
         if (setting != null)

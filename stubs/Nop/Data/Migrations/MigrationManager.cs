@@ -21,9 +21,9 @@ public partial class MigrationManager
     }
 
     /// <summary>
-    /// Applies the assembly's migrations that are not applied yet.
+    /// Runs the action with FluentMigrator's runner over the assembly's migrations
     /// </summary>
-    public void ApplyUpMigrations(Assembly assembly)
+    private void Run(Assembly assembly, Action<IMigrationRunner> action)
     {
         var services = new ServiceCollection()
             .AddSingleton(_configuration)
@@ -39,6 +39,16 @@ public partial class MigrationManager
 
         using var serviceProvider = services.BuildServiceProvider();
         using var scope = serviceProvider.CreateScope();
-        scope.ServiceProvider.GetRequiredService<IMigrationRunner>().MigrateUp();
+        action(scope.ServiceProvider.GetRequiredService<IMigrationRunner>());
     }
+
+    /// <summary>
+    /// Applies the assembly's migrations that are not applied yet.
+    /// </summary>
+    public void ApplyUpMigrations(Assembly assembly) => Run(assembly, runner => runner.MigrateUp());
+
+    /// <summary>
+    /// Reverts the assembly's applied migrations (their Down, newest first), removing their version rows.
+    /// </summary>
+    public void ApplyDownMigrations(Assembly assembly) => Run(assembly, runner => runner.MigrateDown(0));
 }
