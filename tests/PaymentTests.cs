@@ -26,7 +26,7 @@ namespace BulkOrderProcessing.Tests;
 public class PaymentTests : IClassFixture<HostFactory>
 {
     private const string Actions = "/Admin/BulkOrderActions/";
-    private const string Admin = "admin@yourstore.com";
+    private const string Admin = "admin@example.com";
     private const string P = "MelveVo.BulkOrderProcessing.";
     private const string CityIp = "24.24.24.24";
     private const string GbIp = "81.2.69.160";

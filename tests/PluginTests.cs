@@ -137,7 +137,7 @@ public class PluginTests : IClassFixture<HostFactory>
         Assert.True(approve.GetProperty("success").GetBoolean(), approve.ToString());
         Assert.Equal(await _host.L("MelveVo.Plugin.Misc.BulkOrderProcessing.ModelMessages.ApproveSuccess"), approve.GetProperty("message").GetString());
 
-        var adminId = (await _host.RowsAsync<Customer>(q => q.Where(c => c.Email == "admin@yourstore.com"))).Single().Id;
+        var adminId = (await _host.RowsAsync<Customer>(q => q.Where(c => c.Email == "admin@example.com"))).Single().Id;
         var attributes = await _host.OrderAttributesAsync(id);
         Assert.Equal(adminId.ToString(), attributes["MelveVo.BulkOrderProcessing.ApprovedBy"]);
         Assert.True(attributes.ContainsKey("MelveVo.BulkOrderProcessing.ApprovedOn"));
@@ -155,8 +155,8 @@ public class PluginTests : IClassFixture<HostFactory>
         Assert.Contains("data-url=\"/Admin/BulkOrderProcessing/ApproveOrder\"", card);
 
         var notes = (await _host.RowsAsync<OrderNote>(q => q.Where(note => note.OrderId == id).OrderBy(note => note.Id))).Select(note => note.Note).ToList();
-        var approvedNote = await _host.L("MelveVo.BulkOrderProcessing.ApprovedOrderNote", "admin@yourstore.com");
-        var unapprovedNote = await _host.L("MelveVo.BulkOrderProcessing.UnapprovedOrderNote", "admin@yourstore.com");
+        var approvedNote = await _host.L("MelveVo.BulkOrderProcessing.ApprovedOrderNote", "admin@example.com");
+        var unapprovedNote = await _host.L("MelveVo.BulkOrderProcessing.UnapprovedOrderNote", "admin@example.com");
         Assert.Contains(notes, note => note.EndsWith(approvedNote));
         Assert.Contains(notes, note => note.EndsWith(unapprovedNote));
     }

@@ -18,7 +18,7 @@ namespace BulkOrderProcessing.Tests;
 public class ShipmentTests : IClassFixture<HostFactory>
 {
     private const string Actions = "/Admin/BulkOrderActions/";
-    private const string Admin = "admin@yourstore.com";
+    private const string Admin = "admin@example.com";
     private readonly HostFactory _host;
 
     public ShipmentTests(HostFactory host) => _host = host;

@@ -287,7 +287,7 @@ public class CheckoutController : Controller
             CaptureTransactionId = paymentResult.CaptureTransactionId,
             CaptureTransactionResult = paymentResult.CaptureTransactionResult,
             ShippingMethod = shippingRequired ? model.ShippingMethod ?? "Ground" : null,
-            ShippingRateComputationMethodSystemName = shippingRequired ? "Shipping.FixedByWeightByTotal" : null,
+            ShippingRateComputationMethodSystemName = shippingRequired ? "Shipping.StandIn" : null,
             CustomValuesXml = customValuesXml.SerializeToXml(),
             CreatedOnUtc = DateTime.UtcNow
         };

@@ -21,22 +21,6 @@ public static class HostApplicationExtensions
             await settingService.SetSettingAsync(AddressValidationPlugin.EnableProcessorSettingKey, true);
     }
 
-    /// <summary>
-    /// Throws when the host is told to listen on anything but the loopback interface
-    /// </summary>
-    private static void EnsureLoopbackOnly(IConfiguration configuration)
-    {
-        var urls = (configuration["urls"] ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Concat(configuration.GetSection("Kestrel:Endpoints").GetChildren().Select(endpoint => endpoint["Url"]).Where(url => !string.IsNullOrEmpty(url)));
-
-        foreach (var url in urls)
-        {
-            var host = Uri.TryCreate(url.Replace("://*", "://any").Replace("://+", "://any"), UriKind.Absolute, out var uri) ? uri.Host : url;
-            if (host != "127.0.0.1" && host != "[::1]" && !host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
-                throw new InvalidOperationException($"The host listens on the loopback interface only (127.0.0.1); '{url}' is refused.");
-        }
-    }
-
     #endregion
 
     #region Methods
@@ -73,8 +57,6 @@ public static class HostApplicationExtensions
     /// </summary>
     public static async Task InitializeHostAsync(this WebApplication app)
     {
-        EnsureLoopbackOnly(app.Configuration);
-
         EngineContext.Initialize(app.Services);
 
         HostDatabase.CreateTables(app.Configuration, app.Services.GetServices<INameCompatibility>());

@@ -82,7 +82,7 @@ public static class HostDatabase
             return;
 
         var configuration = services.GetRequiredService<IConfiguration>();
-        await storeRepository.InsertAsync(new Store { Name = "Your store name", Url = GetStoreUrl(configuration), DisplayOrder = 1 });
+        await storeRepository.InsertAsync(new Store { Name = "Demo store", Url = GetStoreUrl(configuration), DisplayOrder = 1 });
 
         await services.GetRequiredService<IRepository<Language>>().InsertAsync(new Language
         {
@@ -103,7 +103,7 @@ public static class HostDatabase
 
         var admin = new Customer
         {
-            Email = configuration["Host:AdminEmail"] ?? "admin@yourstore.com",
+            Email = configuration["Host:AdminEmail"] ?? "admin@example.com",
             FirstName = "John",
             LastName = "Smith",
             CreatedOnUtc = DateTime.UtcNow

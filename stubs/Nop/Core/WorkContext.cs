@@ -52,7 +52,7 @@ public partial class WorkContext : IWorkContext
         if (_cachedCustomer != null)
             return _cachedCustomer;
 
-        var email = _configuration["Host:AdminEmail"] ?? "admin@yourstore.com";
+        var email = _configuration["Host:AdminEmail"] ?? "admin@example.com";
 
         _cachedCustomer = await _customerRepository.Table
             .Where(customer => !customer.Deleted && customer.Email == email)

@@ -16,5 +16,5 @@ public partial interface IProductService
 
     Task<IList<ProductWarehouseInventory>> GetAllProductWarehouseInventoryRecordsAsync(int productId);
 
-    Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0);
+    Task<int> GetTotalStockQuantityAsync(Product product);
 }

@@ -59,7 +59,7 @@ public partial class ProductService : IProductService
         return await _productWarehouseInventoryRepository.Table.Where(record => record.ProductId == productId).OrderBy(record => record.Id).ToListAsync();
     }
 
-    public virtual async Task<int> GetTotalStockQuantityAsync(Product product, bool useReservedQuantity = true, int warehouseId = 0)
+    public virtual async Task<int> GetTotalStockQuantityAsync(Product product)
     {
         ArgumentNullException.ThrowIfNull(product);
 
@@ -69,9 +69,9 @@ public partial class ProductService : IProductService
         if (!product.UseMultipleWarehouses)
             return product.StockQuantity;
 
-        var records = (await GetAllProductWarehouseInventoryRecordsAsync(product.Id)).Where(record => warehouseId == 0 || record.WarehouseId == warehouseId);
+        var records = await GetAllProductWarehouseInventoryRecordsAsync(product.Id);
 
-        return records.Sum(record => record.StockQuantity - (useReservedQuantity ? record.ReservedQuantity : 0));
+        return records.Sum(record => record.StockQuantity - record.ReservedQuantity);
     }
 
     #endregion

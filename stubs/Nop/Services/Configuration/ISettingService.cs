@@ -10,11 +10,11 @@ namespace Nop.Services.Configuration;
 /// </summary>
 public partial interface ISettingService
 {
-    Task<Setting> GetSettingAsync(string key, int storeId = 0, bool loadSharedValueIfNotFound = false);
+    Task<Setting> GetSettingAsync(string key);
 
-    Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false);
+    Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default);
 
-    Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true);
+    Task SetSettingAsync<T>(string key, T value);
 
     Task DeleteSettingAsync(Setting setting);
 
@@ -24,11 +24,11 @@ public partial interface ISettingService
 
     Task<ISettings> LoadSettingAsync(Type type, int storeId = 0);
 
-    Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings, new();
+    Task SaveSettingAsync<T>(T settings) where T : ISettings, new();
 
-    Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0, bool clearCache = true) where T : ISettings, new();
+    Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector) where T : ISettings, new();
 
-    Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new();
+    Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector) where T : ISettings, new();
 
     Task ClearCacheAsync();
 }

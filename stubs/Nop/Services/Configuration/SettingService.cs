@@ -64,44 +64,42 @@ public partial class SettingService : ISettingService
         return converter.CanConvertFrom(typeof(string)) ? converter.ConvertFromInvariantString(text) : null;
     }
 
-    private async Task<Setting> FindAsync(string key, int storeId, bool loadSharedValueIfNotFound)
+    private async Task<Setting> FindAsync(string key)
     {
         key = key.Trim().ToLowerInvariant();
-        var settings = await _settingRepository.Table.Where(setting => setting.Name == key && (setting.StoreId == storeId || setting.StoreId == 0)).ToListAsync();
 
-        return settings.FirstOrDefault(setting => setting.StoreId == storeId)
-            ?? (loadSharedValueIfNotFound ? settings.FirstOrDefault(setting => setting.StoreId == 0) : null);
+        return await _settingRepository.Table.Where(setting => setting.Name == key && setting.StoreId == 0).FirstOrDefaultAsync();
     }
 
     #endregion
 
     #region Methods
 
-    public virtual async Task<Setting> GetSettingAsync(string key, int storeId = 0, bool loadSharedValueIfNotFound = false)
+    public virtual async Task<Setting> GetSettingAsync(string key)
     {
-        return string.IsNullOrEmpty(key) ? null : await FindAsync(key, storeId, loadSharedValueIfNotFound);
+        return string.IsNullOrEmpty(key) ? null : await FindAsync(key);
     }
 
-    public virtual async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default, int storeId = 0, bool loadSharedValueIfNotFound = false)
+    public virtual async Task<T> GetSettingByKeyAsync<T>(string key, T defaultValue = default)
     {
-        var setting = await GetSettingAsync(key, storeId, loadSharedValueIfNotFound);
+        var setting = await GetSettingAsync(key);
 
         return setting == null ? defaultValue : (T)FromText(setting.Value, typeof(T));
     }
 
-    public virtual async Task SetSettingAsync<T>(string key, T value, int storeId = 0, bool clearCache = true)
+    public virtual async Task SetSettingAsync<T>(string key, T value)
     {
         ArgumentException.ThrowIfNullOrEmpty(key);
 
         var text = ToText(value, typeof(T)) ?? string.Empty;
-        var setting = await FindAsync(key, storeId, false);
+        var setting = await FindAsync(key);
         if (setting != null)
         {
             setting.Value = text;
             await _settingRepository.UpdateAsync(setting);
         }
         else
-            await _settingRepository.InsertAsync(new Setting { Name = key.Trim().ToLowerInvariant(), Value = text, StoreId = storeId });
+            await _settingRepository.InsertAsync(new Setting { Name = key.Trim().ToLowerInvariant(), Value = text });
     }
 
     public virtual async Task DeleteSettingAsync(Setting setting)
@@ -152,20 +150,20 @@ public partial class SettingService : ISettingService
         return settings;
     }
 
-    public virtual async Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings, new()
+    public virtual async Task SaveSettingAsync<T>(T settings) where T : ISettings, new()
     {
         foreach (var property in GetSettingProperties(typeof(T)))
-            await SetSettingAsync(GetKey(typeof(T), property.Name), ToText(property.GetValue(settings), property.PropertyType), storeId, false);
+            await SetSettingAsync(GetKey(typeof(T), property.Name), ToText(property.GetValue(settings), property.PropertyType));
     }
 
-    public virtual async Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0, bool clearCache = true) where T : ISettings, new()
+    public virtual async Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector) where T : ISettings, new()
     {
-        await SetSettingAsync(GetKey(keySelector), ToText(keySelector.Compile()(settings), typeof(TPropType)), storeId, clearCache);
+        await SetSettingAsync(GetKey(keySelector), ToText(keySelector.Compile()(settings), typeof(TPropType)));
     }
 
-    public virtual async Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings, new()
+    public virtual async Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector) where T : ISettings, new()
     {
-        return await FindAsync(GetKey(keySelector), storeId, false) != null;
+        return await FindAsync(GetKey(keySelector)) != null;
     }
 
     public virtual Task ClearCacheAsync()
