@@ -292,7 +292,7 @@ public static class BulkOrderProcessingDefaults
     /// <summary>
     /// Gets the verdict filter value matching the orders with no concerns (any good verdict)
     /// </summary>
-    public const string VerdictNoneValue = "good";
+    public static string VerdictNoneValue => "good";
 
     /// <summary>
     /// Gets the resource name of the state of a shipment not yet shipped

@@ -84,7 +84,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         private const int AddressLength = 1000;
         private const string NonePaymentSource = "none";
         private const string PaymentSourcePrefix = "source:";
-        private const string ReviewGoodValue = BulkOrderProcessingDefaults.VerdictNoneValue;
+        private const string ReviewGoodValue = "good";
         private const int MaxPaymentSourceLength = 6;
         private const int MaxSearchWordsCount = 500;
 

@@ -106,8 +106,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
                 {
                     var name = entry.Name.Replace('\\', '/');
                     name = name[(name.LastIndexOf('/') + 1)..];
-                    if (entry.EntryType is TarEntryType.RegularFile or TarEntryType.V7RegularFile
-                        && name.Equals(BulkOrderProcessingDefaults.CityDatabaseFileName, StringComparison.OrdinalIgnoreCase))
+                    if (name.Equals(BulkOrderProcessingDefaults.CityDatabaseFileName, StringComparison.OrdinalIgnoreCase))
                         break;
                 }
 
