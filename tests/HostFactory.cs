@@ -3,6 +3,10 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Domain.Common;
+using Nop.Core.Domain.Orders;
+using Nop.Data;
+using Nop.Services.Localization;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -43,13 +47,13 @@ public class HostFactory : WebApplicationFactory<Program>
     /// <summary>
     /// Places an order through the storefront's checkout with the card stand-in; returns the order id
     /// </summary>
-    public async Task<int> PlaceOrderAsync(string avs = "Y", string cvv2 = "M", string ip = "81.2.69.160",
-        string country = "US", string state = "NY", string zip = "10001", string city = "New York",
-        int quantity = 2, decimal price = 10m, string email = "buyer@example.com", object customValues = null)
+    public async Task<int> PlaceOrderAsync(string avs = "Y", string cvv2 = "M", string ip = "81.2.69.160", string state = "NY",
+        string zip = "10001", string shipZip = null, string city = "New York", int quantity = 2, decimal price = 10m,
+        string email = "buyer@example.com", string card = "4111111111111111", Dictionary<string, object> customValues = null)
     {
         var address = new
         {
-            FirstName = "John", LastName = "Smith", Email = email, Country = country, StateProvince = state,
+            FirstName = "John", LastName = "Smith", Email = email, Country = "US", StateProvince = state,
             City = city, Address1 = "1 Main Street", ZipPostalCode = zip, PhoneNumber = "5551234567"
         };
         var response = await CreateClient().PostAsJsonAsync("/checkout", new
@@ -57,19 +61,36 @@ public class HostFactory : WebApplicationFactory<Program>
             CustomerEmail = email,
             CustomerIp = ip,
             BillingAddress = address,
-            ShippingAddress = address,
+            ShippingAddress = address with { ZipPostalCode = shipZip ?? zip },
             ShippingMethod = "Ground",
             Items = new[] { new { Sku = "SKU-1", Name = "Blue shirt", Quantity = quantity, Price = price } },
             PaymentMethodSystemName = "Payments.CardStandIn",
             CardType = "Visa",
             CardName = "John Smith",
-            CardNumber = "4111111111111111",
+            CardNumber = card,
             CustomValues = customValues ?? new Dictionary<string, object> { ["AVS result"] = avs, ["CVV2 result"] = cvv2 }
         });
         var json = await response.Content.ReadFromJsonAsync<JsonElement>();
         Assert.True(response.IsSuccessStatusCode, json.ToString());
         return json.GetProperty("orderId").GetInt32();
     }
+
+    public Task<string> TextAsync(string key, params object[] args) => WithServicesAsync(async services =>
+    {
+        var text = await services.GetRequiredService<ILocalizationService>().GetResourceAsync(key);
+        return args.Length > 0 ? string.Format(text, args) : text;
+    });
+
+    public Task<Order> GetOrderAsync(int orderId) =>
+        WithServicesAsync(services => services.GetRequiredService<IRepository<Order>>().GetByIdAsync(orderId));
+
+    public Task<Dictionary<string, string>> OrderAttributesAsync(int orderId) => WithServicesAsync(async services =>
+        (await services.GetRequiredService<IRepository<GenericAttribute>>().Table
+            .Where(attribute => attribute.KeyGroup == nameof(Order) && attribute.EntityId == orderId).ToListAsync())
+        .ToDictionary(attribute => attribute.Key, attribute => attribute.Value));
+
+    public Task<List<string>> GetNotesAsync(int orderId) => WithServicesAsync(services =>
+        services.GetRequiredService<IRepository<OrderNote>>().Table.Where(note => note.OrderId == orderId).Select(note => note.Note).ToListAsync());
 
     /// <summary>
     /// Posts a form to the admin and returns the answer as text

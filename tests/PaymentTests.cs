@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Json;
 using System.Text.Json;
 using MaxMind.GeoIP2;
 using MaxMind.GeoIP2.Responses;
@@ -7,7 +6,6 @@ using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
 using Microsoft.Extensions.DependencyInjection;
-using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
@@ -49,47 +47,10 @@ public class PaymentTests : IClassFixture<HostFactory>
 
     private Task<T> WithAsync<T>(Func<IServiceProvider, Task<T>> action) => _host.WithServicesAsync(action);
 
-    private Task<string> TextAsync(string key, params object[] args) => WithAsync(async services =>
-    {
-        var text = await services.GetRequiredService<ILocalizationService>().GetResourceAsync(key);
-        return args.Length > 0 ? string.Format(text, args) : text;
-    });
-
     private Task<string> EnumTextAsync<TEnum>(TEnum value) where TEnum : struct =>
         WithAsync(services => services.GetRequiredService<ILocalizationService>().GetLocalizedEnumAsync(value));
 
     private static string NewTag() => "t" + Guid.NewGuid().ToString("N")[..10];
-
-    /// <summary>
-    /// Places an order through the storefront's checkout with the card stand-in; the tag goes into the buyer's e-mail, so that
-    /// a billing-address search of the grid finds the test's orders only. By default the address is in the IP's city.
-    /// </summary>
-    private async Task<int> CheckoutAsync(string tag, string avs = "Y", string cvv2 = "M", string ip = CityIp, string state = null,
-        string shipZip = null, string card = "4111111111111111", Dictionary<string, object> customValues = null)
-    {
-        var billing = new
-        {
-            FirstName = "John", LastName = "Smith", Email = $"{tag}@example.com", Country = "US",
-            StateProvince = state ?? IpCity.Value.MostSpecificSubdivision.IsoCode, City = IpCity.Value.City.Name,
-            Address1 = "1 Main Street", ZipPostalCode = "13201", PhoneNumber = "5551234567"
-        };
-        var response = await _host.CreateClient().PostAsJsonAsync("/checkout", new
-        {
-            CustomerEmail = billing.Email,
-            CustomerIp = ip,
-            BillingAddress = billing,
-            ShippingAddress = billing with { ZipPostalCode = shipZip ?? billing.ZipPostalCode },
-            Items = new[] { new { Sku = "SKU-P", Name = "Red shirt", Quantity = 1, Price = 15m } },
-            PaymentMethodSystemName = "Payments.CardStandIn",
-            CardType = "Visa",
-            CardName = "John Smith",
-            CardNumber = card,
-            CustomValues = customValues ?? new Dictionary<string, object> { ["AVS result"] = avs, ["CVV2 result"] = cvv2 }
-        });
-        var json = await response.Content.ReadFromJsonAsync<JsonElement>();
-        Assert.True(response.IsSuccessStatusCode, json.ToString());
-        return json.GetProperty("orderId").GetInt32();
-    }
 
     private async Task<JsonElement[]> RowsAsync(string tag, params (string Name, object Value)[] filters)
     {
@@ -106,9 +67,6 @@ public class PaymentTests : IClassFixture<HostFactory>
 
     private static JsonElement SingleResult(JsonElement json) => json.GetProperty("Results").EnumerateArray().Single();
 
-    private Task<Order> GetOrderAsync(int orderId) =>
-        WithAsync(services => services.GetRequiredService<IRepository<Order>>().GetByIdAsync(orderId));
-
     private Task ChangeOrderAsync(int orderId, Action<Order> change) => WithAsync(async services =>
     {
         var repository = services.GetRequiredService<IRepository<Order>>();
@@ -117,14 +75,6 @@ public class PaymentTests : IClassFixture<HostFactory>
         await repository.UpdateAsync(order);
         return true;
     });
-
-    private Task<Dictionary<string, string>> AttributesAsync(int orderId) => WithAsync(async services =>
-        (await services.GetRequiredService<IRepository<GenericAttribute>>().Table
-            .Where(attribute => attribute.KeyGroup == nameof(Order) && attribute.EntityId == orderId).ToListAsync())
-        .ToDictionary(attribute => attribute.Key, attribute => attribute.Value));
-
-    private Task<List<string>> NotesAsync(int orderId) => WithAsync(services =>
-        services.GetRequiredService<IRepository<OrderNote>>().Table.Where(note => note.OrderId == orderId).Select(note => note.Note).ToListAsync());
 
     private Task UpdateSettingsAsync(Action<BulkOrderProcessingSettings> change) => WithAsync(async services =>
     {
@@ -155,7 +105,7 @@ public class PaymentTests : IClassFixture<HostFactory>
     public async Task PaymentsPage_OpensWithTheFiltersOfTheStoredOrders()
     {
         var tag = NewTag();
-        await CheckoutAsync(tag, customValues: new() { ["AVS result"] = "Z", ["Payment source"] = "PHONE: 5551234" });
+        await _host.PlaceOrderAsync(email: $"{tag}@example.com", customValues: new() { ["AVS result"] = "Z", ["Payment source"] = "PHONE: 5551234" });
 
         var page = await _host.GetStringAsync(Actions + "Payments");
 
@@ -171,8 +121,8 @@ public class PaymentTests : IClassFixture<HostFactory>
     {
         await WaitForCityDatabaseAsync();
         var tag = NewTag();
-        var good = await CheckoutAsync(tag, avs: "D", cvv2: "M");
-        var bad = await CheckoutAsync(tag, avs: "D", ip: GbIp);
+        var good = await _host.PlaceOrderAsync(email: $"{tag}@example.com", avs: "D", cvv2: "M", ip: CityIp, city: IpCity.Value.City.Name);
+        var bad = await _host.PlaceOrderAsync(email: $"{tag}@example.com", avs: "D", ip: GbIp);
         await _host.PostJsonAsync(Actions + "SaveNotes", ("OrderId", good), ("NewNote", "Call before shipping"));
 
         var rows = await RowsAsync(tag);
@@ -181,9 +131,9 @@ public class PaymentTests : IClassFixture<HostFactory>
         Assert.Equal((int)PaymentVerdict.GoodAvsAndAddresses, row.GetProperty("VerdictId").GetInt32());
         Assert.Empty(row.GetProperty("VerdictNotes").EnumerateArray());
         Assert.Equal("D", row.GetProperty("AvsCode").GetString());
-        Assert.Equal(await TextAsync("Enums.Nop.Core.Domain.Orders.AvsResult.D"), row.GetProperty("AvsText").GetString());
+        Assert.Equal(await _host.TextAsync("Enums.Nop.Core.Domain.Orders.AvsResult.D"), row.GetProperty("AvsText").GetString());
         Assert.Equal("M", row.GetProperty("Cvv2Code").GetString());
-        Assert.Equal(await TextAsync("Enums.Nop.Core.Domain.Orders.Cvv2Result.M"), row.GetProperty("Cvv2Text").GetString());
+        Assert.Equal(await _host.TextAsync("Enums.Nop.Core.Domain.Orders.Cvv2Result.M"), row.GetProperty("Cvv2Text").GetString());
         var city = IpCity.Value;
         Assert.Equal($"{city.City.Name}, {city.MostSpecificSubdivision.IsoCode} {city.Postal.Code}, {city.Country.IsoCode}",
             row.GetProperty("IpLocation").GetString());
@@ -196,9 +146,9 @@ public class PaymentTests : IClassFixture<HostFactory>
         var badRow = Row(rows, bad);
         Assert.Equal((int)PaymentVerdict.Bad, badRow.GetProperty("VerdictId").GetInt32());
         Assert.Equal(2, badRow.GetProperty("IpMismatch").GetInt32());
-        Assert.Equal(await TextAsync(P + "PaymentReview.Bad", string.Join(" | ",
-                await TextAsync(P + "PaymentReview.BillingAddressCountriesMismatch", "GB", "US"),
-                await TextAsync(P + "PaymentReview.ShippingAddressCountriesMismatch", "GB", "US"))),
+        Assert.Equal(await _host.TextAsync(P + "PaymentReview.Bad", string.Join(" | ",
+                await _host.TextAsync(P + "PaymentReview.BillingAddressCountriesMismatch", "GB", "US"),
+                await _host.TextAsync(P + "PaymentReview.ShippingAddressCountriesMismatch", "GB", "US"))),
             badRow.GetProperty("VerdictText").GetString());
 
         Assert.Equal([bad], Ids(await RowsAsync(tag, ("VerdictFilter", (int)PaymentVerdict.Bad))));
@@ -207,7 +157,7 @@ public class PaymentTests : IClassFixture<HostFactory>
     [Fact]
     public async Task CaptureSelected_MarksPaidApprovesAndWritesTheNote_ApprovingOnlyWhenSet()
     {
-        var id = await CheckoutAsync(NewTag());
+        var id = await _host.PlaceOrderAsync();
 
         var json = await BatchAsync("CaptureSelected", id);
 
@@ -215,23 +165,23 @@ public class PaymentTests : IClassFixture<HostFactory>
         var result = SingleResult(json);
         Assert.Equal(id, result.GetProperty("OrderId").GetInt32());
         Assert.Equal((int)BulkResult.Success, result.GetProperty("ResultId").GetInt32());
-        var order = await GetOrderAsync(id);
+        var order = await _host.GetOrderAsync(id);
         Assert.Equal(PaymentStatus.Paid, order.PaymentStatus);
         Assert.NotNull(order.PaidDateUtc);
         var adminId = await WithAsync(services => services.GetRequiredService<IRepository<Customer>>().Table
             .Where(customer => customer.Email == Admin).Select(customer => customer.Id).FirstOrDefaultAsync());
-        var attributes = await AttributesAsync(id);
+        var attributes = await _host.OrderAttributesAsync(id);
         Assert.Equal(adminId.ToString(), attributes[BulkOrderProcessingDefaults.ApprovedByAttribute]);
         Assert.True(attributes.ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
-        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await TextAsync(P + "ApprovedOrderNote", Admin), await NotesAsync(id));
+        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await _host.TextAsync(P + "ApprovedOrderNote", Admin), await _host.GetNotesAsync(id));
 
         await UpdateSettingsAsync(settings => settings.ApproveOnCapture = false);
         try
         {
-            var other = await CheckoutAsync(NewTag());
+            var other = await _host.PlaceOrderAsync();
             Assert.Equal((int)BulkResult.Success, SingleResult(await BatchAsync("CaptureSelected", other)).GetProperty("ResultId").GetInt32());
-            Assert.Equal(PaymentStatus.Paid, (await GetOrderAsync(other)).PaymentStatus);
-            Assert.False((await AttributesAsync(other)).ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
+            Assert.Equal(PaymentStatus.Paid, (await _host.GetOrderAsync(other)).PaymentStatus);
+            Assert.False((await _host.OrderAttributesAsync(other)).ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
         }
         finally
         {
@@ -242,7 +192,7 @@ public class PaymentTests : IClassFixture<HostFactory>
     [Fact]
     public async Task VoidSelected_VoidsRemovesTheApprovalAndWritesTheNote()
     {
-        var id = await CheckoutAsync(NewTag());
+        var id = await _host.PlaceOrderAsync();
         await WithAsync(async services =>
         {
             await services.GetRequiredService<IBulkOrderDataService>().SaveApprovalAsync(
@@ -253,31 +203,31 @@ public class PaymentTests : IClassFixture<HostFactory>
         var result = SingleResult(await BatchAsync("VoidSelected", id));
 
         Assert.Equal((int)BulkResult.Success, result.GetProperty("ResultId").GetInt32());
-        Assert.Equal(PaymentStatus.Voided, (await GetOrderAsync(id)).PaymentStatus);
-        Assert.False((await AttributesAsync(id)).ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
-        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await TextAsync(P + "VoidedOrderNote", Admin), await NotesAsync(id));
+        Assert.Equal(PaymentStatus.Voided, (await _host.GetOrderAsync(id)).PaymentStatus);
+        Assert.False((await _host.OrderAttributesAsync(id)).ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
+        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await _host.TextAsync(P + "VoidedOrderNote", Admin), await _host.GetNotesAsync(id));
     }
 
     [Fact]
     public async Task ChangeOrderStatusSelected_ChangesTheStatusAndWritesTheNote_OnlyWhenItDiffers()
     {
-        var id = await CheckoutAsync(NewTag());
-        var previous = await EnumTextAsync((await GetOrderAsync(id)).OrderStatus);
+        var id = await _host.PlaceOrderAsync();
+        var previous = await EnumTextAsync((await _host.GetOrderAsync(id)).OrderStatus);
         var complete = await EnumTextAsync(OrderStatus.Complete);
 
         var result = SingleResult(await _host.PostJsonAsync(Actions + "ChangeOrderStatusSelected",
             ("selectedIds", id), ("orderStatusId", (int)OrderStatus.Complete)));
 
         Assert.Equal((int)BulkResult.Success, result.GetProperty("ResultId").GetInt32());
-        Assert.Equal(await TextAsync(P + "OrderStatusChanged", previous, complete), result.GetProperty("Message").GetString());
-        Assert.Equal(OrderStatus.Complete, (await GetOrderAsync(id)).OrderStatus);
-        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await TextAsync(P + "OrderStatusChangedOrderNote", previous, complete, Admin),
-            await NotesAsync(id));
+        Assert.Equal(await _host.TextAsync(P + "OrderStatusChanged", previous, complete), result.GetProperty("Message").GetString());
+        Assert.Equal(OrderStatus.Complete, (await _host.GetOrderAsync(id)).OrderStatus);
+        Assert.Contains(BulkOrderProcessingDefaults.OrderNotePrefix + await _host.TextAsync(P + "OrderStatusChangedOrderNote", previous, complete, Admin),
+            await _host.GetNotesAsync(id));
 
         var again = SingleResult(await _host.PostJsonAsync(Actions + "ChangeOrderStatusSelected",
             ("selectedIds", id), ("orderStatusId", (int)OrderStatus.Complete)));
         Assert.Equal((int)BulkResult.Skipped, again.GetProperty("ResultId").GetInt32());
-        Assert.Equal(await TextAsync(P + "OrderStatusUnchanged", complete), again.GetProperty("Message").GetString());
+        Assert.Equal(await _host.TextAsync(P + "OrderStatusUnchanged", complete), again.GetProperty("Message").GetString());
     }
 
     [Fact]
@@ -285,9 +235,9 @@ public class PaymentTests : IClassFixture<HostFactory>
     {
         //the gateway reads "AVSresult" as its AVS key, the plug-in's custom value names do not: only the checkout path can store these
         var gatewayOnly = new Dictionary<string, object> { ["AVSresult"] = "z", ["CVV2result"] = "n" };
-        var id = await CheckoutAsync(NewTag(), customValues: gatewayOnly);
+        var id = await _host.PlaceOrderAsync(customValues: gatewayOnly);
 
-        var attributes = await AttributesAsync(id);
+        var attributes = await _host.OrderAttributesAsync(id);
         Assert.Equal("Z", attributes[BulkOrderProcessingDefaults.AvsCodeAttribute]);
         Assert.Equal("N", attributes[BulkOrderProcessingDefaults.Cvv2CodeAttribute]);
         Assert.Equal(((int)AvsSource.Checkout).ToString(), attributes[BulkOrderProcessingDefaults.AvsSourceAttribute]);
@@ -295,8 +245,8 @@ public class PaymentTests : IClassFixture<HostFactory>
         await UpdateSettingsAsync(settings => settings.CaptureAvsAtCheckout = false);
         try
         {
-            var off = await CheckoutAsync(NewTag(), customValues: gatewayOnly);
-            Assert.False((await AttributesAsync(off)).ContainsKey(BulkOrderProcessingDefaults.AvsCodeAttribute));
+            var off = await _host.PlaceOrderAsync(customValues: gatewayOnly);
+            Assert.False((await _host.OrderAttributesAsync(off)).ContainsKey(BulkOrderProcessingDefaults.AvsCodeAttribute));
         }
         finally
         {
@@ -311,8 +261,8 @@ public class PaymentTests : IClassFixture<HostFactory>
     [Fact]
     public async Task BatchActions_RefuseEmptyOrOversizedSelectionsAndUnknownStatus_AndRunDuplicatesOnce()
     {
-        var id = await CheckoutAsync(NewTag());
-        var noOrder = await TextAsync(P + "Filters.NoOrderSelected");
+        var id = await _host.PlaceOrderAsync();
+        var noOrder = await _host.TextAsync(P + "Filters.NoOrderSelected");
 
         foreach (var selection in new[] { Array.Empty<object>(), [0, -3] })
         {
@@ -322,35 +272,35 @@ public class PaymentTests : IClassFixture<HostFactory>
         }
 
         var tooMany = await BatchAsync("CaptureSelected", Enumerable.Range(id, BulkOrderProcessingDefaults.MaxOrdersPerRequest + 1).Cast<object>().ToArray());
-        Assert.Equal(await TextAsync(P + "Filters.MaxOrdersPerRequest"), tooMany.GetProperty("message").GetString());
+        Assert.Equal(await _host.TextAsync(P + "Filters.MaxOrdersPerRequest"), tooMany.GetProperty("message").GetString());
 
         var unknownStatus = await _host.PostJsonAsync(Actions + "ChangeOrderStatusSelected", ("selectedIds", id), ("orderStatusId", 99));
         Assert.False(unknownStatus.GetProperty("success").GetBoolean());
-        Assert.Equal(await TextAsync(P + "Fail.InvalidOrderStatus"), unknownStatus.GetProperty("message").GetString());
-        Assert.Equal(PaymentStatus.Authorized, (await GetOrderAsync(id)).PaymentStatus);
+        Assert.Equal(await _host.TextAsync(P + "Fail.InvalidOrderStatus"), unknownStatus.GetProperty("message").GetString());
+        Assert.Equal(PaymentStatus.Authorized, (await _host.GetOrderAsync(id)).PaymentStatus);
 
         var duplicates = await BatchAsync("CaptureSelected", id, id, 0);
         Assert.Equal((int)BulkResult.Success, SingleResult(duplicates).GetProperty("ResultId").GetInt32());
-        Assert.Single(await NotesAsync(id), note => note.StartsWith(BulkOrderProcessingDefaults.OrderNotePrefix));
+        Assert.Single(await _host.GetNotesAsync(id), note => note.StartsWith(BulkOrderProcessingDefaults.OrderNotePrefix));
     }
 
     [Fact]
     public async Task Vendor_IsRefusedThePageTheGridAndTheActions()
     {
-        var id = await CheckoutAsync(NewTag());
+        var id = await _host.PlaceOrderAsync();
         await SetAdminVendorAsync(true);
         try
         {
             var page = await _host.CreateClient().GetAsync(Actions + "Payments");
             Assert.Equal(HttpStatusCode.Forbidden, page.StatusCode);
 
-            var denied = await TextAsync("Admin.AccessDenied.Description");
+            var denied = await _host.TextAsync("Admin.AccessDenied.Description");
             foreach (var json in new[] { await _host.PostJsonAsync(Actions + "PaymentList"), await BatchAsync("CaptureSelected", id) })
             {
                 Assert.False(json.GetProperty("success").GetBoolean());
                 Assert.Equal(denied, json.GetProperty("message").GetString());
             }
-            Assert.Equal(PaymentStatus.Authorized, (await GetOrderAsync(id)).PaymentStatus);
+            Assert.Equal(PaymentStatus.Authorized, (await _host.GetOrderAsync(id)).PaymentStatus);
         }
         finally
         {
@@ -378,9 +328,9 @@ public class PaymentTests : IClassFixture<HostFactory>
     [Fact]
     public async Task MissingOrDeletedOrders_AreSkippedAsNotFound()
     {
-        var deleted = await CheckoutAsync(NewTag());
+        var deleted = await _host.PlaceOrderAsync();
         await ChangeOrderAsync(deleted, order => order.Deleted = true);
-        var notFound = await TextAsync(P + "NotFound");
+        var notFound = await _host.TextAsync(P + "NotFound");
 
         var captured = await BatchAsync("CaptureSelected", int.MaxValue, deleted);
         var voided = await BatchAsync("VoidSelected", deleted);
@@ -391,7 +341,7 @@ public class PaymentTests : IClassFixture<HostFactory>
             Assert.Equal(notFound, result.GetProperty("Message").GetString());
         }
         Assert.Equal(3, captured.GetProperty("Results").GetArrayLength() + voided.GetProperty("Results").GetArrayLength());
-        Assert.Equal(PaymentStatus.Authorized, (await GetOrderAsync(deleted)).PaymentStatus);
+        Assert.Equal(PaymentStatus.Authorized, (await _host.GetOrderAsync(deleted)).PaymentStatus);
     }
 
     [Theory]
@@ -402,7 +352,7 @@ public class PaymentTests : IClassFixture<HostFactory>
     [InlineData(OrderStatus.Processing, PaymentStatus.Authorized, "Payments.NoCaptureMethod", "CannotCapture")]
     public async Task CaptureSelected_IsRefusedInEachBlockingState(OrderStatus orderStatus, PaymentStatus paymentStatus, string method, string reason)
     {
-        var id = await CheckoutAsync(NewTag());
+        var id = await _host.PlaceOrderAsync();
         await ChangeOrderAsync(id, order =>
         {
             order.OrderStatus = orderStatus;
@@ -411,43 +361,43 @@ public class PaymentTests : IClassFixture<HostFactory>
         });
         var expected = reason switch
         {
-            "NotCapture" => await TextAsync(P + reason, await EnumTextAsync(paymentStatus)),
-            "CannotCapture" => await TextAsync(P + reason, await TextAsync(P + "GetCaptureState.NoCapture.NotSupported")),
-            _ => await TextAsync(P + reason)
+            "NotCapture" => await _host.TextAsync(P + reason, await EnumTextAsync(paymentStatus)),
+            "CannotCapture" => await _host.TextAsync(P + reason, await _host.TextAsync(P + "GetCaptureState.NoCapture.NotSupported")),
+            _ => await _host.TextAsync(P + reason)
         };
 
         var result = SingleResult(await BatchAsync("CaptureSelected", id));
 
         Assert.Equal((int)BulkResult.Skipped, result.GetProperty("ResultId").GetInt32());
         Assert.Equal(expected, result.GetProperty("Message").GetString());
-        Assert.Equal(paymentStatus, (await GetOrderAsync(id)).PaymentStatus);
+        Assert.Equal(paymentStatus, (await _host.GetOrderAsync(id)).PaymentStatus);
     }
 
     [Fact]
     public async Task CaptureDeclinedByTheGateway_KeepsTheLastErrorSkipsTheApprovalAndMarksTheRowBad()
     {
         var tag = NewTag();
-        var id = await CheckoutAsync(tag, card: DeclinedCard);
+        var id = await _host.PlaceOrderAsync(email: $"{tag}@example.com", ip: CityIp, city: IpCity.Value.City.Name, card: DeclinedCard);
 
         var result = SingleResult(await BatchAsync("CaptureSelected", id));
 
         Assert.Equal((int)BulkResult.Declined, result.GetProperty("ResultId").GetInt32());
-        Assert.Equal(await TextAsync(P + "CaptureDeclined", "The card was declined."), result.GetProperty("Message").GetString());
-        Assert.Equal(PaymentStatus.Authorized, (await GetOrderAsync(id)).PaymentStatus);
-        var attributes = await AttributesAsync(id);
+        Assert.Equal(await _host.TextAsync(P + "CaptureDeclined", "The card was declined."), result.GetProperty("Message").GetString());
+        Assert.Equal(PaymentStatus.Authorized, (await _host.GetOrderAsync(id)).PaymentStatus);
+        var attributes = await _host.OrderAttributesAsync(id);
         Assert.Equal("The card was declined.", attributes[BulkOrderProcessingDefaults.LastCaptureErrorAttribute]);
         Assert.False(attributes.ContainsKey(BulkOrderProcessingDefaults.ApprovedOnAttribute));
 
         var row = Row(await RowsAsync(tag), id);
         Assert.Equal("The card was declined.", row.GetProperty("LastCaptureError").GetString());
         Assert.Equal((int)PaymentVerdict.Bad, row.GetProperty("VerdictId").GetInt32());
-        Assert.Equal(await TextAsync(P + "PaymentReview.Bad", await TextAsync(P + "Dialog.CaptureFailedPrepayment")),
+        Assert.Equal(await _host.TextAsync(P + "PaymentReview.Bad", await _host.TextAsync(P + "Dialog.CaptureFailedPrepayment")),
             row.GetProperty("VerdictText").GetString());
     }
 
     /// <summary>
-    /// AVS hold and match codes, zip mismatch, IP country and state mismatch as the grid row and its verdict show them
-    /// (a failed capture: see the declined capture test)
+    /// AVS hold and match codes, zip mismatch and IP state mismatch as the grid row and its verdict show them
+    /// (a failed capture: see the declined capture test; an IP country mismatch: the grid test)
     /// </summary>
     [Theory]
     [InlineData("hold", "B", CityIp, null, null, PaymentVerdict.Bad, 0)]
@@ -455,14 +405,14 @@ public class PaymentTests : IClassFixture<HostFactory>
     [InlineData("other code, addresses match", "N", CityIp, null, null, PaymentVerdict.GoodAddresses, 0)]
     [InlineData("no code, no IP", "", "10.0.0.1", null, null, PaymentVerdict.Unknown, 0)]
     [InlineData("zip mismatch", "Y", CityIp, null, "10002", PaymentVerdict.GoodAvsAndAddresses, 0)]
-    [InlineData("IP country mismatch", "Y", GbIp, null, null, PaymentVerdict.Bad, 2)]
     [InlineData("IP state mismatch", "Y", CityIp, "CA", null, PaymentVerdict.GoodAvsAndAddresses, 1)]
     public async Task PaymentRow_ShowsTheReviewRules(string rule, string avs, string ip, string state, string shipZip, PaymentVerdict verdict, int ipMismatch)
     {
         await WaitForCityDatabaseAsync();
         await UpdateSettingsAsync(settings => settings.AvsHoldCodes = "B");
         var tag = NewTag();
-        var id = await CheckoutAsync(tag, avs: avs, cvv2: "", ip: ip, state: state, shipZip: shipZip);
+        var id = await _host.PlaceOrderAsync(email: $"{tag}@example.com", avs: avs, cvv2: "", ip: ip,
+            state: state ?? IpCity.Value.MostSpecificSubdivision.IsoCode, city: IpCity.Value.City.Name, shipZip: shipZip);
 
         var row = Row(await RowsAsync(tag), id);
 
@@ -471,18 +421,18 @@ public class PaymentTests : IClassFixture<HostFactory>
         Assert.Equal(shipZip != null, row.GetProperty("ZipMismatch").GetBoolean());
         Assert.Equal(ipMismatch, row.GetProperty("IpMismatch").GetInt32());
         var notes = row.GetProperty("VerdictNotes").EnumerateArray().Select(note => note.GetString()).ToList();
-        var avsInfo = await TextAsync(P + "Dialog.AvsInfo", avs, await TextAsync($"Enums.Nop.Core.Domain.Orders.AvsResult.{avs}"));
+        var avsInfo = await _host.TextAsync(P + "Dialog.AvsInfo", avs, await _host.TextAsync($"Enums.Nop.Core.Domain.Orders.AvsResult.{avs}"));
         switch (rule)
         {
             case "hold":
-                Assert.Equal(await TextAsync(P + "PaymentReview.Bad", avsInfo), row.GetProperty("VerdictText").GetString());
+                Assert.Equal(await _host.TextAsync(P + "PaymentReview.Bad", avsInfo), row.GetProperty("VerdictText").GetString());
                 break;
             case "other code, addresses match":
                 Assert.Equal([avsInfo], notes);
                 break;
             case "IP state mismatch":
                 var city = IpCity.Value;
-                Assert.Contains(await TextAsync(P + "PaymentReview.IpAddressAndBillingAddressMismatch",
+                Assert.Contains(await _host.TextAsync(P + "PaymentReview.IpAddressAndBillingAddressMismatch",
                     $"{city.City.Name}, {city.MostSpecificSubdivision.IsoCode}", $"{city.City.Name}, CA"), notes);
                 break;
             default:
@@ -502,7 +452,7 @@ public class PaymentTests : IClassFixture<HostFactory>
         string avs, string cvv2, AvsSource source)
     {
         var tag = NewTag();
-        var id = await CheckoutAsync(tag, customValues: new());
+        var id = await _host.PlaceOrderAsync(email: $"{tag}@example.com", customValues: new());
         var values = new CustomValues
         {
             new() { Name = "AVS Result", Value = "A" },
@@ -524,7 +474,7 @@ public class PaymentTests : IClassFixture<HostFactory>
 
         Assert.Equal(avs, row.GetProperty("AvsCode").GetString());
         Assert.Equal(cvv2, row.GetProperty("Cvv2Code").GetString());
-        Assert.Equal(((int)source).ToString(), (await AttributesAsync(id))[BulkOrderProcessingDefaults.AvsSourceAttribute]);
+        Assert.Equal(((int)source).ToString(), (await _host.OrderAttributesAsync(id))[BulkOrderProcessingDefaults.AvsSourceAttribute]);
     }
 
     [Fact]
@@ -532,9 +482,9 @@ public class PaymentTests : IClassFixture<HostFactory>
     {
         await UpdateSettingsAsync(settings => settings.AvsHoldCodes = "B");
         var tag = NewTag();
-        var hold = await CheckoutAsync(tag, customValues: new() { ["AVS result"] = "B", ["Payment source"] = "PHONE: 5551234" });
-        var match = await CheckoutAsync(tag, avs: "Y");
-        var none = await CheckoutAsync(tag, customValues: new());
+        var hold = await _host.PlaceOrderAsync(email: $"{tag}@example.com", customValues: new() { ["AVS result"] = "B", ["Payment source"] = "PHONE: 5551234" });
+        var match = await _host.PlaceOrderAsync(email: $"{tag}@example.com", avs: "Y");
+        var none = await _host.PlaceOrderAsync(email: $"{tag}@example.com", customValues: new());
 
         Assert.Equal([hold], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.FilterToken))));
         Assert.Equal([match], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.AvsFilterPrefix + "y"))));

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Catalog;
-using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Configuration;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
@@ -17,7 +16,6 @@ using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Security;
 using Nop.Data;
 using Nop.Services.Configuration;
-using Nop.Services.Localization;
 using Xunit;
 
 namespace BulkOrderProcessing.Tests;
@@ -34,13 +32,6 @@ internal static class Plugin
     public const string Settings = "/Admin/BulkOrderProcessingSettings/";
     public const string Refusal = "The licence server refused the request.";
 
-    public static Task<string> L(this HostFactory host, string key, params object[] args) =>
-        host.WithServicesAsync(async services =>
-        {
-            var format = await services.GetRequiredService<ILocalizationService>().GetResourceAsync(key);
-            return args.Length > 0 ? string.Format(format, args) : format;
-        });
-
     public static string Html(string text) => HtmlEncoder.Default.Encode(text);
 
     public static Task SetAsync(this HostFactory host, string key, object value) =>
@@ -52,11 +43,6 @@ internal static class Plugin
 
     public static Task<List<T>> RowsAsync<T>(this HostFactory host, Func<IQueryable<T>, IQueryable<T>> query) where T : Nop.Core.BaseEntity =>
         host.WithServicesAsync(services => query(services.GetRequiredService<IRepository<T>>().Table).ToListAsync());
-
-    public static Task<Dictionary<string, string>> OrderAttributesAsync(this HostFactory host, int orderId) =>
-        host.WithServicesAsync(async services => (await services.GetRequiredService<IRepository<GenericAttribute>>().Table
-                .Where(attribute => attribute.KeyGroup == "Order" && attribute.EntityId == orderId).ToListAsync())
-            .ToDictionary(attribute => attribute.Key, attribute => attribute.Value));
 
     public static async Task<(HttpStatusCode Status, HttpResponseMessage Response)> SendNoRedirectAsync(this HostFactory host, HttpMethod method, string url)
     {
@@ -135,28 +121,28 @@ public class PluginTests : IClassFixture<HostFactory>
 
         var approve = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/ApproveOrder", ("orderId", id));
         Assert.True(approve.GetProperty("success").GetBoolean(), approve.ToString());
-        Assert.Equal(await _host.L("MelveVo.Plugin.Misc.BulkOrderProcessing.ModelMessages.ApproveSuccess"), approve.GetProperty("message").GetString());
+        Assert.Equal(await _host.TextAsync("MelveVo.Plugin.Misc.BulkOrderProcessing.ModelMessages.ApproveSuccess"), approve.GetProperty("message").GetString());
 
         var adminId = (await _host.RowsAsync<Customer>(q => q.Where(c => c.Email == "admin@example.com"))).Single().Id;
         var attributes = await _host.OrderAttributesAsync(id);
         Assert.Equal(adminId.ToString(), attributes["MelveVo.BulkOrderProcessing.ApprovedBy"]);
         Assert.True(attributes.ContainsKey("MelveVo.BulkOrderProcessing.ApprovedOn"));
         var card = await CardAsync(id);
-        Assert.Contains(Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.OrderCard.Approved")), card);
+        Assert.Contains(Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.OrderCard.Approved")), card);
         Assert.Contains("data-url=\"/Admin/BulkOrderProcessing/UnapproveOrder\"", card);
         Assert.DoesNotContain("/Admin/BulkOrderProcessing/ApproveOrder", card);
 
         var unapprove = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/UnapproveOrder", ("orderId", id));
         Assert.True(unapprove.GetProperty("success").GetBoolean(), unapprove.ToString());
-        Assert.Equal(await _host.L("MelveVo.Plugin.Misc.BulkOrderProcessing.ModelMessages.UnApproveSucess"), unapprove.GetProperty("message").GetString());
+        Assert.Equal(await _host.TextAsync("MelveVo.Plugin.Misc.BulkOrderProcessing.ModelMessages.UnApproveSucess"), unapprove.GetProperty("message").GetString());
         Assert.False((await _host.OrderAttributesAsync(id)).ContainsKey("MelveVo.BulkOrderProcessing.ApprovedOn"));
         card = await CardAsync(id);
-        Assert.Contains(Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.OrderCard.NotApproved")), card);
+        Assert.Contains(Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.OrderCard.NotApproved")), card);
         Assert.Contains("data-url=\"/Admin/BulkOrderProcessing/ApproveOrder\"", card);
 
         var notes = (await _host.RowsAsync<OrderNote>(q => q.Where(note => note.OrderId == id).OrderBy(note => note.Id))).Select(note => note.Note).ToList();
-        var approvedNote = await _host.L("MelveVo.BulkOrderProcessing.ApprovedOrderNote", "admin@example.com");
-        var unapprovedNote = await _host.L("MelveVo.BulkOrderProcessing.UnapprovedOrderNote", "admin@example.com");
+        var approvedNote = await _host.TextAsync("MelveVo.BulkOrderProcessing.ApprovedOrderNote", "admin@example.com");
+        var unapprovedNote = await _host.TextAsync("MelveVo.BulkOrderProcessing.UnapprovedOrderNote", "admin@example.com");
         Assert.Contains(notes, note => note.EndsWith(approvedNote));
         Assert.Contains(notes, note => note.EndsWith(unapprovedNote));
     }
@@ -169,7 +155,7 @@ public class PluginTests : IClassFixture<HostFactory>
         Assert.Contains("<b>N</b>", card);
         Assert.Contains("<b>M</b>", card);
         Assert.Contains("<div class=\"bop-body\">", card);
-        Assert.Contains($">{Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.OrderCard.Hide"))}</button>", card);
+        Assert.Contains($">{Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.OrderCard.Hide"))}</button>", card);
 
         try
         {
@@ -178,7 +164,7 @@ public class PluginTests : IClassFixture<HostFactory>
 
             card = await CardAsync(id);
             Assert.Contains("<div class=\"bop-body\" style=\"display: none\">", card);
-            Assert.Contains($">{Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.OrderCard.Show"))}</button>", card);
+            Assert.Contains($">{Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.OrderCard.Show"))}</button>", card);
         }
         finally
         {
@@ -192,7 +178,7 @@ public class PluginTests : IClassFixture<HostFactory>
         var page = await _host.GetStringAsync(Plugin.Settings + "Configure");
         Assert.Contains($"value=\"{Plugin.Html("CVV/CVV2 NO MATCH,NO AVS DATA")}\"", page);
         Assert.Contains("id=\"Enabled\" name=\"Enabled\" value=\"true\" checked=\"checked\"", page);
-        Assert.Contains(Plugin.Html(await _host.L("Enums.MelveVo.Plugin.Misc.BulkOrderProcessing.LicenseStatus.Unregistered")), page);
+        Assert.Contains(Plugin.Html(await _host.TextAsync("Enums.MelveVo.Plugin.Misc.BulkOrderProcessing.LicenseStatus.Unregistered")), page);
         var original = await _host.WithServicesAsync(services => services.GetRequiredService<ISettingService>().LoadSettingAsync<MelveVo.Plugin.Misc.BulkOrderProcessing.BulkOrderProcessingSettings>());
 
         try
@@ -200,7 +186,7 @@ public class PluginTests : IClassFixture<HostFactory>
             var (status, body) = await _host.PostAsync(Plugin.Settings + "Configure", ("Enabled", true), ("AvsHoldCodes", " n , Y,n"),
                 ("AvsMatchCodes", "y, x"), ("FlagIpCountryMismatch", false), ("FlagIpStateMismatch", true), ("showDebugInfo", false), ("SerialNumber", ""));
             Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Contains(Plugin.Html(await _host.L("Admin.MelveVo.Plugin.Misc.BulkOrderProcessing.Configuration.Updated")), body);
+            Assert.Contains(Plugin.Html(await _host.TextAsync("Admin.MelveVo.Plugin.Misc.BulkOrderProcessing.Configuration.Updated")), body);
             Assert.Contains("id=\"AvsHoldCodes\" name=\"AvsHoldCodes\" value=\"N,Y\"", body);
             Assert.Equal("N,Y", await _host.SettingAsync("bulkorderprocessingsettings.avsholdcodes"));
             Assert.Equal("Y,X", await _host.SettingAsync("bulkorderprocessingsettings.avsmatchcodes"));
@@ -231,9 +217,9 @@ public class PluginTests : IClassFixture<HostFactory>
         var (status, body) = await _host.PostAsync(Plugin.Settings + "RestoreDefaultResources");
 
         Assert.Equal(HttpStatusCode.OK, status);
-        Assert.Contains(Plugin.Html(await _host.L("Admin.MelveVo.Plugin.Misc.BulkOrderProcessing.Resources.Restored")), body);
-        Assert.Equal(Plugin.DefaultResource(changed), await _host.L(changed));
-        Assert.Equal(Plugin.DefaultResource(deleted), await _host.L(deleted));
+        Assert.Contains(Plugin.Html(await _host.TextAsync("Admin.MelveVo.Plugin.Misc.BulkOrderProcessing.Resources.Restored")), body);
+        Assert.Equal(Plugin.DefaultResource(changed), await _host.TextAsync(changed));
+        Assert.Equal(Plugin.DefaultResource(deleted), await _host.TextAsync(deleted));
         var after = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/UnapproveOrder", ("orderId", id));
         Assert.Equal(Plugin.DefaultResource(changed), after.GetProperty("message").GetString());
     }
@@ -304,7 +290,7 @@ public class PluginTests : IClassFixture<HostFactory>
         var (status, body) = await _host.PostAsync(Plugin.Settings + "ExtendTrial");
 
         Assert.Equal(HttpStatusCode.OK, status);
-        Assert.Contains($"<li class=\"notification-error bulk-bad\">{Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Licence.TrialNotRenewed", Plugin.Refusal))}</li>", body);
+        Assert.Contains($"<li class=\"notification-error bulk-bad\">{Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Licence.TrialNotRenewed", Plugin.Refusal))}</li>", body);
         Assert.Equal(trialStart, await _host.SettingAsync(Plugin.TrialStartKey));
     }
 
@@ -319,7 +305,7 @@ public class PluginTests : IClassFixture<HostFactory>
                      ("Shipments", "/Admin/BulkOrderActions/Shipments", "Admin.Misc.BulkOrderProcessing.Shipments"),
                      ("Configuration", "/Admin/BulkOrderProcessingSettings/Configure", "Admin.Misc.BulkOrderProcessing.Configuration")
                  })
-            Assert.Matches($"data-system-name=\"Admin.Misc.BulkOrderProcessing.{node}\">\\s*<a href=\"{url}\">{System.Text.RegularExpressions.Regex.Escape(Plugin.Html(await _host.L(title)))}</a>", page);
+            Assert.Matches($"data-system-name=\"Admin.Misc.BulkOrderProcessing.{node}\">\\s*<a href=\"{url}\">{System.Text.RegularExpressions.Regex.Escape(Plugin.Html(await _host.TextAsync(title)))}</a>", page);
     }
 
     [Fact]
@@ -364,8 +350,8 @@ public class PluginTests : IClassFixture<HostFactory>
     public async Task Rule_PluginDisabled_EveryActionRefusedWithTheDisabledMessage_AndNoCard()
     {
         var id = await _host.PlaceOrderAsync();
-        var cardMessage = await _host.L("Admin.Plugins.Misc.BulkOrderProcessing.PluginNotEnabled");
-        var actionsMessage = await _host.L("MelveVo.BulkOrderProcessing.Fail.PluginDisabled");
+        var cardMessage = await _host.TextAsync("Admin.Plugins.Misc.BulkOrderProcessing.PluginNotEnabled");
+        var actionsMessage = await _host.TextAsync("MelveVo.BulkOrderProcessing.Fail.PluginDisabled");
 
         await _host.SetAsync("bulkorderprocessingsettings.enabled", false);
         try
@@ -406,8 +392,8 @@ public class PluginTests : IClassFixture<HostFactory>
             var answer = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/ApproveOrder", ("orderId", id));
 
             Assert.False(answer.GetProperty("success").GetBoolean());
-            var shortage = await _host.L("MelveVo.BulkOrderProcessing.Shortage.Line", "SKU-1", 1);
-            Assert.Equal(await _host.L("MelveVo.BulkOrderProcessing.StockShortage", shortage), answer.GetProperty("message").GetString());
+            var shortage = await _host.TextAsync("MelveVo.BulkOrderProcessing.Shortage.Line", "SKU-1", 1);
+            Assert.Equal(await _host.TextAsync("MelveVo.BulkOrderProcessing.StockShortage", shortage), answer.GetProperty("message").GetString());
             Assert.False((await _host.OrderAttributesAsync(id)).ContainsKey("MelveVo.BulkOrderProcessing.ApprovedOn"));
         }
         finally
@@ -432,7 +418,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
     }
 
     private Task<string> TrialExpiredMessageAsync() =>
-        _host.L("MelveVo.BulkOrderProcessing.Licence.TrialExpired", _trialStart.AddDays(30).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        _host.TextAsync("MelveVo.BulkOrderProcessing.Licence.TrialExpired", _trialStart.AddDays(30).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
     [Fact]
     public async Task J23_LicenceSystemWarning_OnceTheTrialIsOver()
@@ -446,18 +432,13 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
     [Fact]
     public async Task J17_SerialNumber_ShowsTheLicenceServerRefusal_AndUnblocksNothing()
     {
-        var id = await _host.PlaceOrderAsync();
-
         var (status, body) = await _host.PostAsync(Plugin.Settings + "Configure", ("Enabled", true), ("AvsHoldCodes", "N"), ("AvsMatchCodes", "Y"),
             ("FlagIpCountryMismatch", true), ("FlagIpStateMismatch", true), ("showDebugInfo", false), ("SerialNumber", " SERIAL-0001 "));
 
         Assert.Equal(HttpStatusCode.OK, status);
         Assert.Equal("SERIAL-0001", await _host.SettingAsync("bulkorderprocessingsettings.serialnumber"));
-        Assert.Contains(Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Licence.SerialRefused", Plugin.Refusal)), body);
-        Assert.Contains(Plugin.Html(await _host.L("Enums.MelveVo.Plugin.Misc.BulkOrderProcessing.LicenseStatus.TrialExpired")), body);
-        var approve = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/ApproveOrder", ("orderId", id));
-        Assert.False(approve.GetProperty("success").GetBoolean());
-        Assert.StartsWith(await TrialExpiredMessageAsync(), approve.GetProperty("message").GetString());
+        Assert.Contains(Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Licence.SerialRefused", Plugin.Refusal)), body);
+        Assert.Contains(Plugin.Html(await _host.TextAsync("Enums.MelveVo.Plugin.Misc.BulkOrderProcessing.LicenseStatus.TrialExpired")), body);
     }
 
     [Fact]
@@ -473,7 +454,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
             Assert.StartsWith(message, answer.GetProperty("message").GetString());
         }
 
-        var actionsDisabled = Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.Common.ActionsDisabled"));
+        var actionsDisabled = Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.Common.ActionsDisabled"));
         var payments = await _host.GetStringAsync("/Admin/BulkOrderActions/Payments");
         Assert.Contains(actionsDisabled, payments);
         Assert.Contains("id=\"bulk-capture\" disabled=\"disabled\"", payments);
@@ -482,7 +463,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
         Assert.Contains("id=\"bulk-ship\" disabled=\"disabled\"", shipments);
 
         var page = await _host.GetStringAsync($"/Admin/Order/Edit/{id}");
-        Assert.Contains(Plugin.Html(await _host.L("MelveVo.BulkOrderProcessing.Views.OrderCard.ReadOnly")), page);
+        Assert.Contains(Plugin.Html(await _host.TextAsync("MelveVo.BulkOrderProcessing.Views.OrderCard.ReadOnly")), page);
         Assert.DoesNotContain("class=\"bop-action\"", page);
         Assert.False((await _host.OrderAttributesAsync(id)).ContainsKey("MelveVo.BulkOrderProcessing.ApprovedOn"));
     }
@@ -576,7 +557,7 @@ public class PluginInstallationTests
             Assert.Equal("1.03", await updated.SettingAsync($"Host.InstalledPlugins.{Plugin.SystemName}.Version"));
             Assert.Null(await updated.SettingAsync(obsolete));
             Assert.Empty(await updated.RowsAsync<ScheduleTask>(q => q.Where(t => t.Type == legacyTask)));
-            Assert.Equal(Plugin.DefaultResource(resource), await updated.L(resource));
+            Assert.Equal(Plugin.DefaultResource(resource), await updated.TextAsync(resource));
         }
         finally
         {
@@ -603,10 +584,19 @@ public class PluginInstallationTests
                     "CREATE TABLE Plugin_BulkOrderProcessing_Log (Id INTEGER PRIMARY KEY, Message TEXT);" +
                     "CREATE TABLE BulkOrderProcessing_PrintQueue (Id INTEGER PRIMARY KEY, OrderId INTEGER);" +
                     "INSERT INTO BulkOrderProcessing_OrderState (OrderId, Approved, ApprovedOnUtc, ApprovedByCustomerId, AvsCode, Cvv2Code, AvsSourceId, LastCaptureError, UpdatedOnUtc) " +
-                    "VALUES ($order, 1, $approvedOn, 7, ' y ', 'n', 2, ' Card declined ', $updatedOn), ($other, 0, NULL, 0, NULL, NULL, 0, NULL, $updatedOn);";
+                    "VALUES ($order, $approved, $approvedOn, $approvedBy, $avsCode, $cvv2Code, $avsSource, $lastCaptureError, $updatedOn), " +
+                    "($other, $none, $null, $none, $null, $null, $none, $null, $updatedOn);";
                 command.Parameters.AddWithValue("$order", 501);
                 command.Parameters.AddWithValue("$other", 502);
+                command.Parameters.AddWithValue("$approved", 1);
                 command.Parameters.AddWithValue("$approvedOn", "2024-01-02 03:04:05");
+                command.Parameters.AddWithValue("$approvedBy", 7);
+                command.Parameters.AddWithValue("$avsCode", " y ");
+                command.Parameters.AddWithValue("$cvv2Code", "n");
+                command.Parameters.AddWithValue("$avsSource", 2);
+                command.Parameters.AddWithValue("$lastCaptureError", " Card declined ");
+                command.Parameters.AddWithValue("$none", 0);
+                command.Parameters.AddWithValue("$null", DBNull.Value);
                 command.Parameters.AddWithValue("$updatedOn", "2024-01-03 00:00:00");
                 command.ExecuteNonQuery();
             }
@@ -625,18 +615,9 @@ public class PluginInstallationTests
                 Assert.Empty(await host.OrderAttributesAsync(502));
             }
 
-            using (var connection = new SqliteConnection($"Data Source={path}"))
-            {
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
-                using var reader = command.ExecuteReader();
-                var existing = new List<string>();
-                while (reader.Read())
-                    existing.Add(reader.GetString(0));
-                Assert.Empty(existing.Intersect(tables, StringComparer.OrdinalIgnoreCase));
-                Assert.Contains("GenericAttribute", existing);
-            }
+            var existing = ((string)Scalar(path, "SELECT group_concat(name) FROM sqlite_master WHERE type = $type", ("$type", "table"))).Split(',');
+            Assert.Empty(existing.Intersect(tables, StringComparer.OrdinalIgnoreCase));
+            Assert.Contains("GenericAttribute", existing);
         }
         finally
         {

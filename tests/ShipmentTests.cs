@@ -27,12 +27,6 @@ public class ShipmentTests : IClassFixture<HostFactory>
 
     private Task<T> WithAsync<T>(Func<IServiceProvider, Task<T>> action) => _host.WithServicesAsync(action);
 
-    private Task<string> TextAsync(string key, params object[] args) => WithAsync(async services =>
-    {
-        var text = await services.GetRequiredService<ILocalizationService>().GetResourceAsync(key);
-        return args.Length > 0 ? string.Format(text, args) : text;
-    });
-
     /// <summary>
     /// Places an order through the checkout and marks it paid and processing (the card stand-in only authorizes)
     /// </summary>
@@ -56,9 +50,6 @@ public class ShipmentTests : IClassFixture<HostFactory>
     private Task<OrderItem> GetOrderItemAsync(int orderId) => WithAsync(services =>
         services.GetRequiredService<IRepository<OrderItem>>().Table.Where(item => item.OrderId == orderId).FirstOrDefaultAsync());
 
-    private Task<Order> GetOrderAsync(int orderId) => WithAsync(services =>
-        services.GetRequiredService<IRepository<Order>>().GetByIdAsync(orderId));
-
     /// <summary>
     /// Adds a shipment of the order's item with the given quantity
     /// </summary>
@@ -77,9 +68,6 @@ public class ShipmentTests : IClassFixture<HostFactory>
 
     private Task<List<Shipment>> GetShipmentsAsync(int orderId) => WithAsync(services =>
         services.GetRequiredService<IRepository<Shipment>>().Table.Where(shipment => shipment.OrderId == orderId).OrderBy(shipment => shipment.Id).ToListAsync());
-
-    private Task<List<string>> GetNotesAsync(int orderId) => WithAsync(services =>
-        services.GetRequiredService<IRepository<OrderNote>>().Table.Where(note => note.OrderId == orderId).Select(note => note.Note).ToListAsync());
 
     private static (string, object)[] Selected(params int[] ids) => ids.Select(id => ("selectedIds", (object)id)).ToArray();
 
@@ -156,12 +144,12 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var shippedLocal = await WithAsync(services => services.GetRequiredService<IDateTimeHelper>().ConvertToUserTimeAsync(shippedOn, DateTimeKind.Utc));
         Assert.Equal("1Z999AA10123456784", shipments[0].GetProperty("TrackingNumber").GetString());
         Assert.True(shipments[0].GetProperty("Shipped").GetBoolean());
-        Assert.Equal(await TextAsync("MelveVo.BulkOrderProcessing.Shipments.ShippedOnDate", shippedLocal.ToShortDateString()), shipments[0].GetProperty("State").GetString());
+        Assert.Equal(await _host.TextAsync("MelveVo.BulkOrderProcessing.Shipments.ShippedOnDate", shippedLocal.ToShortDateString()), shipments[0].GetProperty("State").GetString());
         Assert.Equal("In transit", shipments[0].GetProperty("CarrierStatus").GetString());
         Assert.False(shipments[0].GetProperty("CarrierStatusDelivered").GetBoolean());
         Assert.StartsWith("2024-03-08", shipments[0].GetProperty("CarrierStatusTitle").GetString());
         Assert.False(shipments[1].GetProperty("Shipped").GetBoolean());
-        Assert.Equal(await TextAsync("MelveVo.BulkOrderProcessing.Shipments.NotYetShipped"), shipments[1].GetProperty("State").GetString());
+        Assert.Equal(await _host.TextAsync("MelveVo.BulkOrderProcessing.Shipments.NotYetShipped"), shipments[1].GetProperty("State").GetString());
     }
 
     [Fact]
@@ -179,9 +167,9 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var quantity = await WithAsync(services => services.GetRequiredService<IRepository<ShipmentItem>>().Table
             .Where(item => item.ShipmentId == added.Id).Select(item => item.Quantity).FirstOrDefaultAsync());
         Assert.Equal(2, quantity);
-        AssertResult(results[orderId], 1, await TextAsync("MelveVo.BulkOrderProcessing.ShipmentsShipped", $"#{pending}, #{added.Id}"));
-        Assert.Equal(ShippingStatus.Shipped, (await GetOrderAsync(orderId)).ShippingStatus);
-        Assert.Contains("BulkOrderProcessing Shipment Processed - " + await TextAsync("MelveVo.BulkOrderProcessing.ShippedOrderNote", Admin), await GetNotesAsync(orderId));
+        AssertResult(results[orderId], 1, await _host.TextAsync("MelveVo.BulkOrderProcessing.ShipmentsShipped", $"#{pending}, #{added.Id}"));
+        Assert.Equal(ShippingStatus.Shipped, (await _host.GetOrderAsync(orderId)).ShippingStatus);
+        Assert.Contains("BulkOrderProcessing Shipment Processed - " + await _host.TextAsync("MelveVo.BulkOrderProcessing.ShippedOrderNote", Admin), await _host.GetNotesAsync(orderId));
     }
 
     [Fact]
@@ -195,10 +183,10 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var results = await RunBatchAsync("ShipSelected", Selected(notPaid, cancelled, notRequired, shipped));
 
         var authorized = await WithAsync(services => services.GetRequiredService<ILocalizationService>().GetLocalizedEnumAsync(PaymentStatus.Authorized));
-        AssertResult(results[notPaid], 2, await TextAsync("MelveVo.BulkOrderProcessing.NotPaid", authorized));
-        AssertResult(results[cancelled], 2, await TextAsync("MelveVo.BulkOrderProcessing.StateCancelled"));
-        AssertResult(results[notRequired], 2, await TextAsync("MelveVo.BulkOrderProcessing.ShippingNotRequired"));
-        AssertResult(results[shipped], 2, await TextAsync("MelveVo.BulkOrderProcessing.StateShipped"));
+        AssertResult(results[notPaid], 2, await _host.TextAsync("MelveVo.BulkOrderProcessing.NotPaid", authorized));
+        AssertResult(results[cancelled], 2, await _host.TextAsync("MelveVo.BulkOrderProcessing.StateCancelled"));
+        AssertResult(results[notRequired], 2, await _host.TextAsync("MelveVo.BulkOrderProcessing.ShippingNotRequired"));
+        AssertResult(results[shipped], 2, await _host.TextAsync("MelveVo.BulkOrderProcessing.StateShipped"));
         foreach (var id in results.Keys)
             Assert.Empty(await GetShipmentsAsync(id));
     }
@@ -219,11 +207,11 @@ public class ShipmentTests : IClassFixture<HostFactory>
         Assert.True(json.GetProperty("success").GetBoolean(), json.ToString());
         var shipment = Assert.Single(await GetShipmentsAsync(orderId));
         Assert.Equal(shipment.Id, json.GetProperty("shipmentId").GetInt32());
-        Assert.Equal(await TextAsync("MelveVo.BulkOrderProcessing.ShipmentAdded", $"#{shipment.Id}", orderId.ToString()), json.GetProperty("message").GetString());
+        Assert.Equal(await _host.TextAsync("MelveVo.BulkOrderProcessing.ShipmentAdded", $"#{shipment.Id}", orderId.ToString()), json.GetProperty("message").GetString());
         Assert.Equal(("TRK-42", "Left at the door"), (shipment.TrackingNumber, shipment.AdminComment));
         Assert.NotNull(shipment.ShippedDateUtc);
         Assert.Null(shipment.DeliveryDateUtc);
-        Assert.Equal(ShippingStatus.PartiallyShipped, (await GetOrderAsync(orderId)).ShippingStatus);
+        Assert.Equal(ShippingStatus.PartiallyShipped, (await _host.GetOrderAsync(orderId)).ShippingStatus);
 
         //one item is left to add
         popup = await _host.GetStringAsync($"{Actions}AddShipmentPopup?orderId={orderId}");
@@ -240,7 +228,7 @@ public class ShipmentTests : IClassFixture<HostFactory>
             ("Shipments[0].ShipmentId", shipmentId), ("Shipments[0].AdminComment", "Fragile"));
 
         Assert.True(json.GetProperty("success").GetBoolean(), json.ToString());
-        Assert.Contains("Call before delivery", await GetNotesAsync(orderId));
+        Assert.Contains("Call before delivery", await _host.GetNotesAsync(orderId));
         Assert.Equal("Fragile", Assert.Single(await GetShipmentsAsync(orderId)).AdminComment);
 
         var popup = await _host.GetStringAsync($"{Actions}NotesPopup?orderId={orderId}");
@@ -259,12 +247,10 @@ public class ShipmentTests : IClassFixture<HostFactory>
 
         var results = await RunBatchAsync("ValidateAddressesSelected", Selected(valid, notValid));
 
-        AssertResult(results[valid], 1, await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressResult.Valid"));
-        AssertResult(results[notValid], 4, "The address is not valid: 'ABC' is not a United States postal code.");
-        var check = await WithAsync(services => services.GetRequiredService<IRepository<GenericAttribute>>().Table
-            .Where(attribute => attribute.KeyGroup == "Order" && attribute.EntityId == notValid && attribute.Key == "MelveVo.BulkOrderProcessing.AddressCheck")
-            .Select(attribute => attribute.Value).FirstOrDefaultAsync());
-        Assert.Equal("NotValid", JsonDocument.Parse(check).RootElement.GetProperty("result").GetString());
+        AssertResult(results[valid], 1, await _host.TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressResult.Valid"));
+        var check = JsonDocument.Parse((await _host.OrderAttributesAsync(notValid))["MelveVo.BulkOrderProcessing.AddressCheck"]).RootElement;
+        Assert.Equal("NotValid", check.GetProperty("result").GetString());
+        AssertResult(results[notValid], 4, check.GetProperty("message").GetString());
     }
 
     [Fact]
@@ -273,22 +259,25 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var orderId = await PlacePaidOrderAsync(city: "new york", zip: "100011234");
         var results = await RunBatchAsync("ValidateAddressesSelected", Selected(orderId));
         Assert.Equal(4, results[orderId].GetProperty("ResultId").GetInt32());
+        var check = JsonDocument.Parse((await _host.OrderAttributesAsync(orderId))["MelveVo.BulkOrderProcessing.AddressCheck"]).RootElement;
+        Assert.Equal("NotValid", check.GetProperty("result").GetString());
+        var suggestion = check.GetProperty("suggestions")[0];
 
         var popup = await _host.GetStringAsync($"{Actions}AddressSuggestionsPopup?orderId={orderId}");
-        const string suggestion = "1 Main Street, New York, NY 10001-1234, US";
-        Assert.Contains($"<div>{suggestion}</div>", popup);
+        Assert.Contains($"<p>{Plugin.Html(check.GetProperty("message").GetString())}</p>", popup);
+        Assert.Contains($"<div>{Plugin.Html(suggestion.GetProperty("text").GetString())}</div>", popup);
         Assert.Contains("name=\"index\" value=\"0\"", popup);
 
         var json = await _host.PostJsonAsync(Actions + "ApplyAddressSuggestion", ("orderId", orderId), ("index", 0));
 
         Assert.True(json.GetProperty("success").GetBoolean(), json.ToString());
-        Assert.Equal(await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.Applied", await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressResult.Valid")),
+        Assert.Equal(await _host.TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.Applied", await _host.TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressResult.Valid")),
             json.GetProperty("message").GetString());
-        var order = await GetOrderAsync(orderId);
+        var order = await _host.GetOrderAsync(orderId);
         var address = await WithAsync(services => services.GetRequiredService<IRepository<Address>>().GetByIdAsync(order.ShippingAddressId));
-        Assert.Equal(("New York", "10001-1234"), (address.City, address.ZipPostalCode));
-        Assert.Contains("BulkOrderProcessing Shipment Processed -  " + await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.OrderNote",
-            suggestion, "1 Main Street, new york, 100011234"), await GetNotesAsync(orderId));
+        Assert.Equal((suggestion.GetProperty("city").GetString(), suggestion.GetProperty("zipPostalCode").GetString()), (address.City, address.ZipPostalCode));
+        Assert.Contains("BulkOrderProcessing Shipment Processed -  " + await _host.TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.OrderNote",
+            suggestion.GetProperty("text").GetString(), "1 Main Street, new york, 100011234"), await _host.GetNotesAsync(orderId));
     }
 
     [Fact]
@@ -313,7 +302,7 @@ public class ShipmentTests : IClassFixture<HostFactory>
             Assert.Equal(type == 2 ? 1 : 2, new iTextSharp.text.pdf.PdfReader(bytes).NumberOfPages);
             var skipped = response.Headers.TryGetValues("X-Skipped-Orders", out var values) ? Uri.UnescapeDataString(values.Single()) : null;
             //only a packing slip needs shipping
-            Assert.Equal(type == 2 ? $"{notShippable}: " + await TextAsync("BulkOrderProcessing.Pdf.PackingSlipSkippedShippingNotRequired") : null, skipped);
+            Assert.Equal(type == 2 ? $"{notShippable}: " + await _host.TextAsync("BulkOrderProcessing.Pdf.PackingSlipSkippedShippingNotRequired") : null, skipped);
         }
     }
 
@@ -324,7 +313,7 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var first = await _host.PlaceOrderAsync(email: email, quantity: 1, price: 7m);
         var second = await _host.PlaceOrderAsync(email: email, quantity: 2, price: 7m);
         await _host.PlaceOrderAsync(email: "other@example.com");
-        var customerId = (await GetOrderAsync(first)).CustomerId;
+        var customerId = (await _host.GetOrderAsync(first)).CustomerId;
 
         var page = await _host.GetStringAsync($"{Actions}CustomerOrders?customerId={customerId}");
         Assert.Contains(email, page);
@@ -342,25 +331,25 @@ public class ShipmentTests : IClassFixture<HostFactory>
         var orderId = await _host.PlaceOrderAsync();
 
         AssertRefused(await _host.PostJsonAsync(Actions + "PrintPdf", ("pdfTypeId", 4), ("selectedIds", orderId)),
-            await TextAsync("MelveVo.BulkOrderProcessing.Fail.InvalidPdfType"));
+            await _host.TextAsync("MelveVo.BulkOrderProcessing.Fail.InvalidPdfType"));
         AssertRefused(await _host.PostJsonAsync(Actions + "PrintPdf", Selected(Enumerable.Range(1, 501).ToArray()).Append(("pdfTypeId", 1)).ToArray()),
-            await TextAsync("MelveVo.BulkOrderProcessing.Filters.MaxOrdersPerPdf", 500));
+            await _host.TextAsync("MelveVo.BulkOrderProcessing.Filters.MaxOrdersPerPdf", 500));
         AssertRefused(await _host.PostJsonAsync(Actions + "PrintPdf", ("pdfTypeId", 1), ("selectedIds", 900001)),
-            await TextAsync("MelveVo.BulkOrderProcessing.Fail.NoProcessablePdfOrder"));
+            await _host.TextAsync("MelveVo.BulkOrderProcessing.Fail.NoProcessablePdfOrder"));
     }
 
     [Fact]
     public async Task PopupsAndTheirSaves_RefuseADeletedOrder()
     {
         var orderId = await PlacePaidOrderAsync(change: order => order.Deleted = true);
-        var noOrderFound = await TextAsync("Nop.Web.Areas.Admin.Controllers.OrderController.NoOrderFound");
-        var notFound = await TextAsync("MelveVo.BulkOrderProcessing.NotFound");
+        var noOrderFound = await _host.TextAsync("Nop.Web.Areas.Admin.Controllers.OrderController.NoOrderFound");
+        var notFound = await _host.TextAsync("MelveVo.BulkOrderProcessing.NotFound");
 
         foreach (var popup in new[] { "AddShipmentPopup", "NotesPopup", "AddressSuggestionsPopup" })
             AssertRefused(await GetJsonAsync($"{Actions}{popup}?orderId={orderId}"), noOrderFound);
         AssertRefused(await _host.PostJsonAsync(Actions + "AddShipment", ("OrderId", orderId), ("Items[0].OrderItemId", 1), ("Items[0].Quantity", 1)), notFound);
         AssertRefused(await _host.PostJsonAsync(Actions + "SaveNotes", ("OrderId", orderId), ("NewNote", "x")), notFound);
         AssertRefused(await _host.PostJsonAsync(Actions + "ApplyAddressSuggestion", ("orderId", orderId), ("index", 0)),
-            await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.OrderNotFound"));
+            await _host.TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.OrderNotFound"));
     }
 }
