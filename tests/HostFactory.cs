@@ -49,7 +49,7 @@ public class HostFactory : WebApplicationFactory<Program>
     /// </summary>
     public async Task<int> PlaceOrderAsync(string avs = "Y", string cvv2 = "M", string ip = "81.2.69.160", string state = "NY",
         string zip = "10001", string shipZip = null, string city = "New York", int quantity = 2, decimal price = 10m,
-        string email = "buyer@example.com", string card = "4111111111111111", Dictionary<string, object> customValues = null)
+        string email = "buyer@example.com", string card = "4111111111111111", Dictionary<string, object> customValues = null, string[] skus = null)
     {
         var address = new
         {
@@ -63,7 +63,7 @@ public class HostFactory : WebApplicationFactory<Program>
             BillingAddress = address,
             ShippingAddress = address with { ZipPostalCode = shipZip ?? zip },
             ShippingMethod = "Ground",
-            Items = new[] { new { Sku = "SKU-1", Name = "Blue shirt", Quantity = quantity, Price = price } },
+            Items = (skus ?? ["SKU-1"]).Select(sku => new { Sku = sku, Name = "Blue shirt", Quantity = quantity, Price = price }),
             PaymentMethodSystemName = "Payments.CardStandIn",
             CardType = "Visa",
             CardName = "John Smith",

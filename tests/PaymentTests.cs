@@ -396,7 +396,7 @@ public class PaymentTests : IClassFixture<HostFactory>
     }
 
     /// <summary>
-    /// AVS hold and match codes, zip mismatch and IP state mismatch as the grid row and its verdict show them
+    /// AVS hold and match codes, zip mismatch (none for a ZIP+4 of the same zip or a missing zip) and IP state mismatch as the grid row and its verdict show them
     /// (a failed capture: see the declined capture test; an IP country mismatch: the grid test)
     /// </summary>
     [Theory]
@@ -405,6 +405,8 @@ public class PaymentTests : IClassFixture<HostFactory>
     [InlineData("other code, addresses match", "N", CityIp, null, null, PaymentVerdict.GoodAddresses, 0)]
     [InlineData("no code, no IP", "", "10.0.0.1", null, null, PaymentVerdict.Unknown, 0)]
     [InlineData("zip mismatch", "Y", CityIp, null, "10002", PaymentVerdict.GoodAvsAndAddresses, 0)]
+    [InlineData("ZIP+4 of the same zip", "Y", CityIp, null, "10001-1234", PaymentVerdict.GoodAvsAndAddresses, 0)]
+    [InlineData("no shipping zip", "Y", CityIp, null, "", PaymentVerdict.GoodAvsAndAddresses, 0)]
     [InlineData("IP state mismatch", "Y", CityIp, "CA", null, PaymentVerdict.GoodAvsAndAddresses, 1)]
     public async Task PaymentRow_ShowsTheReviewRules(string rule, string avs, string ip, string state, string shipZip, PaymentVerdict verdict, int ipMismatch)
     {
@@ -418,7 +420,7 @@ public class PaymentTests : IClassFixture<HostFactory>
 
         Assert.True((int)verdict == row.GetProperty("VerdictId").GetInt32(), $"{rule}: {row}");
         Assert.Equal(rule == "hold", row.GetProperty("AvsHold").GetBoolean());
-        Assert.Equal(shipZip != null, row.GetProperty("ZipMismatch").GetBoolean());
+        Assert.Equal(rule == "zip mismatch", row.GetProperty("ZipMismatch").GetBoolean());
         Assert.Equal(ipMismatch, row.GetProperty("IpMismatch").GetInt32());
         var notes = row.GetProperty("VerdictNotes").EnumerateArray().Select(note => note.GetString()).ToList();
         var avsInfo = await _host.TextAsync(P + "Dialog.AvsInfo", avs, await _host.TextAsync($"Enums.Nop.Core.Domain.Orders.AvsResult.{avs}"));

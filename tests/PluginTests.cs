@@ -401,6 +401,29 @@ public class PluginTests : IClassFixture<HostFactory>
             await SetStockAsync(ManageInventoryMethod.DontManageStock, 0);
         }
     }
+
+    [Fact]
+    public async Task Rule_StockShortage_OfABundledItem_FallsOnTheNewestLineOnly()
+    {
+        var id = await _host.PlaceOrderAsync(skus: ["BOX-A", "BOX-B"]);
+        await _host.WithServicesAsync(async services =>
+        {
+            //both boxes hold a candle, and the candles are overdrawn by 1
+            var candle = new Product { Name = "Candle", Sku = "CANDLE", IsShipEnabled = true, ManageInventoryMethod = ManageInventoryMethod.ManageStock, StockQuantity = -1 };
+            await services.GetRequiredService<IRepository<Product>>().InsertAsync(candle);
+            var value = new ProductAttributeValue { AttributeValueType = AttributeValueType.AssociatedToProduct, AssociatedProductId = candle.Id, Quantity = 1 };
+            await services.GetRequiredService<IRepository<ProductAttributeValue>>().InsertAsync(value);
+            var items = services.GetRequiredService<IRepository<OrderItem>>();
+            var lines = await items.Table.Where(item => item.OrderId == id).ToListAsync();
+            lines.ForEach(item => item.AttributesXml = $"<Attributes><ProductAttribute ID=\"1\"><ProductAttributeValue><Value>{value.Id}</Value></ProductAttributeValue></ProductAttribute></Attributes>");
+            await items.UpdateAsync(lines);
+        });
+
+        var answer = await _host.PostJsonAsync("/Admin/BulkOrderProcessing/ApproveOrder", ("orderId", id));
+
+        var shortage = await _host.TextAsync("MelveVo.BulkOrderProcessing.Shortage.Line", "BOX-B", 1);
+        Assert.Equal(await _host.TextAsync("MelveVo.BulkOrderProcessing.StockShortage", shortage), answer.GetProperty("message").GetString());
+    }
 }
 
 /// <summary>

@@ -299,7 +299,11 @@ public class ShipmentTests : IClassFixture<HostFactory>
             Assert.Equal("application/pdf", response.Content.Headers.ContentType?.MediaType);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
             //a page per order, but no packing slip for the order without shipping
-            Assert.Equal(type == 2 ? 1 : 2, new iTextSharp.text.pdf.PdfReader(bytes).NumberOfPages);
+            var reader = new iTextSharp.text.pdf.PdfReader(bytes);
+            Assert.Equal(type == 2 ? 1 : 2, reader.NumberOfPages);
+            //the order info totals carry the plug-in's labels
+            if (type == 3)
+                Assert.Contains(await _host.TextAsync("MelveVo.BulkOrderProcessing.avProducts"), System.Text.Encoding.Latin1.GetString(reader.GetPageContent(1)));
             var skipped = response.Headers.TryGetValues("X-Skipped-Orders", out var values) ? Uri.UnescapeDataString(values.Single()) : null;
             //only a packing slip needs shipping
             Assert.Equal(type == 2 ? $"{notShippable}: " + await _host.TextAsync("BulkOrderProcessing.Pdf.PackingSlipSkippedShippingNotRequired") : null, skipped);

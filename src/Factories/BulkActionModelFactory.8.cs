@@ -101,7 +101,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         /// </summary>
         private async Task<string> GetPluginResourceAsync(string key)
         {
-            return await _localizationService.GetResourceAsync("ResourceKeyPrefix." + key);
+            return await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.LocaleKeyPrefix + key);
         }
         #endregion
     }

@@ -399,11 +399,16 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                         RecordBackorderablePart(demand.Line, used.GetValueOrDefault(demand.Line.OrderItemId), demand.FullDemand);
                 }
 
-                foreach (var demand in group.Where(demand => demand.IsBundledItem))
+                var bundledDeficit = externalPool;
+                foreach (var demand in group.Where(demand => demand.IsBundledItem).OrderByDescending(demand => demand.Line.OrderItemId))
+                {
+                    var charged = Math.Min(demand.LineQuantity, bundledDeficit);
+                    bundledDeficit -= charged;
                     RecordBackorderablePart(
                         demand.Line,
-                        (int)Math.Ceiling((double)Math.Min(demand.LineQuantity, externalPool) / demand.QuantityScale),
+                        (int)Math.Ceiling((double)charged / demand.QuantityScale),
                         demand.FullDemand);
+                }
             }
 
             // Generate the short-fall text (SKUs used as names if present).

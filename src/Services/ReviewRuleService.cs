@@ -88,9 +88,9 @@ public class ReviewRuleService : IReviewRuleService
         var shippingZip = NormalizeZip(shippingAddress.ZipPostalCode);
 
         if (string.IsNullOrEmpty(billingZip) || string.IsNullOrEmpty(shippingZip))
-            return string.IsNullOrEmpty(billingZip) && string.IsNullOrEmpty(shippingZip);
+            return null;
 
-        if (string.Equals(billingCountryCode, "AU", StringComparison.InvariantCultureIgnoreCase) && string.Equals(shippingCountryCode, "AU", StringComparison.InvariantCultureIgnoreCase))
+        if (string.Equals(billingCountryCode, "US", StringComparison.InvariantCultureIgnoreCase) && string.Equals(shippingCountryCode, "US", StringComparison.InvariantCultureIgnoreCase))
             return string.Equals(billingZip.Length > 5 ? billingZip[..5] : billingZip, shippingZip.Length > 5 ? shippingZip[..5] : shippingZip, StringComparison.Ordinal);
 
         return string.Equals(billingZip, shippingZip, StringComparison.Ordinal);
