@@ -90,7 +90,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure
 
             if (pluginMenuItem.ChildNodes.Any())
             {
-                var contentMenuItem = rootMenuItem.ChildNodes.FirstOrDefault(x => x.SystemName == "Reports");
+                var contentMenuItem = rootMenuItem.ChildNodes.FirstOrDefault(x => x.SystemName == "Third party plugins");
                 if (contentMenuItem == null)
                 {
                     contentMenuItem = new AdminMenuItem

@@ -363,7 +363,7 @@ public class AvsResultService : IAvsResultService
         code = code.Trim().ToUpperInvariant();
 
         var codes = isCvv ? CvvCodes : AvsCodes;
-        if (!codes.Contains(code))
+        if (!codes.Contains(code, StringComparer.OrdinalIgnoreCase))
             return code;
 
         var resourceName = (isCvv ? "Enums.Nop.Core.Domain.Orders.Cvv2Result." : "Enums.Nop.Core.Domain.Orders.AvsResult.") + code;

@@ -876,7 +876,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
             if (settings.AddOrderNotes)
             {
                 var customer = await _workContext.GetCurrentCustomerAsync();
-                await AddOrderNoteAsync(order, await L("ShipmentAdded", $"#{shipment.Id}", GetCustomerIdentity(customer)));
+                await AddOrderNoteAsync(order, await L("ShipmentAddedOrderNote", $"#{shipment.Id}", GetCustomerIdentity(customer)));
             }
 
             if (settings.showDebugInfo)
@@ -1035,7 +1035,8 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
 
             var newName = await _localizationService.GetLocalizedEnumAsync(orderStatus);
 
-            await AddOrderNoteAsync(order, await L("OrderStatusChangedOrderNote", previousName, newName, GetCustomerIdentity(customer)));
+            if ((await GetSettingsAsync()).AddOrderNotes)
+                await AddOrderNoteAsync(order, await L("OrderStatusChangedOrderNote", previousName, newName, GetCustomerIdentity(customer)));
             return (BulkResult.Success, await L("OrderStatusChanged", previousName, newName), true);
         });
     }

@@ -142,7 +142,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
                     ? pdfSettings.LtrFontName
                     : NopCommonDefaults.PdfLtrFontName;
 
-            var fontSize = pdfSettings.BaseFontSize >= 0
+            var fontSize = pdfSettings.BaseFontSize > 0
                 ? pdfSettings.BaseFontSize
                 : 10;
 

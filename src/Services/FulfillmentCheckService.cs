@@ -421,8 +421,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                         continue;
 
                     line.Sku = await _productService.FormatSkuAsync(product, resolvedLine.AttributesXml);
-                    if (detailed)
-                        line.Name = await _localizationService.GetLocalizedAsync(product, x => x.Name);
+                    line.Name = await _localizationService.GetLocalizedAsync(product, x => x.Name);
                 }
 
                 var shortLines = result.Lines.Where(line => line.Short > 0).ToList();

@@ -427,7 +427,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
                     : _text);
 
             yield return LabeledValue(_texts.Cvv2, Combine(payment.Cvv2Code, payment.Cvv2Text),
-                string.Equals(payment.Cvv2Code, "M", StringComparison.InvariantCultureIgnoreCase)
+                !string.Equals(payment.Cvv2Code, "M", StringComparison.InvariantCultureIgnoreCase)
                     ? WithColor(_text, _warn)
                     : _text);
 
