@@ -19,7 +19,7 @@ using Xunit;
 namespace BulkOrderProcessing.Tests;
 
 /// <summary>
-/// Payments page and grid, capture, void, change status and the AVS/CVV2 codes of the checkout (J1-J4, J13, J25), then their rules
+/// Payments page and grid, capture, void, change status and the AVS/CVV2 codes of the checkout, then their rules
 /// </summary>
 public class PaymentTests : IClassFixture<HostFactory>
 {

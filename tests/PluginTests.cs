@@ -97,7 +97,7 @@ public class OwnDatabaseHostFactory : HostFactory
 }
 
 /// <summary>
-/// The plug-in's own jobs in a store during its trial period (J15-J22, J24 install, J26) and the rules they rest on
+/// The plug-in's own jobs in a store during its trial period and the rules they rest on
 /// </summary>
 public class PluginTests : IClassFixture<HostFactory>
 {
@@ -114,7 +114,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J15_ApproveAndUnapprove_FromTheOrderCard()
+    public async Task ApproveAndUnapprove_FromTheOrderCard()
     {
         var id = await _host.PlaceOrderAsync();
         Assert.Contains("data-url=\"/Admin/BulkOrderProcessing/ApproveOrder\"", await CardAsync(id));
@@ -148,7 +148,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J16_OrderCard_OnTheOrderPage_HiddenAfterThePreferenceIsSaved()
+    public async Task OrderCard_OnTheOrderPage_HiddenAfterThePreferenceIsSaved()
     {
         var id = await _host.PlaceOrderAsync(avs: "N", cvv2: "M");
         var card = await CardAsync(id);
@@ -173,7 +173,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J17_Configuration_ShowAndSave()
+    public async Task Configuration_ShowAndSave()
     {
         var page = await _host.GetStringAsync(Plugin.Settings + "Configure");
         Assert.Contains($"value=\"{Plugin.Html("CVV/CVV2 NO MATCH,NO AVS DATA")}\"", page);
@@ -199,7 +199,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J18_RestoreDefaultResources_BringsChangedAndDeletedRowsBack()
+    public async Task RestoreDefaultResources_BringsChangedAndDeletedRowsBack()
     {
         const string changed = "MelveVo.BulkOrderProcessing.NotApproved", deleted = "MelveVo.BulkOrderProcessing.AlreadyApproved";
         await _host.WithServicesAsync(async services =>
@@ -225,7 +225,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J19_DownloadCityDatabase_ThroughTheDownloadStandIn_AndTheIpLookupUsesIt()
+    public async Task DownloadCityDatabase_ThroughTheDownloadStandIn_AndTheIpLookupUsesIt()
     {
         const string ip = "81.2.69.160";
         var file = Path.Combine(AppContext.BaseDirectory, "Plugins", Plugin.SystemName, "Databases");
@@ -253,7 +253,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J20_LogFile_WrittenWithDebugInfoOn_DownloadedAndCleared()
+    public async Task LogFile_WrittenWithDebugInfoOn_DownloadedAndCleared()
     {
         var id = await _host.PlaceOrderAsync();
         Assert.Equal(HttpStatusCode.Redirect, (await _host.SendNoRedirectAsync(HttpMethod.Post, Plugin.Settings + "ClearLogFile")).Status);
@@ -282,7 +282,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J21_ExtendTrial_RefusedByTheLicenceServer_ShowsTheRefusal()
+    public async Task ExtendTrial_RefusedByTheLicenceServer_ShowsTheRefusal()
     {
         await _host.GetStringAsync("/Admin");
         var trialStart = await _host.SettingAsync(Plugin.TrialStartKey);
@@ -295,7 +295,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J22_AdminMenu_LinksToPaymentsShipmentsAndConfiguration()
+    public async Task AdminMenu_LinksToPaymentsShipmentsAndConfiguration()
     {
         var page = await _host.GetStringAsync("/Admin");
 
@@ -309,7 +309,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J24_Install_SettingsResourcesAndWidget()
+    public async Task Install_SettingsResourcesAndWidget()
     {
         Assert.Equal("True", await _host.SettingAsync("bulkorderprocessingsettings.enabled"), ignoreCase: true);
         Assert.Equal("103", await _host.SettingAsync("bulkorderprocessingsettings.version"));
@@ -323,7 +323,7 @@ public class PluginTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J26_ProcessOrdersPermission_Provisioned_AndAnAdminWithoutItIsRefused()
+    public async Task ProcessOrdersPermission_Provisioned_AndAnAdminWithoutItIsRefused()
     {
         var permission = (await _host.RowsAsync<PermissionRecord>(q => q.Where(p => p.SystemName == Plugin.ProcessOrders))).Single();
         var admins = (await _host.RowsAsync<CustomerRole>(q => q.Where(r => r.SystemName == "Administrators"))).Single();
@@ -427,7 +427,7 @@ public class PluginTests : IClassFixture<HostFactory>
 }
 
 /// <summary>
-/// A store whose trial period is over (its trial start moved back 40 days): J23, the serial number part of J17, and the licence rule
+/// A store whose trial period is over (its trial start moved back 40 days): the licence system warning, the serial number and the licence rule
 /// </summary>
 public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
 {
@@ -444,7 +444,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
         _host.TextAsync("MelveVo.BulkOrderProcessing.Licence.TrialExpired", _trialStart.AddDays(30).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
 
     [Fact]
-    public async Task J23_LicenceSystemWarning_OnceTheTrialIsOver()
+    public async Task LicenceSystemWarning_OnceTheTrialIsOver()
     {
         var page = await _host.GetStringAsync("/Admin");
 
@@ -453,7 +453,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
     }
 
     [Fact]
-    public async Task J17_SerialNumber_ShowsTheLicenceServerRefusal_AndUnblocksNothing()
+    public async Task SerialNumber_ShowsTheLicenceServerRefusal_AndUnblocksNothing()
     {
         var (status, body) = await _host.PostAsync(Plugin.Settings + "Configure", ("Enabled", true), ("AvsHoldCodes", "N"), ("AvsMatchCodes", "Y"),
             ("FlagIpCountryMismatch", true), ("FlagIpStateMismatch", true), ("showDebugInfo", false), ("SerialNumber", " SERIAL-0001 "));
@@ -493,7 +493,7 @@ public class PluginLicenceExpiredTests : IClassFixture<HostFactory>
 }
 
 /// <summary>
-/// J24 in stores of their own: uninstall, update from an older version, and the migrations on a database with the legacy tables
+/// Install jobs in stores of their own: uninstall, update from an older version, and the migrations on a database with the legacy tables
 /// </summary>
 public class PluginInstallationTests
 {
@@ -506,7 +506,7 @@ public class PluginInstallationTests
     }
 
     [Fact]
-    public async Task J24_Uninstall_RemovesSettingsResourcesWidgetAndPermission()
+    public async Task Uninstall_RemovesSettingsResourcesWidgetAndPermission()
     {
         using var host = new HostFactory();
         var id = await host.PlaceOrderAsync();
@@ -543,7 +543,7 @@ public class PluginInstallationTests
     }
 
     [Fact]
-    public async Task J24_UpdateFromAnOlderVersion_BackfillsSettings()
+    public async Task UpdateFromAnOlderVersion_BackfillsSettings()
     {
         const string prefix = "bulkorderprocessingsettings.", obsolete = "MelveVo.BulkOrderProcessing.OrdersUrl", resource = "MelveVo.BulkOrderProcessing.NotApproved";
         const string legacyTask = "MelveVo.BulkOrderProcessing.Services.BulkOrderProcessingCheckTask";
@@ -589,7 +589,7 @@ public class PluginInstallationTests
     }
 
     [Fact]
-    public async Task J24_Migrations_DropTheLegacyTables_AndMoveLegacyOrderStatesToGenericAttributes()
+    public async Task Migrations_DropTheLegacyTables_AndMoveLegacyOrderStatesToGenericAttributes()
     {
         string[] tables = ["BulkOrderProcessing_OrderState", "Plugin_BulkOrderProcessing_Lock", "Plugin_BulkOrderProcessing_Log", "BulkOrderProcessing_PrintQueue"];
         var path = NewDatabasePath();

@@ -13,7 +13,7 @@ using Xunit;
 namespace BulkOrderProcessing.Tests;
 
 /// <summary>
-/// Shipments page and grid, ship, add shipment, notes, address validation, PDFs and customer orders (J5-J12, J14)
+/// Shipments page and grid, ship, add shipment, notes, address validation, PDFs and customer orders
 /// </summary>
 public class ShipmentTests : IClassFixture<HostFactory>
 {
