@@ -8,7 +8,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
 
 public partial class BulkActionModelFactory
 {
-    private async Task<Dictionary<int, (IList<BulkNoteModel> Notes, int HiddenNotesCount)>> PrepareCompactNotesAsync(IList<Nop.Core.Domain.Orders.Order> orders)
+    private async Task<Dictionary<int, (IList<BulkNoteModel> Notes, int HiddenNotesCount)>> PrepareCompactNotesAsync(IList<Order> orders)
     {
         var map = new Dictionary<int, (IList<BulkNoteModel> Notes, int HiddenNotesCount)>();
 

@@ -43,8 +43,6 @@ public partial class BulkActionModelFactory
         }
 
         //prepare list model
-        var model = new BulkCustomerOrderListModel().PrepareToGrid(searchModel, orders, () => rows);
-
-        return model;
+        return new BulkCustomerOrderListModel().PrepareToGrid(searchModel, orders, () => rows);
     }
 }

@@ -36,9 +36,7 @@ public partial class BulkActionModelFactory
     /// <returns>Address suggestions model.</returns>
     public virtual async Task<BulkAddressSuggestionsModel> PrepareAddressSuggestionsModelAsync(Order order, Address address, AddressCheck check, string fingerprint)
     {
-        var model = await PrepareShippingAddressSuggestionsAsync(order, address, check, fingerprint);
-
-        return model;
+        return await PrepareShippingAddressSuggestionsAsync(order, address, check, fingerprint);
     }
 
     /// <summary>
@@ -178,7 +176,7 @@ public partial class BulkActionModelFactory
         ArgumentNullException.ThrowIfNull(searchModel);
 
         var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
-        var allText = await _localizationService.GetResourceAsync("Admin.Common.All");
+        var allText = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.AnyResourceName);
         searchModel.SetGridPageSize(BulkOrderProcessingDefaults.BulkGridPageSize, BulkOrderProcessingDefaults.BulkGridPageSizes);
         searchModel.MultipleStores = (await PrepareStoresAsync()).multipleStores;
         searchModel.OrdersPerRequest = Math.Clamp(settings.OrdersPerRequest, 1, BulkOrderProcessingDefaults.MaxOrdersPerRequest);
@@ -219,7 +217,7 @@ public partial class BulkActionModelFactory
         ArgumentNullException.ThrowIfNull(searchModel);
 
         var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
-        var allText = await _localizationService.GetResourceAsync("Admin.Common.All");
+        var allText = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.AnyResourceName);
         searchModel.SetGridPageSize(BulkOrderProcessingDefaults.BulkGridPageSize, BulkOrderProcessingDefaults.BulkGridPageSizes);
         (searchModel.MultipleStores, searchModel.AvailableStores) = await PrepareStoresAsync();
         searchModel.OrdersPerRequest = Math.Clamp(settings.OrdersPerRequest, 1, BulkOrderProcessingDefaults.MaxOrdersPerRequest);
@@ -243,8 +241,7 @@ public partial class BulkActionModelFactory
     {
         ArgumentNullException.ThrowIfNull(order);
 
-        var model = new ShipmentModel();
-        return await _orderModelFactory.PrepareShipmentModelAsync(model, null, order);
+        return await _orderModelFactory.PrepareShipmentModelAsync(new ShipmentModel(), null, order);
     }
 
     #endregion

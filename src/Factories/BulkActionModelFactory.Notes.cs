@@ -35,10 +35,10 @@ public partial class BulkActionModelFactory
             CustomOrderNumber = order.CustomOrderNumber
         };
 
-        var mark = GetAdminNoteMarks();
+        var adminNoteMarks = GetAdminNoteMarks();
 
         var notes = await _orderNoteRepository.Table
-            .Join(mark,
+            .Join(adminNoteMarks,
                 note => note.Id,
                 attr => attr.EntityId,
                 (note, mark) => new { note, mark })

@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
@@ -66,7 +65,7 @@ public partial class BulkActionModelFactory
         foreach (var order in orders)
         {
             var payment = paymentRowsByOrderId[order.Id];
-            var displayInclMoney = order.CustomerTaxDisplayType == TaxDisplayType.IncludingTax;
+            var displayInclTax = order.CustomerTaxDisplayType == TaxDisplayType.IncludingTax;
 
             var orderInfo = new BulkOrderInfoModel
             {
@@ -102,11 +101,11 @@ public partial class BulkActionModelFactory
                     Sku = product is null
                         ? null
                         : await _productService.FormatSkuAsync(product, orderItem.AttributesXml),
-                    UnitPrice = await FormatPriceAsync(displayInclMoney
+                    UnitPrice = await FormatPriceAsync(displayInclTax
                         ? orderItem.UnitPriceInclTax
                         : orderItem.UnitPriceExclTax),
                     Quantity = orderItem.Quantity,
-                    Total = await FormatPriceAsync(displayInclMoney
+                    Total = await FormatPriceAsync(displayInclTax
                         ? orderItem.PriceInclTax
                         : orderItem.PriceExclTax)
                 };
@@ -124,9 +123,9 @@ public partial class BulkActionModelFactory
             }
 
             orderInfo.Totals.Add((subtotalText, await FormatPriceAsync(
-                displayInclMoney ? order.OrderSubtotalInclTax : order.OrderSubtotalExclTax)));
+                displayInclTax ? order.OrderSubtotalInclTax : order.OrderSubtotalExclTax)));
 
-            var subTotalDiscount = displayInclMoney
+            var subTotalDiscount = displayInclTax
                 ? order.OrderSubTotalDiscountInclTax
                 : order.OrderSubTotalDiscountExclTax;
 
@@ -135,9 +134,9 @@ public partial class BulkActionModelFactory
 
             if (order.ShippingStatus != ShippingStatus.ShippingNotRequired)
                 orderInfo.Totals.Add((shippingText, await FormatPriceAsync(
-                    displayInclMoney ? order.OrderShippingInclTax : order.OrderShippingExclTax)));
+                    displayInclTax ? order.OrderShippingInclTax : order.OrderShippingExclTax)));
 
-            var paymentMethodAdditionalFee = displayInclMoney
+            var paymentMethodAdditionalFee = displayInclTax
                 ? order.PaymentMethodAdditionalFeeInclTax
                 : order.PaymentMethodAdditionalFeeExclTax;
 

@@ -1,5 +1,3 @@
-#pragma warning disable utf8_bom
-
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using Nop.Core.Domain.Common;
@@ -36,7 +34,7 @@ public partial class BulkActionModelFactory
         context.CountryNames = [];
         foreach (var country in context.Countries.Values)
         {
-            context.CountryNames[country.Id] = await _localizationService.GetLocalizedAsync(country, linq => linq.Name);
+            context.CountryNames[country.Id] = await _localizationService.GetLocalizedAsync(country, country => country.Name);
         }
 
         context.StateProvinces = [];
@@ -71,7 +69,7 @@ public partial class BulkActionModelFactory
         var country = await _countryService.GetCountryByIdAsync(address?.CountryId ?? 0);
         if (country != null)
         {
-            countryNames[country.Id] = await _localizationService.GetLocalizedAsync(country, linq => linq.Name);
+            countryNames[country.Id] = await _localizationService.GetLocalizedAsync(country, country => country.Name);
         }
 
         var stateProvinces = new Dictionary<int, StateProvince>();

@@ -92,21 +92,20 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
             if (string.IsNullOrEmpty(statusDescription))
                 return;
 
-            var scheduledAvailable = bool.TryParse(ReadJson(carrierStatus, "delivered"), out var scheduledParsed) && scheduledParsed;
-            if (!scheduledAvailable && shipment.DeliveryDateUtc.HasValue)
+            var carrierDelivered = bool.TryParse(ReadJson(carrierStatus, "delivered"), out var deliveredValue) && deliveredValue;
+            if (!carrierDelivered && shipment.DeliveryDateUtc.HasValue)
                 return;
 
             model.CarrierStatus = statusDescription;
-            model.CarrierStatusDelivered = scheduledAvailable;
+            model.CarrierStatusDelivered = carrierDelivered;
 
             var lines = new List<string>();
             var scheduledDateIso = ReadJson(carrierStatus, "scheduledDateTime");
             if (DateTime.TryParse(ReadJson(carrierStatus, "scheduledDateTime"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var scheduledDateTime))
             {
-                var scheduledText = !string.IsNullOrEmpty(scheduledDateIso)
+                scheduledDateIso = !string.IsNullOrEmpty(scheduledDateIso)
                     ? $"{scheduledDateIso} ({scheduledDateTime.ToShortDateString()} at {scheduledDateTime.ToShortTimeString()})"
                     : scheduledDateTime.ToShortDateString() + " at " + scheduledDateTime.ToShortTimeString();
-                scheduledDateIso = scheduledText;
             }
             if (!string.IsNullOrEmpty(scheduledDateIso))
                 lines.Add(scheduledDateIso);

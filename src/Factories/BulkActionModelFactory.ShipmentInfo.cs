@@ -35,9 +35,9 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
 
             //get some common information that does not depend on the specific shipment
             var notYetShippedString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.NotYetShippedLocaleResource);
-            var deliveredUnknowDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.DeliveredUnknownDateLocaleResource);
+            var deliveredUnknownDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.DeliveredUnknownDateLocaleResource);
             var deliveredOnDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.DeliveredOnDateLocaleResource);
-            var shippedUnknowDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.ShippedUnknownDateLocaleResource);
+            var shippedUnknownDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.ShippedUnknownDateLocaleResource);
             var shippedOnDateString = await _localizationService.GetResourceAsync(BulkOrderProcessingDefaults.ShippedOnDateLocaleResource);
             var shipmentStatuses = await LoadCarrierStatusJsonByShipmentIdAsync(shipments.Select(shipment => shipment.Id).ToList());
             var trackers = new Dictionary<string, IShipmentTracker>(StringComparer.InvariantCultureIgnoreCase);
@@ -59,7 +59,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                 else
                     shipmentInfoModel.State = notYetShippedString;
 
-                shipmentStatuses!.TryGetValue(shipment.Id, out shipmentStatus);
+                shipmentStatuses.TryGetValue(shipment.Id, out shipmentStatus);
 
                 if(!string.IsNullOrEmpty(shipmentInfoModel.TrackingNumber))
                 {
@@ -90,13 +90,13 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
                         order.ShippingRateComputationMethodSystemName,
                         order.ShippingMethod,
                         trackingUrl is not null);
-                    shipmentInfoModel.Carrier = carrierTracking.Item1;
-                    shipmentInfoModel.TrackingUrl = carrierTracking.Item2 ?? trackingUrl?.Trim();
+                    shipmentInfoModel.Carrier = carrierTracking.CarrierName;
+                    shipmentInfoModel.TrackingUrl = carrierTracking.TrackingUrl ?? trackingUrl?.Trim();
                 }
                 
                 if (shipmentStatus != null)
                 {
-                    await SetCarrierStatusAsync(shipmentInfoModel, shipment, shipmentStatus, deliveredUnknowDateString);
+                    await SetCarrierStatusAsync(shipmentInfoModel, shipment, shipmentStatus, deliveredUnknownDateString);
                 }
 
                 if (!ordersShipmentInfo.TryGetValue(shipment.OrderId, out var shipmentInfoModelList))

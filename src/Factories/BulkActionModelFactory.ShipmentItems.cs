@@ -33,44 +33,44 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Factories
         /// at least one shippable order item whose whole quantity is already in shipments.
         /// Orders and order items are processed in chunks of 1000 identifiers.
         /// </summary>
-        public async Task<HashSet<int>> getInShipmentsByOrders(IList<Order> orders)
+        public async Task<HashSet<int>> GetOrdersWithItemsInShipmentsAsync(IList<Order> orders)
         {
 
-            var x = new HashSet<int>();
+            var result = new HashSet<int>();
 
-            var q2 = orders.Where(newVar => newVar.ShippingStatus != ShippingStatus.ShippingNotRequired);
+            var shippableOrders = orders.Where(order => order.ShippingStatus != ShippingStatus.ShippingNotRequired);
 
-            foreach (var a in q2.Select(newVar => newVar.Id).Distinct().Chunk(1000))
+            foreach (var orderIdChunk in shippableOrders.Select(order => order.Id).Distinct().Chunk(1000))
             {
-                var orderIds = a.ToArray();
+                var orderIds = orderIdChunk.ToArray();
                 // Expression tree (Queryable) instead of (Enumerable) so the query
                 // is translated to SQL server-side - no sequence materialization.
-                var oItems = from b in _orderItemRepository.Table
-                             join c in _productRepository.Table on b.ProductId equals c.Id
-                             where orderIds.Contains(b.OrderId) && c.IsShipEnabled
-                             select new { id = b.Id, b.OrderId, b.Quantity };
-                var itemList = await oItems.ToListAsync();
-                if (itemList.Count != 0)
+                var orderItemsQuery = from orderItem in _orderItemRepository.Table
+                                      join product in _productRepository.Table on orderItem.ProductId equals product.Id
+                                      where orderIds.Contains(orderItem.OrderId) && product.IsShipEnabled
+                                      select new { id = orderItem.Id, orderItem.OrderId, orderItem.Quantity };
+                var orderItems = await orderItemsQuery.ToListAsync();
+                if (orderItems.Count != 0)
                 {
                     var inShipments = new Dictionary<int, int>();
-                    foreach (var b in itemList.Select(item => item.id).Chunk(1000))
+                    foreach (var itemIdChunk in orderItems.Select(item => item.id).Chunk(1000))
                     {
-                        var itemIds = b.ToArray();
+                        var itemIds = itemIdChunk.ToArray();
                         // Expression tree again: SQL GROUP BY / SUM rather than in-memory grouping.
                         foreach (var item in await _shipmentItemRepository.Table.Where(shipmentItem => itemIds.Contains(shipmentItem.OrderItemId)).GroupBy(shipmentItem => shipmentItem.OrderItemId).Select(g => new { id = g.Key, total = g.Sum(shipmentItem => shipmentItem.Quantity) }).ToListAsync())
                         {
                             inShipments[item.id] = item.total;
                         }
                     }
-                    foreach (var item in itemList)
+                    foreach (var item in orderItems)
                     {
                         if (inShipments.TryGetValue(item.id, out var shipped) && shipped >= item.Quantity)
-                            x.Add(item.OrderId);
+                            result.Add(item.OrderId);
                     }
                 }
             }
 
-            return x;
+            return result;
         }
 
         /// <summary>

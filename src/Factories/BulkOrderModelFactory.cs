@@ -141,15 +141,14 @@ public class BulkOrderModelFactory
         var reviewResult = await _reviewRuleService.EvaluateAsync(order, data, fulfillmentResult, billingAddress, shippingAddress, billingCountry?.TwoLetterIsoCode, shippingCountry?.TwoLetterIsoCode, billingStateProvince?.Abbreviation, settings);
 
         var approveState = await _reviewRuleService.GetApproveStateAsync(order, data);
-        var canApprove = approveState.CanAssign;
-        var cardModel = new BulkOrderCardModel
+        return new BulkOrderCardModel
         {
             OrderId = order.Id,
             CustomOrderNumber = order.CustomOrderNumber,
             Approved = data.Approved,
             ApprovedOn = data.ApprovedOnUtc.HasValue ? await _dateTimeHelper.ConvertToUserTimeAsync(data.ApprovedOnUtc.Value, DateTimeKind.Utc) : null,
             ApprovedBy = data.ApprovedByCustomerId > 0 ? (await _customerService.GetCustomerByIdAsync(data.ApprovedByCustomerId))?.Email : null,
-            CanApprove = canApprove,
+            CanApprove = approveState.CanAssign,
             AvsCode = data.AvsCode,
             AvsText = await _avsResultService.DescribeAsync(data.AvsCode),
             AvsHold = reviewResult.AvsHold,
@@ -164,7 +163,5 @@ public class BulkOrderModelFactory
                 Level = (int) reason.Level
             }).ToList()
         };
-
-        return cardModel;
     }
 }
