@@ -282,7 +282,7 @@ public static class BulkOrderProcessingDefaults
     /// <summary>
     /// Gets the AVS filter value matching the orders whose AVS code is on hold
     /// </summary>
-    public static string FilterToken => "hold";
+    public static string AvsHoldFilterValue => "hold";
 
     /// <summary>
     /// Gets the AVS filter value prefix followed by the exact AVS code

@@ -7,7 +7,6 @@ using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
 using Nop.Core;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Common;
-using Nop.Core.Domain.Configuration;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Infrastructure;
 using Nop.Data;

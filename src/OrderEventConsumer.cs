@@ -71,7 +71,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
                     await _logger.LogMessageAsync(
                         $"AVS result captured for order {order.OrderGuid}: {order.CustomOrderNumber}. AvsStreet={avsResult.streetResult}, AvsZip={avsResult.zipResult}");
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 // Swallowed — NEVER rethrow. AVS logging is secondary to the
                 // order itself completing.

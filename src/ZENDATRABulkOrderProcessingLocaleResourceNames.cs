@@ -7,9 +7,9 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing
     {
         public static class Misc
         {
-            public const string Message = "MelveVo.Plugin.Misc.BulkOrderProcessing.CityDatabase.NotFound";
+            public const string CityDatabaseNotFound = "MelveVo.Plugin.Misc.BulkOrderProcessing.CityDatabase.NotFound";
             public const string ErrorInDownloadReason = "MelveVo.Plugin.Misc.BulkOrderProcessing.CityDatabase.DownloadFailedReason";
-            public const string Configuration_Updated = "MelveVo.Plugin.Misc.BulkOrderProcessing.Configuration.Updated";
+            public const string ConfigurationUpdated = "MelveVo.Plugin.Misc.BulkOrderProcessing.Configuration.Updated";
             public const string ResourcesRestored = "MelveVo.Plugin.Misc.BulkOrderProcessing.Resources.Restored";
             public const string CityDatabaseDownloaded = "MelveVo.Plugin.Misc.BulkOrderProcessing.CityDatabase.Downloaded";
             public const string ErrorInDownloadFile = "MelveVo.Plugin.Misc.BulkOrderProcessing.CityDatabase.DownloadFailed";

@@ -488,7 +488,7 @@ public class PaymentTests : IClassFixture<HostFactory>
         var match = await _host.PlaceOrderAsync(email: $"{tag}@example.com", avs: "Y");
         var none = await _host.PlaceOrderAsync(email: $"{tag}@example.com", customValues: new());
 
-        Assert.Equal([hold], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.FilterToken))));
+        Assert.Equal([hold], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.AvsHoldFilterValue))));
         Assert.Equal([match], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.AvsFilterPrefix + "y"))));
         Assert.Equal([none], Ids(await RowsAsync(tag, ("AvsFilter", BulkOrderProcessingDefaults.PaymentSourceNone))));
         Assert.Equal([hold], Ids(await RowsAsync(tag, ("PaymentSource", BulkOrderProcessingDefaults.PaymentSourceFilterPrefix + "PHONE"))));

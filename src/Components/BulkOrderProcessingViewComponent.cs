@@ -1,4 +1,3 @@
-using FluentValidation;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;
 using Microsoft.AspNetCore.Mvc;
@@ -101,7 +100,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Components
 
                 return Content(string.Empty);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 // never let a page render fail because of this block
                 try

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Factories;
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
@@ -18,11 +19,9 @@ using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Services.Security;
-using Nop.Core.Domain.Common;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Nop.Services.Configuration;
 using Nop.Web.Areas.Admin.Controllers;
-using Nop.Web.Areas.Admin.Models.Orders;
 using Nop.Web.Framework.Mvc.Filters;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Controllers;
@@ -74,12 +73,12 @@ public class BulkOrderActionsController : BaseAdminController
         _testData = testData;
     }
 
-    private static string View(string viewName)
+    private static string ViewPath(string viewName)
     {
         return "~/Plugins/" + BulkOrderProcessingDefaults.PluginSystemName + "/Admin/Views/" + viewName + ".cshtml";
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> Payments()
     {
@@ -92,11 +91,11 @@ public class BulkOrderActionsController : BaseAdminController
         await UpdateLocaleResourcesOnceAsync();
         await InformLicenceStatusAsync();
 
-        return View(View("PaymentList"), searchModel);
+        return View(ViewPath("PaymentList"), searchModel);
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> PaymentList(BulkPaymentSearchModel searchModel)
     {
@@ -120,7 +119,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
     public Task<IActionResult> CaptureSelected(ICollection<int> selectedIds, string batchId)
     {
@@ -128,14 +127,14 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
     public Task<IActionResult> VoidSelected(ICollection<int> selectedIds, string batchId)
     {
         return RunBatchActionAsync(selectedIds, batchId, "Void order", _processingService.VoidOrderAsync);
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> Shipments()
     {
@@ -148,11 +147,11 @@ public class BulkOrderActionsController : BaseAdminController
         await UpdateLocaleResourcesOnceAsync();
         await InformLicenceStatusAsync();
 
-        return View(View("ShipmentList"), searchModel);
+        return View(ViewPath("ShipmentList"), searchModel);
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> ShipmentList(BulkShipmentSearchModel searchModel)
     {
@@ -176,7 +175,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.SHIPMENTS_CREATE_EDIT_DELETE)]
     public Task<IActionResult> ShipSelected(ICollection<int> selectedIds, string batchId, bool notifyCustomer)
     {
@@ -184,7 +183,7 @@ public class BulkOrderActionsController : BaseAdminController
             (int orderId, string runId) => _processingService.ShipOrderAsync(orderId, runId, notifyCustomer));
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.SHIPMENTS_CREATE_EDIT_DELETE)]
     public async Task<IActionResult> AddShipmentPopup(int orderId)
     {
@@ -210,7 +209,7 @@ public class BulkOrderActionsController : BaseAdminController
         try
         {
             var model = await _modelFactory.PrepareAddShipmentModelAsync(order);
-            return PartialView(View("AddShipment"), model);
+            return PartialView(ViewPath("AddShipment"), model);
         }
         catch (Exception exception)
         {
@@ -224,7 +223,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.SHIPMENTS_CREATE_EDIT_DELETE)]
     public async Task<IActionResult> AddShipment(BulkShipmentRequest request)
     {
@@ -247,16 +246,16 @@ public class BulkOrderActionsController : BaseAdminController
             });
         }
 
-        var (success, message2, shipmentId) = await _processingService.AddShipmentAsync(request);
+        var (success, resultMessage, shipmentId) = await _processingService.AddShipmentAsync(request);
         return Json(new
         {
             success,
-            message = message2,
+            message = resultMessage,
             shipmentId
         });
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> NotesPopup(int orderId)
     {
@@ -283,7 +282,7 @@ public class BulkOrderActionsController : BaseAdminController
         try
         {
             var model = await _modelFactory.PrepareBulkNotesModelAsync(order);
-            return PartialView(View("NotesPopup"), model);
+            return PartialView(ViewPath("NotesPopup"), model);
         }
         catch (Exception exception)
         {
@@ -297,7 +296,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
     public async Task<IActionResult> SaveNotes(BulkNotesRequest request)
     {
@@ -330,16 +329,16 @@ public class BulkOrderActionsController : BaseAdminController
             });
         }
 
-        var (success, message2) = await _processingService.SaveNotesAsync(request);
+        var (success, resultMessage) = await _processingService.SaveNotesAsync(request);
         return Json(new
         {
             success,
-            message = message2
+            message = resultMessage
         });
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public Task<IActionResult> ValidateAddressesSelected(ICollection<int> selectedIds, string batchId)
     {
@@ -347,7 +346,7 @@ public class BulkOrderActionsController : BaseAdminController
             GetAddressValidationService().ValidateOrderAsync);
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> AddressSuggestionsPopup(int orderId)
     {
@@ -386,11 +385,11 @@ public class BulkOrderActionsController : BaseAdminController
         var check = await service.GetCheckAsync(order);
         var model = await _modelFactory.PrepareAddressSuggestionsModelAsync(order, address, check,
             service.GetFingerprint(address));
-        return PartialView(View("AddressSuggestions"), model);
+        return PartialView(ViewPath("AddressSuggestions"), model);
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
     public async Task<IActionResult> ApplyAddressSuggestion(int orderId, int index)
     {
@@ -412,7 +411,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> PrintPdf(ICollection<int> selectedIds, int pdfTypeId)
     {
@@ -528,7 +527,7 @@ public class BulkOrderActionsController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
     public async Task<IActionResult> ChangeOrderStatusSelected(ICollection<int> selectedIds, string batchId, int orderStatusId)
     {
@@ -547,7 +546,7 @@ public class BulkOrderActionsController : BaseAdminController
             (int orderId, string runId) => _processingService.ChangeOrderStatusAsync(orderId, runId, orderStatus));
     }
 
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> CustomerOrders(int customerId)
     {
@@ -555,11 +554,11 @@ public class BulkOrderActionsController : BaseAdminController
             return AccessDeniedView();
         var searchModel =
             await _modelFactory.PrepareBulkCustomerOrderSearchModelAsync(new BulkCustomerOrderSearchModel(), customerId);
-        return View(View("CustomerOrderProcessing"), searchModel);
+        return View(ViewPath("CustomerOrderProcessing"), searchModel);
     }
 
     [HttpPost]
-    [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+    [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
     [CheckPermission(StandardPermission.Orders.ORDERS_VIEW)]
     public async Task<IActionResult> CustomerOrderList(BulkCustomerOrderSearchModel searchModel)
     {
@@ -608,14 +607,14 @@ public class BulkOrderActionsController : BaseAdminController
             });
 
         batchId = NormalizeBatchId(batchId);
-        var total = selectedIds.Where(id => id > 0).Distinct().ToList();
+        var orderIds = selectedIds.Where(id => id > 0).Distinct().ToList();
 
         if ((await LoadSettingAsync()).showDebugInfo)
             await _zendatraLogger.LogMessageAsync(
-                $"{actionName} initiated (batch {batchId}): selection [{string.Join(",", total)}].");
+                $"{actionName} initiated (batch {batchId}): selection [{string.Join(",", orderIds)}].");
 
         var results = new List<BulkActionResult>();
-        foreach (var orderId in total)
+        foreach (var orderId in orderIds)
             results.Add(await action(orderId, batchId));
 
         return Json(new

@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core;
-using Nop.Core.Domain.Customers;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
@@ -63,29 +63,29 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Controllers
 
             return null;
         }
-        private IActionResult BulkActionResult(bool success, string errorMessage)
+        private IActionResult BulkActionResult(bool success, string message)
         {
-            if (!string.IsNullOrEmpty(errorMessage))
+            if (!string.IsNullOrEmpty(message))
             {
                 if (success)
                 {
-                    _notificationService.SuccessNotification(errorMessage, true);
+                    _notificationService.SuccessNotification(message);
                 }
                 else
                 {
-                    _notificationService.ErrorNotification(errorMessage, true);
+                    _notificationService.ErrorNotification(message);
                 }
             }
 
             return Json(new
             {
                 success = success,
-                message = errorMessage
+                message = message
             });
         }
         #endregion
         [HttpPost]
-        [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+        [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
         [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
         public async Task<IActionResult> ApproveOrder(int orderId)
         {
@@ -116,7 +116,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Controllers
         }
 
         [HttpPost]
-        [CheckPermission("MelveVo.BulkOrderProcessing.ProcessOrders")]
+        [CheckPermission(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS)]
         [CheckPermission(StandardPermission.Orders.ORDERS_CREATE_EDIT_DELETE)]
         public async Task<IActionResult> UnapproveOrder(int orderId)
         {

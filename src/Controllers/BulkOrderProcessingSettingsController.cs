@@ -10,7 +10,6 @@ using Nop.Services.Security;
 using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Mvc.Filters;
-using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
@@ -75,11 +74,11 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
 
         return string.Join(",", items);
     }
-    private async Task<MelveVo.Plugin.Misc.BulkOrderProcessing.Models.ConfigurationModel> PrepareConfigurationModelAsync()
+    private async Task<ConfigurationModel> PrepareConfigurationModelAsync()
     {
         var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
         
-        var model = new MelveVo.Plugin.Misc.BulkOrderProcessing.Models.ConfigurationModel
+        var model = new ConfigurationModel
         {
             Enabled = settings.Enabled,
             AvsHoldCodes = settings.AvsHoldCodes,
@@ -101,7 +100,7 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
         return model;
     }
 
-    private async Task SaveConfigurationAsync(MelveVo.Plugin.Misc.BulkOrderProcessing.Models.ConfigurationModel model)
+    private async Task SaveConfigurationAsync(ConfigurationModel model)
     {
         var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
         
@@ -119,12 +118,12 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
         await _staticCacheManager.RemoveAsync(NopSettingsDefaults.SettingsAllAsDictionaryCacheKey);
     }
 
-    private async Task CheckLastErrorAsync(MelveVo.Plugin.Misc.BulkOrderProcessing.Models.ConfigurationModel model)
+    private async Task CheckLastErrorAsync(ConfigurationModel model)
     {
         if (model.CityDatabaseFound)
             return;
 
-        var message = await _localizationService.GetResourceAsync($"Admin.{ZENDATRABulkOrderProcessingLocaleResourceNames.Misc.Message}");
+        var message = await _localizationService.GetResourceAsync($"Admin.{ZENDATRABulkOrderProcessingLocaleResourceNames.Misc.CityDatabaseNotFound}");
         var error = _cityDatabaseDownloadService.LastError;
         if (!string.IsNullOrEmpty(error))
         {
@@ -157,7 +156,7 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
 
     [HttpPost]
     [CheckPermission(StandardPermission.Configuration.MANAGE_SETTINGS)]
-    public async Task<IActionResult> Configure(MelveVo.Plugin.Misc.BulkOrderProcessing.Models.ConfigurationModel model)
+    public async Task<IActionResult> Configure(ConfigurationModel model)
     {
         if (!ModelState.IsValid)
             return await Configure();
@@ -166,7 +165,7 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
         await _testDataPlugin.RefreshRegisterAsync();
 
         _notificationService.SuccessNotification(
-            await _localizationService.GetResourceAsync($"Admin.{ZENDATRABulkOrderProcessingLocaleResourceNames.Misc.Configuration_Updated}"));
+            await _localizationService.GetResourceAsync($"Admin.{ZENDATRABulkOrderProcessingLocaleResourceNames.Misc.ConfigurationUpdated}"));
 
         return RedirectToSelf();
     }

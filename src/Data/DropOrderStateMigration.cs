@@ -117,9 +117,8 @@ public class DropOrderStateMigration : Migration
 
         foreach (var state in legacyStates.Where(state => state.OrderId > 0).GroupBy(state => state.OrderId).Select(group => group.First()))
         {
-            foreach (var item in GetStateGenericAttributes(state))
+            foreach (var (key, value) in GetStateGenericAttributes(state))
             {
-                var (key, value) = item;
                 if (!existing.Add((state.OrderId, key.ToLowerInvariant())))
                     continue;
 

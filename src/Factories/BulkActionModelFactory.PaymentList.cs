@@ -56,7 +56,7 @@ public partial class BulkActionModelFactory
       {
          query = query.Where(o => !avsCodes.Any(a => a.EntityId == o.Id && a.Value != null && a.Value != string.Empty));
       }
-      else if (avsFilter.Equals(BulkOrderProcessingDefaults.FilterToken, StringComparison.InvariantCultureIgnoreCase))
+      else if (avsFilter.Equals(BulkOrderProcessingDefaults.AvsHoldFilterValue, StringComparison.InvariantCultureIgnoreCase))
       {
          var holdCodes = GetHoldCodes(settings).ToArray();
          query = query.Where(o => avsCodes.Any(a => a.EntityId == o.Id && holdCodes.Contains(a.Value)));

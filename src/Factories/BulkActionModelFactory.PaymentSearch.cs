@@ -83,7 +83,7 @@ public partial class BulkActionModelFactory
             searchModel.AvailableAvsFilters.Add(new SelectListItem(
                 string.Format(await _localizationService.GetResourceAsync(BulkOrderProcessingResources.AvsFilterHold),
                     string.Join(", ", holdCodes)),
-                BulkOrderProcessingDefaults.FilterToken));
+                BulkOrderProcessingDefaults.AvsHoldFilterValue));
         }
         searchModel.AvailableAvsFilters.Add(new SelectListItem(
             await _localizationService.GetResourceAsync(BulkOrderProcessingResources.AvsFilterNone), BulkOrderProcessingDefaults.PaymentSourceNone));

@@ -1,4 +1,3 @@
-using MelveVo.Plugin.Misc.BulkOrderProcessing;
 using Nop.Core;
 using Nop.Services.Configuration;
 using Nop.Services.Events;
@@ -40,8 +39,8 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure
 
             var settings = await _settingService.LoadSettingAsync<BulkOrderProcessingSettings>();
             var menuName = await _localizationService.GetResourceAsync("Admin.Misc.BulkOrderProcessing");
-            var plugin_enable = settings.Enabled && (await _workContext.GetCurrentVendorAsync()) == null;
-            var canViewPages = plugin_enable && await _permissionService.AuthorizeAsync(StandardPermission.Cms.MANAGE_PAGES);
+            var pluginEnabled = settings.Enabled && (await _workContext.GetCurrentVendorAsync()) == null;
+            var canViewPages = pluginEnabled && await _permissionService.AuthorizeAsync(StandardPermission.Cms.MANAGE_PAGES);
             var canProcess = canViewPages && await _permissionService.AuthorizeAsync(BulkOrderProcessingPermissionConfigManager.PROCESS_ORDERS);
 
             var pluginMenuItem = new AdminMenuItem

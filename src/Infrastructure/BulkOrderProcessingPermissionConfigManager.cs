@@ -11,9 +11,10 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure
         {
             get
             {
-                var configs = new List<PermissionConfig>();
-                configs.Add(new PermissionConfig("Admin area. Bulk Order Processing. Approve, capture and cancel orders in bulk", PROCESS_ORDERS, "Orders", new[] { NopCustomerDefaults.AdministratorsRoleName }));
-                return configs;
+                return new List<PermissionConfig>
+                {
+                    new PermissionConfig("Admin area. Bulk Order Processing. Approve, capture and cancel orders in bulk", PROCESS_ORDERS, "Orders", new[] { NopCustomerDefaults.AdministratorsRoleName })
+                };
             }
         }
     }

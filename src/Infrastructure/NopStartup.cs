@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Infrastructure;
-using Nop.Services.Configuration;
 using Nop.Services.Payments;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Infrastructure

@@ -31,7 +31,7 @@ public class InstallLocaleResources
 
         var languageService = EngineContext.Current.Resolve<ILanguageService>();
         var localeStringResourceRepository = EngineContext.Current.Resolve<IRepository<LocaleStringResource>>();
-        var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+        var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
 
         var allLanguages = await languageService.GetAllLanguagesAsync(true);
         if (!allLanguages.Any())
@@ -42,7 +42,7 @@ public class InstallLocaleResources
 
         foreach (var filePath in localeFiles)
         {
-            var fileName = System.IO.Path.GetFileName(filePath);
+            var fileName = Path.GetFileName(filePath);
 
             if (!fileName.StartsWith("resources_", StringComparison.InvariantCultureIgnoreCase)
                 || fileName.Length < 19)
