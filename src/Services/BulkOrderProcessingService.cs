@@ -10,6 +10,7 @@ using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
 using Nop.Core.Events;
 using Nop.Data;
+using Nop.Services.Catalog;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
@@ -38,7 +39,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     private readonly IOrderProcessingService _orderProcessingService;
     private readonly IOrderService _orderService;
     private readonly IPaymentService _paymentService;
-    private readonly Nop.Services.Catalog.IProductService _nopProductService;
+    private readonly IProductService _productService;
     private readonly IRepository<Order> _orderRepository;
     private readonly IReviewRuleService _reviewRuleService;
     private readonly ISettingService _settingService;
@@ -64,7 +65,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
         IOrderProcessingService orderProcessingService,
         IOrderService orderService,
         IPaymentService paymentService,
-        Nop.Services.Catalog.IProductService productService,
+        IProductService productService,
         IRepository<Order> orderRepository,
         IReviewRuleService reviewRuleService,
         ISettingService settingService,
@@ -82,7 +83,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
         _orderProcessingService = orderProcessingService;
         _orderService = orderService;
         _paymentService = paymentService;
-        _nopProductService = productService;
+        _productService = productService;
         _orderRepository = orderRepository;
         _reviewRuleService = reviewRuleService;
         _settingService = settingService;
@@ -298,9 +299,9 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     /// </summary>
     /// <param name="product">Product</param>
     /// <returns>Warehouse identifier</returns>
-    private async Task<int> GetBestWarehouseAsync(Nop.Core.Domain.Catalog.Product product)
+    private async Task<int> GetBestWarehouseAsync(Product product)
     {
-        var inventory = await _nopProductService.GetAllProductWarehouseInventoryRecordsAsync(product.Id);
+        var inventory = await _productService.GetAllProductWarehouseInventoryRecordsAsync(product.Id);
         var bestWarehouse = 0;
         var maxAvailable = int.MinValue;
         var maxStock = int.MinValue;
@@ -326,7 +327,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
     /// </summary>
     /// <param name="order">Order</param>
     /// <returns>Created shipment, or null when nothing is left to ship</returns>
-    private async Task<Shipment> TryGetPendingShipmentAsync(Order order)
+    private async Task<Shipment> CreatePendingShipmentAsync(Order order)
     {
         var shipmentItems = new List<ShipmentItem>();
         decimal? totalWeight = null;
@@ -340,7 +341,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
                 continue;
             }
 
-            var product = await _nopProductService.GetProductByIdAsync(orderItem.ProductId);
+            var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
             if (product == null)
             {
                 continue;
@@ -613,13 +614,11 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
         var order = await _orderService.GetOrderByIdAsync(orderId);
         if (order == null || order.Deleted)
         {
-            var notFound = await L("NotFound");
-            return (false, notFound);
+            return (false, await L("NotFound"));
         }
         if (!(await _orderDataService.GetByOrderAsync(order)).Approved)
         {
-            var notApproved = await L("NotApproved");
-            return (false, notApproved);
+            return (false, await L("NotApproved"));
         }
 
         var settings = await GetSettingsAsync();
@@ -719,7 +718,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
         return await ProcessActionAsync(orderId, batchId, BulkAction.Ship, async (order, customer) =>
         {
             var shipments = (await _shipmentService.GetShipmentsByOrderIdAsync(order.Id, false)).ToList();
-            var pendingShipment = await TryGetPendingShipmentAsync(order);
+            var pendingShipment = await CreatePendingShipmentAsync(order);
             if (pendingShipment != null)
                 shipments.Add(pendingShipment);
 
@@ -755,14 +754,12 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
             var order = await GetContextOrderAsync(request.OrderId);
             if (order == null)
             {
-                var notFound = await L("NotFound");
-                return (false, notFound, 0);
+                return (false, await L("NotFound"), 0);
             }
 
             if (order.ShippingStatus == ShippingStatus.ShippingNotRequired)
             {
-                var notRequired = await L("ShippingNotRequired");
-                return (false, notRequired, 0);
+                return (false, await L("ShippingNotRequired"), 0);
             }
             var requested = (request.Items ?? new List<BulkShipmentItemRequest>())
                 .Where(item => item != null && item.OrderItemId > 0 && item.Quantity > 0)
@@ -786,7 +783,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
                 }
 
                 var quantity = Math.Min(item.Quantity, remainingQuantity);
-                var product = await _nopProductService.GetProductByIdAsync(orderItem.ProductId);
+                var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
                 if (product == null)
                 {
                     continue;
@@ -795,7 +792,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
                 int warehouseId;
                 if (product.ManageInventoryMethod == ManageInventoryMethod.ManageStock && product.UseMultipleWarehouses)
                 {
-                    var present = (await _nopProductService.GetAllProductWarehouseInventoryRecordsAsync(product.Id))
+                    var present = (await _productService.GetAllProductWarehouseInventoryRecordsAsync(product.Id))
                         .Select(record => record.WarehouseId).ToList();
                     warehouseId = item.WarehouseId > 0 && present.Contains(item.WarehouseId)
                         ? item.WarehouseId
@@ -819,8 +816,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
 
             if (!shipmentItems.Any())
             {
-                var noItems = await _localizationService.GetResourceAsync("Admin.Orders.Shipments.NoProductsSelected");
-                return (false, noItems, 0);
+                return (false, await _localizationService.GetResourceAsync("Admin.Orders.Shipments.NoProductsSelected"), 0);
             }
 
             var shipment = new Shipment
@@ -886,8 +882,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
                     $"shipped={shipped}, readyForPickup={readyForPickup}, delivered={request.Deliver}.");
             }
 
-            var addedMessage = await L("ShipmentAdded", $"#{shipment.Id}", order.CustomOrderNumber);
-            return (true, addedMessage, shipment.Id);
+            return (true, await L("ShipmentAdded", $"#{shipment.Id}", order.CustomOrderNumber), shipment.Id);
         }
         catch (Exception exception)
         {
@@ -903,8 +898,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
             {
             }
 
-            var errorMessage = await _localizationService.GetResourceAsync("Plugins.ZENDATRA.BOP.Message.ShipmentError");
-            return (false, string.Format(errorMessage, exception.Message), 0);
+            return (false, string.Format(await _localizationService.GetResourceAsync("Plugins.ZENDATRA.BOP.Message.ShipmentError"), exception.Message), 0);
         }
     }
 
@@ -924,8 +918,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
             var order = await GetContextOrderAsync(request.OrderId);
             if (order == null)
             {
-                var notFound = await L("NotFound");
-                return (false, notFound);
+                return (false, await L("NotFound"));
             }
 
             var newNote = string.IsNullOrWhiteSpace(request.NewNote)
@@ -959,8 +952,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
 
             if (newNote == null && !changedShipments.Any())
             {
-                var nothingToSave = await L("NothingToSave");
-                return (false, nothingToSave);
+                return (false, await L("NothingToSave"));
             }
 
             var customer = await _workContext.GetCurrentCustomerAsync();
@@ -1005,8 +997,7 @@ public class BulkOrderProcessingService : IBulkOrderProcessingService
             {
             }
 
-            var errorMessage = await _localizationService.GetResourceAsync("Plugins.ZENDATRA.BOP.Message.NotesError");
-            return (false, string.Format(errorMessage, exception.Message));
+            return (false, string.Format(await _localizationService.GetResourceAsync("Plugins.ZENDATRA.BOP.Message.NotesError"), exception.Message));
         }
     }
 

@@ -12,7 +12,6 @@ using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
-using NopCustomerService = Nop.Services.Customers.ICustomerService;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
 {
@@ -24,7 +23,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
     {
         private readonly PaymentResultAccessor paymentResultAccessor;
         public BulkPaymentService(
-            NopCustomerService customerService,
+            ICustomerService customerService,
             IPaymentPluginManager paymentPluginManager,
             IPriceCalculationService priceCalculationService,
             PaymentSettings paymentSettings,

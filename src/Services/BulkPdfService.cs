@@ -132,7 +132,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             return stream.ToArray();
         }
 
-        private static iTextSharp.text.Font GetFont(Language language, PdfSettings pdfSettings)
+        private static Font GetFont(Language language, PdfSettings pdfSettings)
         {
             var fontName = language?.Rtl == true
                 ? !string.IsNullOrEmpty(pdfSettings.RtlFontName)
@@ -181,8 +181,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
                         result.Phone = address.PhoneNumber;
 
                     //address
-                    var addressLine = (await _addressService.FormatAddressAsync(address, language.Id, ", ", false)).Item1;
-                    result.AddressLine = addressLine;
+                    result.AddressLine = (await _addressService.FormatAddressAsync(address, language.Id, ", ", false)).Item1;
                 }
             }
             else
@@ -194,21 +193,20 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
 
                 if (pickupAddress != null)
                 {
-                    var addressLine = (await _addressService.FormatAddressAsync(pickupAddress, language.Id, ", ", false)).Item1;
-                    result.AddressLine = addressLine;
+                    result.AddressLine = (await _addressService.FormatAddressAsync(pickupAddress, language.Id, ", ", false)).Item1;
                 }
             }
 
             //custom values
-            var c = new CustomValues();
-            c.FillByXml(order.CustomValuesXml, true);
-            result.CustomValues.AddRange(c.Where(value => value.DisplayLocation == CustomValueDisplayLocation.ShippingAddress));
+            var customValues = new CustomValues();
+            customValues.FillByXml(order.CustomValuesXml, true);
+            result.CustomValues.AddRange(customValues.Where(value => value.DisplayLocation == CustomValueDisplayLocation.ShippingAddress));
 
             //shipping method
             result.ShippingMethod = order.ShippingMethod;
 
             //shipping method custom values
-            result.CustomValues.AddRange(c.Where(value => value.DisplayLocation == CustomValueDisplayLocation.ShippingMethod));
+            result.CustomValues.AddRange(customValues.Where(value => value.DisplayLocation == CustomValueDisplayLocation.ShippingMethod));
 
             return result;
         }
@@ -501,8 +499,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             if (_orderSettings.GeneratePdfInvoiceInCustomerLanguage)
                 return null;
 
-            var workingLanguage = await _workContext.GetWorkingLanguageAsync();
-            return workingLanguage;
+            return await _workContext.GetWorkingLanguageAsync();
         }
 
         /// <summary>

@@ -71,11 +71,9 @@ public class FulfillmentCheckService : IFulfillmentCheckService
 
         foreach (var ids in orderItemIds.Distinct().Chunk(OrderItemChunkSize))
         {
-            var chunk = ids.ToArray();
-
             var rows = await (from shipmentItem in _shipmentItemRepository.Table
                     join shipment in _shipmentRepository.Table on shipmentItem.ShipmentId equals shipment.Id
-                    where chunk.Contains(shipmentItem.OrderItemId) && shipment.ShippedDateUtc != null
+                    where ids.Contains(shipmentItem.OrderItemId) && shipment.ShippedDateUtc != null
                     group shipmentItem by shipmentItem.OrderItemId into grouped
                     select new
                     {
@@ -100,7 +98,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
     /// A task that contains each pending item with its unshipped quantity, most recently created
     /// order first.
     /// </returns>
-    private async Task<IList<(FulfillmentCheckService.CombinationHistoryItem Item, int Quantity)>> GetCombinationHistoryAsync(int productId)
+    private async Task<IList<(CombinationHistoryItem Item, int Quantity)>> GetCombinationHistoryAsync(int productId)
     {
         const int cancelledId = (int)OrderStatus.Cancelled;
         const int notYetShippedId = (int)ShippingStatus.NotYetShipped;
@@ -143,7 +141,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
     /// </summary>
     /// <param name="line">The fulfillment line.</param>
     /// <param name="quantity">The short quantity attributed to this line.</param>
-    /// <param name="fullDemand">
+    /// <param name="canBackorder">
     /// Indicates whether the shortage can be backordered, i.e. the product is not on
     /// <see cref="BackorderMode.NoBackorders"/> or its combination allows out-of-stock orders.
     /// </param>
@@ -151,14 +149,14 @@ public class FulfillmentCheckService : IFulfillmentCheckService
     /// The quantity is capped at the quantity to ship. A smaller shortage than the one already
     /// recorded, or any shortage on a pre-order line, is ignored.
     /// </remarks>
-    private static void RecordBackorderablePart(FulfillmentLine line, int quantity, bool fullDemand)
+    private static void RecordShortage(FulfillmentLine line, int quantity, bool canBackorder)
     {
         quantity = Math.Min(quantity, line.ToShip);
         if (quantity <= 0 || quantity <= line.Short || line.Reason == StockShortReason.Preorder)
             return;
 
         line.Short = quantity;
-        line.Reason = fullDemand
+        line.Reason = canBackorder
             ? StockShortReason.Backorder
             : quantity == line.ToShip ? StockShortReason.OutOfStock : StockShortReason.InsufficientQuantity;
     }
@@ -240,11 +238,11 @@ public class FulfillmentCheckService : IFulfillmentCheckService
 
             // Every demand holding stock — each line plus each bundled sub-item — together
             // with its pool key.
-            var demands = new List<FulfillmentCheckService.StockDemand>();
+            var demands = new List<StockDemand>();
 
             // Order items of the orders being checked, keyed by their fulfillment line, so the
             // reporting pass can format SKUs from their attributes.
-            var linesByFulfillmentLine = new Dictionary<FulfillmentLine, OrderItem>();
+            var orderItemsByLine = new Dictionary<FulfillmentLine, OrderItem>();
 
             // One fulfillment line per order item, with a demand for its own stock plus one
             // per bundled sub-item.
@@ -261,7 +259,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                     Shipped = shippedByOrderItemId.GetValueOrDefault(orderItem.Id)
                 };
                 results[orderItem.OrderId].Lines.Add(line);
-                linesByFulfillmentLine[line] = orderItem;
+                orderItemsByLine[line] = orderItem;
 
                 if (product is null || !product.IsShipEnabled)
                     continue;
@@ -290,7 +288,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                             AvailabilityKey = totalStockQuantityKey,
                             Product = product,
                             LineQuantity = line.ToShip,
-                            FullDemand = product.BackorderMode != BackorderMode.NoBackorders
+                            CanBackorder = product.BackorderMode != BackorderMode.NoBackorders
                         });
 
                         break;
@@ -309,7 +307,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                                 Product = product,
                                 SourceId = combination.Id,
                                 LineQuantity = line.ToShip,
-                                FullDemand = product.BackorderMode != BackorderMode.NoBackorders || combination.AllowOutOfStockOrders
+                                CanBackorder = product.BackorderMode != BackorderMode.NoBackorders || combination.AllowOutOfStockOrders
                             });
                         }
 
@@ -340,7 +338,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                         IsBundledItem = true,
                         LineQuantity = line.ToShip * Math.Max(1, value.Quantity),
                         QuantityScale = Math.Max(1, value.Quantity),
-                        FullDemand = subProduct.BackorderMode != BackorderMode.NoBackorders
+                        CanBackorder = subProduct.BackorderMode != BackorderMode.NoBackorders
                     });
                 }
 
@@ -359,7 +357,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                 if (available[group.Key] >= 0)
                     continue;
 
-                var externalPool = -available[group.Key];
+                var deficit = -available[group.Key];
                 var directDemands = group.Where(demand => !demand.IsBundledItem).ToList();
 
                 if (directDemands.Any())
@@ -384,7 +382,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                     }
 
                     var used = new Dictionary<int, int>();
-                    var remaining = externalPool;
+                    var remaining = deficit;
                     foreach (var entry in history)
                     {
                         if (remaining <= 0)
@@ -396,18 +394,18 @@ public class FulfillmentCheckService : IFulfillmentCheckService
                     }
 
                     foreach (var demand in directDemands)
-                        RecordBackorderablePart(demand.Line, used.GetValueOrDefault(demand.Line.OrderItemId), demand.FullDemand);
+                        RecordShortage(demand.Line, used.GetValueOrDefault(demand.Line.OrderItemId), demand.CanBackorder);
                 }
 
-                var bundledDeficit = externalPool;
+                var bundledDeficit = deficit;
                 foreach (var demand in group.Where(demand => demand.IsBundledItem).OrderByDescending(demand => demand.Line.OrderItemId))
                 {
                     var charged = Math.Min(demand.LineQuantity, bundledDeficit);
                     bundledDeficit -= charged;
-                    RecordBackorderablePart(
+                    RecordShortage(
                         demand.Line,
                         (int)Math.Ceiling((double)charged / demand.QuantityScale),
-                        demand.FullDemand);
+                        demand.CanBackorder);
                 }
             }
 
@@ -416,11 +414,11 @@ public class FulfillmentCheckService : IFulfillmentCheckService
             {
                 foreach (var line in result.Lines.Where(line => detailed || line.Short > 0))
                 {
-                    var resolvedLine = linesByFulfillmentLine[line];
+                    var orderItem = orderItemsByLine[line];
                     if (!productsById.TryGetValue(line.ProductId, out var product) || product is null)
                         continue;
 
-                    line.Sku = await _productService.FormatSkuAsync(product, resolvedLine.AttributesXml);
+                    line.Sku = await _productService.FormatSkuAsync(product, orderItem.AttributesXml);
                     line.Name = await _localizationService.GetLocalizedAsync(product, x => x.Name);
                 }
 
@@ -512,7 +510,7 @@ public class FulfillmentCheckService : IFulfillmentCheckService
 
         public int QuantityScale { get; set; }
 
-        public bool FullDemand { get; set; }
+        public bool CanBackorder { get; set; }
     }
     #endregion
 }

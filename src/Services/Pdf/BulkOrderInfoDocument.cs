@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Models;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -31,7 +32,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
         private readonly Font _bold;
         private readonly Font _small;
         private readonly Font _tiny;
-        private readonly Font _smallBold;
+        private readonly Font _largeBold;
         private readonly Font _titleFont;
         private readonly Font _heading;
 
@@ -67,7 +68,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
             _bold = new Font(baseFont, size, Font.BOLD, _dark);
             _small = new Font(baseFont, size - 1, Font.NORMAL, _dark);
             _tiny = new Font(baseFont, size - 1, Font.NORMAL, _muted);
-            _smallBold = new Font(baseFont, size + 1, Font.BOLD, _dark);
+            _largeBold = new Font(baseFont, size + 1, Font.BOLD, _dark);
             _titleFont = new Font(baseFont, size + 7, Font.BOLD, _dark);
             _heading = new Font(baseFont, size + 2, Font.BOLD, _muted);
         }
@@ -110,8 +111,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
         /// </summary>
         private PdfPCell AsCell(PdfPTable tbl)
         {
-            var cell = new PdfPCell(tbl) { Border = Rectangle.NO_BORDER, RunDirection = _runDirection, Padding = 0 };
-            return cell;
+            return new PdfPCell(tbl) { Border = Rectangle.NO_BORDER, RunDirection = _runDirection, Padding = 0 };
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
         {
             var tbl = Grid(1);
 
-            var title = Cell(heading, _smallBold);
+            var title = Cell(heading, _largeBold);
             title.Border = Rectangle.BOTTOM_BORDER;
             title.BorderColorBottom = _border;
             title.BorderWidthBottom = 0.75f;
@@ -307,7 +307,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
             table.SpacingBefore = 14;
             table.HeaderRows = 2;
 
-            var heading = Cell(_texts.Products, _smallBold);
+            var heading = Cell(_texts.Products, _largeBold);
             heading.Colspan = 5;
             heading.PaddingBottom = 4;
             table.AddCell(heading);
@@ -483,9 +483,9 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
         /// </summary>
         private IEnumerable<Phrase> Review(BulkPaymentModel payment)
         {
-            var verdictColor = payment.VerdictId == 1
+            var verdictColor = payment.VerdictId == (int)PaymentVerdict.Bad
                 ? _bad
-                : payment.VerdictId == 0
+                : payment.VerdictId == (int)PaymentVerdict.Unknown
                     ? _muted
                     : _ok;
 
@@ -510,24 +510,24 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
                 yield break;
             }
 
-            var verdict = payment.IpMismatch == 2
+            var mismatchText = payment.IpMismatch == 2
                 ? _texts.IpCountryMismatch
                 : payment.IpMismatch == 1
                     ? _texts.IpStateMismatch
                     : null;
 
-            var bad = payment.IpMismatch == 2
+            var locationFont = payment.IpMismatch == 2
                 ? WithColor(_bold, _bad)
                 : payment.IpMismatch == 1
                     ? WithColor(_bold, _warn)
                     : _text;
 
             var line = new Phrase();
-            line.Add(new Chunk(payment.IpLocation, bad));
+            line.Add(new Chunk(payment.IpLocation, locationFont));
 
-            if (!string.IsNullOrEmpty(verdict))
+            if (!string.IsNullOrEmpty(mismatchText))
             {
-                line.Add(new Chunk("  (" + verdict + ")",
+                line.Add(new Chunk("  (" + mismatchText + ")",
                     WithColor(_small, payment.IpMismatch == 2 ? _bad : _warn)));
             }
 

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using Nop.Services.Common.Pdf;
 using PdfRpt.Core.Contracts;
 using PdfRpt.FluentInterface;
-using PdfColumnsWidthType = PdfRpt.Core.Contracts.TableColumnWidthType;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
 {
@@ -39,7 +38,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
         {
             var header = PdfDocumentHelper.BuildPdfGrid(1, DocumentRunDirection);
 
-            header.AddCell(BuildPdfPCell<BulkPackingSlipDocument>(r => OrderNumberText, OrderNumberText, 0));
+            header.AddCell(BuildPdfPCell<BulkPackingSlipDocument>(p => p.OrderNumberText, OrderNumberText, 0));
 
             return header;
         }
@@ -54,7 +53,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services.Pdf
             {
                 // Column widths below are proportions: 10, 3 and 3 give the name 10/16 (62.5%) of
                 // the table width and SKU and quantity 3/16 (18.75%) each.
-                table.ColumnsWidthsType(PdfColumnsWidthType.Relative);
+                table.ColumnsWidthsType(TableColumnWidthType.Relative);
             })
                 .PagesHeader(header =>
                 {
