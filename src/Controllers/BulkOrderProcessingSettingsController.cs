@@ -93,7 +93,7 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
         };
 
         var dbInfo = _ipLocationService.GetCityDatabaseFile();
-        model.CityDatabaseFound = dbInfo.dbIsValid;
+        model.CityDatabaseFound = dbInfo.exists;
         if (dbInfo.updateTime.HasValue)
             model.CityDatabaseDate = await _dateTimeHelper.ConvertToUserTimeAsync(dbInfo.updateTime.Value, DateTimeKind.Utc);
         
@@ -200,7 +200,7 @@ public class BulkOrderProcessingSettingsController : BaseAdminController
         }
         catch (Exception exception)
         {
-            if (_ipLocationService.GetCityDatabaseFile().dbIsValid)
+            if (_ipLocationService.GetCityDatabaseFile().exists)
                 _notificationService.ErrorNotification(string.Format(
                     await _localizationService.GetResourceAsync($"Admin.{ZENDATRABulkOrderProcessingLocaleResourceNames.Misc.ErrorInDownloadFile}"),
                     exception.Message));

@@ -1,5 +1,3 @@
-using Nop.Core.Domain.Common;
-
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Domain
 {
     /// <summary>

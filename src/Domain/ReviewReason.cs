@@ -1,5 +1,3 @@
-using Nop.Core.Domain.Orders;
-
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Domain
 {
     /// <summary>

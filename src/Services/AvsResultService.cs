@@ -6,12 +6,10 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Logger;
-using Nop.Core;
 using Nop.Core.Domain.Orders;
 using Nop.Data;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
-using Nop.Services.Orders;
 
 namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services;
 
@@ -176,8 +174,8 @@ public class AvsResultService : IAvsResultService
     private async Task<IDictionary<int, AvsCvvResult>> FindCodesAsync(IList<Order> orders, BulkOrderProcessingSettings settings)
     {
         var results = orders.ToDictionary(order => order.Id, _ => new AvsCvvResult());
-        var avsParameter = ParseList(settings.AvsCustomValueNames);
-        var cvv2Parameter = ParseList(settings.Cvv2CustomValueNames);
+        var avsNames = ParseList(settings.AvsCustomValueNames);
+        var cvv2Names = ParseList(settings.Cvv2CustomValueNames);
         var avsRegex = GetRegex(settings.AvsRegex);
         var cvv2Regex = GetRegex(settings.Cvv2Regex);
 
@@ -187,14 +185,14 @@ public class AvsResultService : IAvsResultService
         {
             var result = results[order.Id];
 
-            if (avsParameter.Any() || cvv2Parameter.Any())
+            if (avsNames.Any() || cvv2Names.Any())
             {
                 var customValues = new CustomValues();
                 customValues.FillByXml(order.CustomValuesXml, false);
 
                 AssignFoundCodes(result,
-                    GetCodeFromCustomValues(customValues, avsParameter),
-                    GetCodeFromCustomValues(customValues, cvv2Parameter),
+                    GetCodeFromCustomValues(customValues, avsNames),
+                    GetCodeFromCustomValues(customValues, cvv2Names),
                     AvsSource.CustomValues);
             }
 

@@ -80,7 +80,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             var available = false;
             try
             {
-                var descriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<Nop.Services.Plugins.IPlugin>(BulkOrderProcessingDefaults.AddressValidationSystemName, LoadPluginsMode.InstalledOnly);
+                var descriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(BulkOrderProcessingDefaults.AddressValidationSystemName, LoadPluginsMode.InstalledOnly);
                 if (descriptor != null)
                     available = await _settingService.GetSettingByKeyAsync(BulkOrderProcessingDefaults.AddressValidationEnabledSettingKey, false);
             }
@@ -93,7 +93,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             return available;
         }
 
-        public virtual async Task<Nop.Core.Domain.Common.Address> GetShippingAddressAsync(Nop.Core.Domain.Orders.Order order)
+        public virtual async Task<Nop.Core.Domain.Common.Address> GetShippingAddressAsync(Order order)
         {
             if (order == null || !order.ShippingAddressId.HasValue || order.PickupInStore || order.ShippingStatus == Nop.Core.Domain.Shipping.ShippingStatus.ShippingNotRequired)
                 return null;
@@ -177,7 +177,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             if (httpContext == null)
                 return null;
 
-            var model = new Nop.Web.Models.Common.AddressModel
+            var model = new AddressModel
             {
                 FirstName = address.FirstName,
                 LastName = address.LastName,
@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
                 FaxNumber = address.FaxNumber
             };
 
-            var validator = Nop.Core.Infrastructure.EngineContext.Current.Resolve<IValidator<Nop.Web.Models.Common.AddressModel>>();
+            var validator = EngineContext.Current.Resolve<IValidator<AddressModel>>();
             if (validator == null)
                 return null;
 
@@ -213,7 +213,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
 
             httpContext.Items.Remove(BulkOrderProcessingDefaults.AddressValidationResponseItemKey);
             var payload = raw as string;
-            return payload != null && !string.IsNullOrWhiteSpace(payload) ? JsonConvert.DeserializeObject<AddressCheck>(payload) : null;
+            return !string.IsNullOrWhiteSpace(payload) ? JsonConvert.DeserializeObject<AddressCheck>(payload) : null;
         }
 
         public virtual async Task<IDictionary<int, AddressCheck>> GetChecksAsync(IList<int> orderIds)
@@ -222,7 +222,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             if (orderIds == null || !orderIds.Any())
                 return result;
 
-            var keyGroup = "Order";
+            var keyGroup = BulkOrderProcessingDefaults.OrderEntityName;
             var key = BulkOrderProcessingDefaults.AddressCheckAttribute;
             foreach (var ids in orderIds.Distinct().Chunk(BatchSize))
             {
@@ -247,7 +247,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             return result;
         }
 
-        public virtual async Task<AddressCheck> GetCheckAsync(Nop.Core.Domain.Orders.Order order)
+        public virtual async Task<AddressCheck> GetCheckAsync(Order order)
         {
             if (order == null)
                 return null;
@@ -290,7 +290,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
 
             try
             {
-                await _orderService.InsertOrderNoteAsync(new Nop.Core.Domain.Orders.OrderNote
+                await _orderService.InsertOrderNoteAsync(new OrderNote
                 {
                     OrderId = order.Id,
                     Note = BulkOrderProcessingDefaults.OrderNotePrefix + " " + string.Format(await TextAsync("Plugins.MelveVo.BulkOrderProcessing.AddressApply.OrderNote"), suggestion.Text, before),

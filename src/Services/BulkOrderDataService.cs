@@ -1,5 +1,4 @@
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
-using Microsoft.AspNetCore.Http;
 using Nop.Core;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Orders;
@@ -179,12 +178,10 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
             //read in chunks so the IN clause never exceeds the database parameter limit
             foreach (var chunk in result.Keys.Chunk(MaxChunkSize))
             {
-                var ids = chunk.ToArray();
-
                 var attributes = await _genericAttributeRepository.Table
                     .Where(attribute => attribute.KeyGroup == OrderKeyGroup
                         && attribute.StoreId == 0
-                        && ids.Contains(attribute.EntityId)
+                        && chunk.Contains(attribute.EntityId)
                         && keys.Contains(attribute.Key))
                     .OrderBy(attribute => attribute.Id)
                     .ToListAsync();

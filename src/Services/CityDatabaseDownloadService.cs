@@ -68,7 +68,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
     private async Task<bool> DownloadInternalAsync(bool replaceFile, bool retryLater)
     {
         await _downloadSemaphore.WaitAsync();
-        string tempZip = null, tempMmdb = null;
+        string tempArchive = null, tempMmdb = null;
         try
         {
             var destination = _fileProvider.MapPath(BulkOrderProcessingDefaults.CityDatabasePath);
@@ -81,7 +81,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
             var folder = _fileProvider.GetDirectoryName(destination);
             _fileProvider.CreateDirectory(folder);
 
-            tempZip = _fileProvider.Combine(folder, "city.download.tar.gz");
+            tempArchive = _fileProvider.Combine(folder, "city.download.tar.gz");
             tempMmdb = _fileProvider.Combine(folder, "city.download.mmdb");
 
             var httpClient = _httpClientFactory.CreateClient(NopHttpDefaults.DefaultHttpClient);
@@ -94,12 +94,12 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
             response.EnsureSuccessStatusCode();
 
             await using (var stream = await response.Content.ReadAsStreamAsync())
-            await using (var fileStream = new FileStream(tempZip, FileMode.Create, FileAccess.Write, FileShare.None))
+            await using (var fileStream = new FileStream(tempArchive, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 await stream.CopyToAsync(fileStream);
             }
 
-            await using (var archive = new TarReader(new GZipStream(File.OpenRead(tempZip), CompressionMode.Decompress)))
+            await using (var archive = new TarReader(new GZipStream(File.OpenRead(tempArchive), CompressionMode.Decompress)))
             {
                 TarEntry entry;
                 while ((entry = await archive.GetNextEntryAsync()) != null)
@@ -124,7 +124,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
             }
 
             File.Move(tempMmdb, destination, true);
-            IpLocationService.ResetCheckForTests();
+            IpLocationService.ResetCheck();
             _lastError = null;
             Interlocked.Exchange(ref _lastErrorTicks, 0);
             return true;
@@ -137,7 +137,7 @@ public class CityDatabaseDownloadService : ICityDatabaseDownloadService
         }
         finally
         {
-            TryDelete(tempZip);
+            TryDelete(tempArchive);
             TryDelete(tempMmdb);
             _downloadSemaphore.Release();
         }

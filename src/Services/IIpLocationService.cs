@@ -26,7 +26,7 @@ namespace MelveVo.Plugin.Misc.BulkOrderProcessing.Services
         /// Check the City database file: whether it exists and when it was last downloaded
         /// </summary>
         /// <returns>Exists flag and the download date (null when unknown)</returns>
-        (bool dbIsValid, DateTime? updateTime) GetCityDatabaseFile();
+        (bool exists, DateTime? updateTime) GetCityDatabaseFile();
 
         #endregion
     }

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using MelveVo.Plugin.Misc.BulkOrderProcessing.Domain;
 using MaxMind.Db;
 using MaxMind.GeoIP2;
-using MaxMind.GeoIP2.Responses;
 using Nop.Core;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Infrastructure;
@@ -290,7 +289,7 @@ public class IpLocationService : IIpLocationService
     /// Never throws.
     /// </summary>
     /// <returns>Flag and date.</returns>
-    public virtual (bool dbIsValid, DateTime? updateTime) GetCityDatabaseFile()
+    public virtual (bool exists, DateTime? updateTime) GetCityDatabaseFile()
     {
         try
         {
@@ -304,5 +303,5 @@ public class IpLocationService : IIpLocationService
         }
     }
 
-    internal static void ResetCheckForTests() => Interlocked.Exchange(ref _lastCheckTicks, 0);
+    internal static void ResetCheck() => Interlocked.Exchange(ref _lastCheckTicks, 0);
 }
